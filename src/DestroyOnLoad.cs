@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DestroyOnLoad : MonoBehaviour
+{
+
+    void Awake()
+    {
+        Destroy(gameObject);
+    }
+}
