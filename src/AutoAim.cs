@@ -14,7 +14,7 @@ public class AutoAim : MonoBehaviour
      * Calculate new enemy direction based on a target, number of RayCasts, angle of the AutoAim, and the distance of the RayCast
      * return the angle that has the first target
      */
-    public Vector3 GetAutoAimDirection(Vector3 position, Vector3 direction, int numRays, float angle, float distance)
+    public Vector3 GetAutoAimDirection(Vector3 position, Vector3 direction, int numRays, float angle = 30f, float distance = 20f)
     {
         Vector3[] directions = new Vector3[numRays];
 

@@ -1,4 +1,3 @@
-using Dorradex.Var;
 using UnityEngine;
 using Dorradex.Managers;
 

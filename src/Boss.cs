@@ -1,7 +1,6 @@
 using Dorradex.Managers;
 using UnityEngine;
 using System.Collections.Generic;
-using Enemies.Patterns;
 
 /// <summary>
 /// Base for multi-phase bosses: attacks are run from a shuffled list per phase and set the wait

@@ -1,4 +1,3 @@
-using Dorradex.Input;
 using Dorradex.Managers;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Dorradex.Entities;
 using Dorradex.Managers;
-using Dorradex.Utilities;
 
 public class CrystalShell : Boss {
 
@@ -232,7 +230,7 @@ public class CrystalShell : Boss {
             RunManager.Instance.GetEffectManager().EnableInvertEffect();
 
             // Normal attack
-            List<ProjectileBehaviour> allDS = poolManager.GetAllDamageSources(damageSourceId);
+            List<ProjectileBehaviour> allDS = poolManager.GetAllDamageSources(damageSourceId).ConvertAll(d => (ProjectileBehaviour)d);
             foreach (var ds in allDS) {
                 if (ds.gameObject.activeSelf) {
                     ds.ChangeDeflectable(!ds.IsDeflectable());
@@ -240,7 +238,7 @@ public class CrystalShell : Boss {
             }
 
             // Rotating normal
-            allDS = poolManager.GetAllDamageSources(rotatingBulletId);
+            allDS = poolManager.GetAllDamageSources(rotatingBulletId).ConvertAll(d => (ProjectileBehaviour)d);
             foreach (var ds in allDS) {
                 if (ds.gameObject.activeSelf) {
                     ds.ChangeDeflectable(!ds.IsDeflectable());

@@ -1,4 +1,3 @@
-using Dorradex.Secrets;
 using System.Collections;
 using UnityEngine;
 

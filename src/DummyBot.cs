@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dorradex.Var;
 using Dorradex.Managers;
 
 /// <summary>

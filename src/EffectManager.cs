@@ -235,7 +235,7 @@ public class EffectManager : MonoBehaviour
     {
         // Only the gunslinger's active ability turns on the grey filter; other characters leave it
         // unchanged.
-        if(RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.GUNSLINGER)
+        if(RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Gunslinger)
         {
             customPostProcessing.SetFloat("GreyEffect", 1f);
             
@@ -248,7 +248,7 @@ public class EffectManager : MonoBehaviour
     {
         // Uses the same gunslinger check as activation, so the filter is turned off only for the
         // character that turned it on.
-        if(RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.GUNSLINGER)
+        if(RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Gunslinger)
         {
             customPostProcessing.SetFloat("GreyEffect", 0f);
             

@@ -1,4 +1,3 @@
-using Dorradex.Secrets.Enemy;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;

@@ -287,7 +287,7 @@ public class EnemyBehaviour : Entity
         }
     }
 
-    protected void UpdatePath(bool followTarget)
+    protected void UpdatePath(bool followTarget = false)
     {
         float dist = Random.Range(minTravelDist, maxTravelDist);
 
@@ -543,7 +543,7 @@ public class EnemyBehaviour : Entity
         eventBus.Publish(new OnEnemyHit(this, ds));
     }   
 
-    public virtual void KillEnemy(DamageSource ds)
+    public virtual void KillEnemy(DamageSource ds = null)
     {
         basicStats.currentHealth = 0;
 

@@ -313,7 +313,7 @@ public class Eradicator : PlayerBehaviour
 	private void LoadExtraEradicatorStats()
 	{
 		//First, we ensure the parameters exists
-		if (charVariant == CharacterVariant.Default || charVariant == CharacterVariant.Beta)
+		if (charVariant == CharacterVariant.Alpha || charVariant == CharacterVariant.Beta)
 		{
 			comboIncPercent = (int)playerData.variables[9];
 			maxCombo = (int)playerData.variables[10];
@@ -336,7 +336,7 @@ public class Eradicator : PlayerBehaviour
 		int incFactor = activeEnabled ? comboIncPercent * maxCombo : comboIncPercent * currCombo;
 		foreach (BoomerangBehaviour boomerang in boomerangs)
 		{
-			if (charVariant == CharacterVariant.Default)
+			if (charVariant == CharacterVariant.Alpha)
 			{
 				// Default grows travel distance, e.g. 10 + 10*5*3*0.01 = 11.5 at 5% and combo 3.
 				boomerang.SetMaxDistance(boomerangStats.travelDistance + (boomerangStats.travelDistance * incFactor * 0.01f));

@@ -38,7 +38,7 @@ public class IslandSwallow : MonoBehaviour
         }
     }
 
-    public void Swallow(float timeSpawn, float duration, float timeHide)
+    public void Swallow(float timeSpawn, float duration, float timeHide = 0f)
     {
         // Restarting stops the previous cycle, so only one pull-down sequence drives the target at
         // a time.

@@ -422,7 +422,7 @@ public class Macarena : Boss
     }
     #endregion
 
-    protected override void OnDamageSourceEnemyCollide(Interfaces.OnDamageSourceEnemyCollide eventData)
+    protected override void OnDamageSourceEnemyCollide(OnDamageSourceEnemyCollide eventData)
     {
         // Damage check
         DamageSource ds = eventData.DamageSource;

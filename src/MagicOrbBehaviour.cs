@@ -1,3 +1,4 @@
+using Dorradex.Managers;
 using UnityEngine;
 
 /// <summary>

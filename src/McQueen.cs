@@ -207,7 +207,7 @@ public class McQueen : Boss
         {
             if (targetSpotted || followingTarget)
             {                
-                UpdatePath();
+                UpdatePath(true);
             }
         }
     }

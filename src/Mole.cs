@@ -1,6 +1,5 @@
 using MoreMountains.Feedbacks;
 using UnityEngine;
-using Dorradex.Var;
 using Dorradex.Managers;
 
 /// <summary>

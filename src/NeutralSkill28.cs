@@ -1,4 +1,3 @@
-using Dorradex.Data;
 using Dorradex.Managers;
 using System.Collections;
 using System.Collections.Generic;

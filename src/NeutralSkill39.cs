@@ -1,4 +1,3 @@
-using Dorradex.Data;
 using Dorradex.Managers;
 using UnityEngine;
 

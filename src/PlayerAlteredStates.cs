@@ -157,7 +157,7 @@ public class PlayerAlteredStates : MonoBehaviour
         }
     }
 
-    public int ApplySlow(int percent, float duration)
+    public int ApplySlow(int percent, float duration = -1f)
     {
         // A value of -1 for either argument means use the default from the general data.
         if (percent == -1)

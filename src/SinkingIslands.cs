@@ -1,4 +1,3 @@
-using Dorradex.Utilities.Misc;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

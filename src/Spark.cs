@@ -242,7 +242,7 @@ public class Spark : PlayerBehaviour
                 activeMagicOrbs[i].CatchMagic();
             }
         }
-        if (charVariant == CharacterVariant.Base || charVariant == CharacterVariant.Gamma)
+        if (charVariant == CharacterVariant.Alpha || charVariant == CharacterVariant.Gamma)
         {
             for (int i = 0; i < activeMagicOrbs.Count; i++)
             {
@@ -387,7 +387,7 @@ public class Spark : PlayerBehaviour
     {
         // Only Base gains an orb, only for outgoing orbs and up to maxRotateMagic; the cast
         // assumes MagicOrb damage always comes from a MagicOrbBehaviour.
-        if (charVariant == CharacterVariant.Base && eventData.DamageSource.GetDamageType() == DamageType.MagicOrb &&
+        if (charVariant == CharacterVariant.Alpha && eventData.DamageSource.GetDamageType() == DamageType.MagicOrb &&
             ((MagicOrbBehaviour)eventData.DamageSource).GetState() == MagicOrbState.Going &&
             currRotateMagic < maxRotateMagic)
         {

@@ -1,5 +1,4 @@
 using System.Collections;
-using Dorradex.Var;
 using UnityEngine;
 
 /// <summary>

@@ -221,7 +221,7 @@ public class TutorialManager : MonoBehaviour
         moveKeys.SetActive(false);
 
         AppController.Instance.GetProgressionManager().CompleteTutorial();
-        AppController.Instance.GetInputManager().SwitchInputMap("None", updateUI: true);
+        AppController.Instance.GetInputManager().SwitchInputMap("None", disableAllInputFirst: true);
         RunManager.Instance.GetActivePlayer().StopMovement();
         RunManager.Instance.FinishRun(true);
     }
@@ -244,7 +244,7 @@ public class TutorialManager : MonoBehaviour
         //Does not move player on these stages
         if (stage != TutorialStage.combat1)
         {
-            app.GetInputManager().SwitchInputMap("None", updateUI: true);
+            app.GetInputManager().SwitchInputMap("None", disableAllInputFirst: true);
 
             //Fade to black so the player does not see the teleportation
             app.FadeToBlack(1, 0);
@@ -271,7 +271,7 @@ public class TutorialManager : MonoBehaviour
             //Fade to unblack so the player can see again
             app.FadeToBlack(0, 0);
 
-            app.GetInputManager().SwitchInputMap("Game", updateUI: true);
+            app.GetInputManager().SwitchInputMap("Game", disableAllInputFirst: true);
         }
 
         switch (stage)

@@ -1,5 +1,4 @@
 using Dorradex.Managers;
-using Dorradex.UI;
 using System.Collections.Generic;
 using UnityEngine;
 

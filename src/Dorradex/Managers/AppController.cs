@@ -380,7 +380,7 @@ namespace Dorradex.Managers
             currFadeToBlackDuration = fadeToBlackDuration + delay;
         }
 
-        public void FadeScreen(CanvasGroup canvasGroup, float targetValue, float duration, float delay = 0, bool interactable = true)
+        public void FadeScreen(CanvasGroup canvasGroup, float targetValue, float duration = 0.2f, float delay = 0, bool interactable = true)
         {
             StartCoroutine(Fade(canvasGroup, targetValue, duration, delay, interactable));
         }

@@ -1,5 +1,3 @@
-using Dorradex.AppEvents;
-using Dorradex.Combat;
 using MoreMountains.Feedbacks;
 using System.Collections;
 using System.Collections.Generic;

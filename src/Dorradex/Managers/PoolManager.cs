@@ -1,5 +1,3 @@
-using Dorradex.AppEvents;
-using Dorradex.Combat;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,7 +38,7 @@ namespace Dorradex.Managers
         /// id, and the first allocated is 1. An explicit id joins that group without advancing the
         /// counter.
         /// </summary>
-        public int AddDamageSource(GameObject go, int amount, bool expandable, int id = -1)
+        public int AddDamageSource(GameObject go, int amount, bool expandable = false, int id = -1)
         {
             if (id == -1) poolId++;
             PoolItem<DamageSource> newDamage = new PoolItem<DamageSource>

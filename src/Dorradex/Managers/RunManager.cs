@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngineInternal;
-using Dorradex.Total;
-using Dorradex.Characters.Common;
 
 namespace Dorradex.Managers
 {
@@ -149,7 +147,7 @@ namespace Dorradex.Managers
             }
             // The character is created inactive and only switched on by EnterRoomWithPet, so
             // nothing sees the player until the enter cutscene.
-            var obj = AppController.Instance.CreateNewCharacter(isPlayerControlled: false, CharacterType.Eradicator, 0);
+            var obj = AppController.Instance.CreateNewCharacter(forceCharacter: false, CharacterType.Eradicator, 0);
             obj.SetActive(false);
             activePlayer = obj.GetComponent<PlayerBehaviour>();
             activePlayer.SetVariant(AppController.Instance.characterVariant);

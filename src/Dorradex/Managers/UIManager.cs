@@ -230,7 +230,7 @@ namespace Dorradex.Managers
         /// doubled code, that is "00&lt;color=#FF0000&gt;25&lt;/color&gt;". When newString is as
         /// long or longer, no padding is added.
         /// </summary>
-        public static string MergeStrings(string baseString, string newString, string colorCode)
+        public static string MergeStrings(this string baseString, string newString, string colorCode)
         {
             char[] baseChars = baseString.ToCharArray();
             char[] newChars = newString.ToCharArray();

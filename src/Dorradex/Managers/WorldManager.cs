@@ -282,10 +282,10 @@ namespace Dorradex.Managers
                         room = shopRooms[Random.Range(0, shopRooms.Count)];
                         break;
                     case RoomType.BOSS:
-                        GameStages progress = AppController.Instance.GetProgressionManager().GetGameStage();
+                        GameStage progress = AppController.Instance.GetProgressionManager().GetGameStage();
                         // Stage 1 uses the boss room at index 1, so at least two boss prefabs are
                         // required; every other stage uses index 0.
-                        if (progress == GameStages.STAGE_1)
+                        if (progress == GameStage.STAGE_ONE)
                             return bossRooms[1];
                         else
                             return bossRooms[0];
@@ -330,7 +330,7 @@ namespace Dorradex.Managers
         }
 
         // Get a random point inside the room bounds (only on NavMesh)
-        public Vector3 GetFloorPoint(Vector3 center, float radius, bool onlyPerimeter, bool checkPathViable = true)
+        public Vector3 GetFloorPoint(Vector3 center, float radius = 3f, bool onlyPerimeter = false, bool checkPathViable = true)
         {
             int tries = 0;
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// Behaviour of the level camera.
+/// </summary>
+public enum CameraMode
+{
+    Follow
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Enemy difficulty tier of an enemy group.
+/// </summary>
+public enum Difficulty
+{
+    Easy
+}

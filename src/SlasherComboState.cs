@@ -1,0 +1,9 @@
+/// <summary>
+/// Step of the Slasher's three-hit combo; the values are consecutive.
+/// </summary>
+public enum SlasherComboState
+{
+    One,
+    Two,
+    Three
+}

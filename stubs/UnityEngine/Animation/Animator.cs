@@ -1,0 +1,64 @@
+// Stand-in for Unity (UnityEngine animation): an animator that keeps its parameters and current state; it plays no clips.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// An animator without clips: it keeps the parameters set on it and the state last played. Animation events
+    /// are methods that the host calls on the game's components.
+    /// </summary>
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<string, (AnimatorControllerParameterType type, bool value)> values = new Dictionary<string, (AnimatorControllerParameterType type, bool value)>();
+        private string state;
+        private float stateTime;
+
+        /// <summary>The parameters set so far.</summary>
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                var list = new List<AnimatorControllerParameter>();
+                foreach (var p in values) list.Add(new AnimatorControllerParameter { name = p.Key, type = p.Value.type });
+                return list.ToArray();
+            }
+        }
+
+        public void SetBool(string name, bool value) => values[name] = (AnimatorControllerParameterType.Bool, value);
+
+        public void SetTrigger(string name) => values[name] = (AnimatorControllerParameterType.Trigger, true);
+
+        public void ResetTrigger(string name) => values[name] = (AnimatorControllerParameterType.Trigger, false);
+
+        /// <summary>Makes stateName current at normalizedTime (by default from the start, unless it is current already).</summary>
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            stateTime = !float.IsNegativeInfinity(normalizedTime) ? normalizedTime : stateName == state ? stateTime : 0f;
+            state = stateName;
+        }
+
+        /// <summary>The clips of the current state: one, as each state of the game's controllers plays one clip.</summary>
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[1];
+    }
+
+    /// <summary>A parameter of an animator: its name and type.</summary>
+    public class AnimatorControllerParameter
+    {
+        public string name;
+        public AnimatorControllerParameterType type;
+    }
+
+    /// <summary>The kinds of animator parameters.</summary>
+    public enum AnimatorControllerParameterType
+    {
+        Float = 1,
+        Int = 3,
+        Bool = 4,
+        Trigger = 9
+    }
+
+    /// <summary>A clip playing in an animator state (no clip data here).</summary>
+    public struct AnimatorClipInfo
+    {
+    }
+}
