@@ -15,6 +15,8 @@ public static class Boot
     /// <summary>Registers the first scene (the logo, which holds the boot objects) and loads it.</summary>
     public static AppController Build()
     {
+        // The project's script execution order: the data is parsed before the managers read it.
+        Engine.ExecutionOrder(typeof(JSONParser), -100);
         Engine.RegisterScene((int)Scene.Logo, () =>
         {
             BootObjects();
@@ -30,7 +32,8 @@ public static class Boot
         GameObject root = new GameObject("AppController");
         root.SetActive(false);
         Child(root, "ProgressionManager").AddComponent<ProgressionManager>();
-        Child(root, "SoundtrackManager").AddComponent<SoundtrackManager>();
+        SoundtrackManager soundtrack = Child(root, "SoundtrackManager").AddComponent<SoundtrackManager>();
+        Engine.Wire(soundtrack, "audioMixer", new UnityEngine.Audio.AudioMixer());
 
         GameObject stats = Child(root, "StatsManager");
         Engine.Wire(stats.AddComponent<StatsManager>(), "parser", stats.AddComponent<JSONParser>());
@@ -44,9 +47,14 @@ public static class Boot
         cursorCanvas.SetParent(input.transform);
         RectTransform cursor = new GameObject("Cursor", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>();
         cursor.SetParent(cursorCanvas);
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("InputSprites").text, input.AddComponent<InputSprites>());
+        PlayerControllerAim aim = Child(input, "PlayerControllerAim").AddComponent<PlayerControllerAim>();
+        aim.sprite = aim.gameObject.AddComponent<SpriteRenderer>();
+        aim.aim = aim.transform;
         InputManager inputManager = input.AddComponent<InputManager>();
         Engine.Wire(inputManager, "cursorCanvas", cursorCanvas);
         Engine.Wire(inputManager, "cursor", cursor);
+        Engine.Wire(inputManager, "playerControllerAim", aim);
 
         Child(root, "TimeManager").AddComponent<TimeManager>();
         Child(root, "DevKeys").AddComponent<DevKeys>();

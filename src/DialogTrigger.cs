@@ -27,8 +27,10 @@ public class DialogTrigger : MonoBehaviour
     public void TriggerDialog()
     {
 
-        // The published event carries no dialog; listeners fetch the sentences through GetDialog.
-        eventBus.Publish(new OnDialogTriggered());
+        // The sentences play as a one-block dialog; starting it publishes OnDialogTriggered.
+        DialogSO sentences = ScriptableObject.CreateInstance<DialogSO>();
+        sentences.dialogBlocks = new List<DialogBlock> { new DialogBlock { dialogElements = new List<DialogElement>(GetDialog()) } };
+        RunManager.Instance.GetUIManager().GetDialogUI().StartDialog(sentences);
 
         if (autoDelete)
         {

@@ -51,7 +51,7 @@ public class HudUIController : MonoBehaviour
 
     private void LevelTimer()
     {
-        // The run timer is packed as x = seconds, y = minutes, z = hours, and the text is printed
+        // The run timer is packed as x = hours, y = minutes, z = seconds, and the text is printed
         // in that order.
         Vector3 time = RunManager.Instance.GetRunTimer();
 
@@ -101,6 +101,7 @@ public class HudUIController : MonoBehaviour
 
     public void UpdatePoisonBar(float currPoison, float maxPoison)
     {
+        poisonBar.gameObject.SetActive(true);
         poisonBar.UpdateBar(currPoison, 0f, maxPoison);
     }
 

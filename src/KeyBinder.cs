@@ -152,10 +152,11 @@ public class KeyBinder : MonoBehaviour
     }
 
     private void RebindComplete() {
-        // A duplicate only disposes the operation; the new path set by the operation is not
-        // reverted here, and nothing is saved.
+        // A duplicate is refused: the path the operation set is replaced by the saved one, and
+        // nothing new is saved.
         if (CheckDuplicateBindings(actions[0], bindingIndex)) {
             rebindingOperation.Dispose();
+            LoadRebind(PlayerPrefs.GetString("rebind_" + bindingMask + id.ToString()));
         } else {
             buttonName = InputControlPath.ToHumanReadableString(actions[0].action.bindings[bindingIndex].effectivePath, InputControlPath.HumanReadableStringOptions.OmitDevice);
             if(!input.UsingController() && buttonName != input.GetInputUI().TranslateKey(buttonName)) {

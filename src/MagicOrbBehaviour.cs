@@ -134,7 +134,7 @@ public class MagicOrbBehaviour : DamageSource
                     targetPosition = transform.position + direction * 3f;
                 }
             }
-            else if (collider.gameObject.layer == LayerMask.NameToLayer("Deflectors") && state == MagicOrbState.Idle)
+            else if (collider.gameObject.layer == LayerMask.NameToLayer("Deflectors") && state == MagicOrbState.Rotating)
             {
                 eventBus.Publish<OnDamageSourceDeflectorCollide>(new OnDamageSourceDeflectorCollide(this, collider));
             }

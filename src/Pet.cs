@@ -46,7 +46,6 @@ public class Pet : InteractiveObject
         if (RunManager.Instance.GetTreeMapManager().IsPlayerInLastRoom())
         {
             RunManager.Instance.CompleteWorld();
-            RunManager.Instance.LoadWorld(Scene.RunHub);
         }
         else
         {

@@ -213,12 +213,14 @@ public class ProgressionManager : MonoBehaviour
     public void EarnCells(int amount)
     {
         cells += amount;
+        RunManager.Instance.GetUIManager().GetHudUI().UpdateCellsText();
     }
 
     public bool SpendCells(int amount)
     {
         if (cells < amount) return false;
         cells -= amount;
+        RunManager.Instance.GetUIManager().GetHudUI().UpdateCellsText();
         return true;
     }
 

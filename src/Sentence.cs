@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Entry of a DialogTrigger's dialog list; the code reads no member of it.
+/// Line of a DialogTrigger's dialog: shown as a dialog element (sentence key, portrait, answers).
 /// </summary>
 [Serializable]
-public class Sentence
+public class Sentence : DialogElement
 {
 }

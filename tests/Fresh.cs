@@ -16,6 +16,8 @@ public static class Fresh
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
         Engine.ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
         Engine.Reset();
+        Localization.Locale.currentLanguageHasBeenSet = false;
+        Localization.Locale.PlayerLanguage = Application.systemLanguage;
         return dataDir;
     }
 }

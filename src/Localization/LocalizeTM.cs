@@ -26,6 +26,8 @@ namespace Localization{
         }
 
         public void OverrideText(string newText){
+            // The key is dropped, so a later language refresh does not put its string back.
+            localizationKey = null;
             text.text = newText;
         }
 

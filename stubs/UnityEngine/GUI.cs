@@ -1,4 +1,4 @@
-// Stand-in for Unity (UnityEngine, IMGUI): immediate-mode drawing; nothing is drawn.
+// Stand-in for Unity (UnityEngine, IMGUI): immediate-mode drawing; nothing is drawn, label texts are kept for the host.
 namespace UnityEngine
 {
     /// <summary>
@@ -7,10 +7,11 @@ namespace UnityEngine
     public static class GUI
     {
         /// <summary>
-        /// Draws a label in the rectangle; a draw call keeps no state and shows nothing here.
+        /// Draws a label in the rectangle; nothing is shown, the host reads the text in Engine.Labels.
         /// </summary>
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Engine.Labels.Add(text);
         }
     }
 }

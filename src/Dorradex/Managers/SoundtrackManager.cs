@@ -281,6 +281,7 @@ namespace Dorradex.Managers
             switch (eventdata.SceneUnloaded)
             {
                 case (Scene.Start):
+                case (Scene.Hub):
                     StartCoroutine(StopAllSongs(0.5f));
                     break;
                 case (Scene.Run):

@@ -29,7 +29,7 @@ namespace Dorradex.Managers
         private TreeMapUIController treeMapUI;
         private DeathUIController deathUI;
         private PopUpsUIController popUpsUI;
-        private RectTransform dnaCanvasRt;
+        [SerializeField] private RectTransform dnaCanvasRt;
 
         private bool canPause;
 
