@@ -33,6 +33,7 @@ public static class Boot
         root.SetActive(false);
         Child(root, "ProgressionManager").AddComponent<ProgressionManager>();
         SoundtrackManager soundtrack = Child(root, "SoundtrackManager").AddComponent<SoundtrackManager>();
+        Engine.Wire(soundtrack, "musicPackage", Resources.Load<AudioPackage>("Audio/Music"));
         Engine.Wire(soundtrack, "audioMixer", new UnityEngine.Audio.AudioMixer());
 
         GameObject stats = Child(root, "StatsManager");

@@ -1,0 +1,417 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Dorradex.Managers;
+using Localization;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class MutationTests
+{
+    [Fact]
+    public void StatOrbOffersPiecesAndTheChosenOneIsPlacedOnAFreeSlot()
+    {
+        RunManager run = Run();
+        DnaManager dna = DnaManager.Instance;
+        Reward(RewardItemType.StatSkill).GetComponent<RewardOrb>().PickOrb();
+        Engine.Frame();
+
+        List<DnaPiece> offered = Offered(dna);
+        Assert.Equal(2, offered.Count);
+        Assert.All(offered, p => Assert.Equal(SkillType.Stat, p.GetSkill().GetSkillType()));
+        Assert.Equal(PauseScreen.DNA, run.GetUIManager().GetPauseUI().GetCurrentScreen());
+
+        UnityEngine.Object.FindObjectsOfType<MutationChoice>()[0].OnPointerDown(Pointer(Vector2.zero));
+        Engine.Frame();
+        DnaPiece piece = offered[0];
+        Vector3 start = piece.GetPosition();
+        Drag(piece, new Vector2(5000, 5000));
+        Assert.Equal(start, piece.GetPosition());
+        Assert.True(dna.HasPieceToPlace());
+
+        int acquired = AppController.Instance.GetProgressionManager().GetRunStats().mutationsAcquired;
+        DnaSlot slot = dna.GetDnaTable().GetSlots().Cast<DnaSlot>().First(s => s != null);
+        Drag(piece, slot.GetPosition());
+        Engine.Frame();
+
+        Vector2Int cell = dna.GetDnaTable().GetCellXY(piece);
+        Assert.Same(piece, dna.GetDnaTable().GetPiece(cell.x, cell.y));
+        Skill skill = piece.GetSkill();
+        Assert.Same(run.GetPlayerRoot(), skill.transform.parent);
+        Assert.Equal(SkillType.Stat, skill.GetSkillType());
+        Assert.False(slot);
+        Assert.True(dna.GetDnaTable().GetSlots().Cast<DnaSlot>().Count(s => s) >= 4);
+        Assert.Equal(acquired + 1, AppController.Instance.GetProgressionManager().GetRunStats().mutationsAcquired);
+        Assert.False(dna.HasPieceToPlace());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FamilyOrbOffersTwoDifferentPiecesOfItsFamilyAtMostOneSpecial()
+    {
+        Run();
+        Reward(RewardItemType.DamageSkill).GetComponent<RewardOrb>().PickOrb();
+        Engine.Frame();
+
+        List<Skill> skills = Offered(DnaManager.Instance).Select(p => p.GetSkill()).ToList();
+        Assert.Equal(2, skills.Count);
+        Assert.All(skills, s => Assert.Contains(s.GetMutationFamily(), new[] { MutationFamily.Damage, MutationFamily.Special }));
+        Assert.True(skills.Count(s => s.GetMutationFamily() == MutationFamily.Special) <= 1);
+        Assert.NotEqual(skills[0].GetId(), skills[1].GetId());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SpikeAuraReadsItsDataAndStartsAndStopsWithTheRoom()
+    {
+        RunManager run = Run();
+        Place(38, SkillType.Neutral);
+        Room<RoomController>(null);
+
+        AreaBehaviour spikes = run.GetPlayerRoot().GetComponentsInChildren<AreaBehaviour>(true).First(a => a.name.StartsWith("spikesArmorDS"));
+        Assert.Equal(4f, spikes.GetDamage());
+        Assert.Equal(30, run.GetActivePlayer().GetContactDamageReduction());
+
+        AppController.Instance.GetEventManager().Publish(new OnRoomFinished(WorldManager.Instance.GetActiveRoom()));
+        Engine.Frame();
+        Assert.False(spikes.gameObject.activeSelf);
+        AppController.Instance.GetEventManager().Publish(new OnRoomStarted(WorldManager.Instance.GetActiveRoom(), true));
+        Engine.Frame();
+        Assert.True(spikes.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void StatSkillsStackOnePerPieceAndADashSkillGrowsWithItsSecondPiece()
+    {
+        RunManager run = Run();
+        PlayerBehaviour player = run.GetActivePlayer();
+        Place(0, SkillType.Stat);
+        Place(0, SkillType.Stat);
+        Engine.Frame();
+        Assert.Equal(2, run.GetPlayerRoot().GetComponentsInChildren<StatSkill00>().Length);
+        Assert.Equal(11f, player.GetCurrentDamage(), 3);
+
+        Place(58, SkillType.Neutral);
+        Engine.Frame();
+        Assert.Equal(1.7f, player.GetCurrentDashRegen(), 3);
+        Place(58, SkillType.Neutral);
+        Engine.Frame();
+        Assert.Single(run.GetPlayerRoot().GetComponentsInChildren<NeutralSkill58>());
+        Assert.Equal(1.6f, player.GetCurrentDashRegen(), 3);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AlterationCountsTheFilledCellsAroundIt()
+    {
+        Run();
+        DnaPiece alteration = Place(21, SkillType.Alteration);
+        Assert.Equal(1, alteration.GetClosePiecesCount());
+        Place(1, SkillType.Stat);
+        Assert.Equal(2, alteration.GetClosePiecesCount());
+        Assert.Equal("2<color=#FFF000>/5", alteration.GetComponentsInChildren<TextMeshProUGUI>(true).First(t => t.name == "countText").text);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ShopStocksPricedItemsSellsForCellsRefreshesAndDiscounts()
+    {
+        Run();
+        ProgressionManager progression = AppController.Instance.GetProgressionManager();
+        progression.GetUnlocks().AddShopDiscount(5);
+        progression.GetUnlocks().ReduceShopRefreshPrice(-100);
+        List<Shop> shops = null;
+        ShopRefresh refresh = null;
+        ShopController shop = Room<ShopController>(room =>
+        {
+            GameObject stands = Child(room.transform, "Stands");
+            shops = Enumerable.Range(0, 3).Select(i => Stand<Shop>(stands.transform, i)).ToList();
+            Engine.Wire(room, "shopRoot", stands);
+            refresh = Stand<ShopRefresh>(room.transform, 3);
+            Engine.Wire(refresh, "shopOwner", room);
+        });
+        Assert.All(shops, s => Assert.NotEqual(RewardItemType.NoItem, s.GetItemType()));
+        Assert.Single(shops, s => s.GetItemType() == RewardItemType.Health);
+        Shop health = shops.First(s => s.GetItemType() == RewardItemType.Health);
+        int price = int.Parse(health.GetComponentInChildren<TextMeshPro>().text);
+        Assert.Contains(price, new[] { 30, 28 });
+        Assert.Single(shops, s => s.GetComponentInChildren<TextMeshPro>(true).color == Color.green);
+
+        PlayerBehaviour player = RunManager.Instance.GetActivePlayer();
+        player.gameObject.SetActive(true);
+        AppController.Instance.GetEventManager().Publish(new OnCutsceneFinished());
+        player.transform.position = health.transform.position;
+        Engine.Frame();
+        Press("Game/Interact");
+        Assert.False(health.IsItemBought());
+        progression.EarnCells(200);
+        Press("Game/Interact");
+        Assert.True(health.IsItemBought());
+        Assert.Equal(200 - price, (int)progression.GetCells());
+
+        List<RewardOrb> before = shops.Select(s => s.GetComponentInChildren<RewardOrb>()).ToList();
+        player.transform.position = refresh.transform.position;
+        Engine.Frame();
+        Engine.Frame();
+        Press("Game/Interact");
+        Assert.Equal(100 - price, (int)progression.GetCells());
+        Assert.All(shops.Where(s => s != health), s => Assert.DoesNotContain(s.GetComponentInChildren<RewardOrb>(), before));
+        Assert.True(health.IsItemBought());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void EverySkillAssetStartsWhenPlaced()
+    {
+        Run();
+        foreach (SkillSO so in new[] { "Neutral", "Alteration", "Stat" }.SelectMany(f => Resources.LoadAll<SkillSO>("Skills/" + f)))
+        {
+            Place(so.id, so.type);
+        }
+        Room<RoomController>(null);
+        Engine.Run(1);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // ---- the run scene: what the Run scene and the world scene would hold ----
+
+    private static RunManager Run()
+    {
+        Fresh.Start();
+        RunManager run = null;
+        Engine.RegisterScene((int)Scene.Run, () =>
+        {
+            Boot.BootObjects();
+            run = BuildRun();
+        });
+        Engine.LoadFirstScene((int)Scene.Run);
+        Engine.Frame();
+        AppController.Instance.GetEventManager().Publish(new OnWorldLoaded(World.NO_WORLD, Scene.RunHub));
+        Engine.Frame();
+        return run;
+    }
+
+    private static RunManager BuildRun()
+    {
+        Engine.Wire(AppController.Instance.GetInputManager(), "playerControllerAim", Add<PlayerControllerAim>(null, "Aim"));
+        Engine.Wire(AppController.Instance.GetSoundtrackManager(), "audioMixer", new UnityEngine.Audio.AudioMixer());
+
+        GameObject playerPrefab = Engine.Prefab("Player", typeof(Rigidbody), typeof(CapsuleCollider), typeof(PlayerAlteredStates));
+        PlayerBehaviour player = Fill(playerPrefab.AddComponent<PlayerBehaviour>());
+        PlayerParticles particles = new PlayerParticles();
+        foreach (FieldInfo f in typeof(PlayerParticles).GetFields())
+        {
+            f.SetValue(particles, Add<ParticleSystem>(playerPrefab.transform, f.Name));
+        }
+        Engine.Wire(player, "particles", particles);
+        Engine.Wire(player, "basicStats", new BasicStats { maxHealth = 100, currentHealth = 100, damage = 10 });
+        Engine.Wire(player, "dashStats", new DashStats { regenTime = 2 });
+        playerPrefab.SetActive(false);
+        CharacterData character = ScriptableObject.CreateInstance<CharacterData>();
+        character.characterSkins = new List<GameObject> { playerPrefab };
+        Engine.Wire(AppController.Instance, "eradicatorData", character);
+
+        GameObject root = new GameObject("Run");
+        root.SetActive(false);
+        RunManager run = Fill(root.AddComponent<RunManager>());
+        Transform ui = Child(root.transform, "UI").transform;
+        UIManager uiManager = Fill(Add<UIManager>(ui, "UIManager"));
+        PopUpsUIController popUps = uiManager.transform.Find("popUpsCanvasGroup").gameObject.AddComponent<PopUpsUIController>();
+        Fill(Engine.Wire(popUps, "interactionMessage", Fill(Engine.Wire(Add<InteractionMessage>(ui, "InteractionMessage"), "billboard", Add<Billboard>(ui, "Billboard")))));
+        Fill(Engine.Wire(uiManager.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>(), "characterDataList", new List<CharacterData> { character }));
+        PauseUIController pause = Fill(uiManager.GetPauseCanvasGroup().gameObject.AddComponent<PauseUIController>());
+        DnaUIController dnaUI = Fill(Add<DnaUIController>(ui, "DnaUI", typeof(CanvasGroup)));
+        Engine.Wire(dnaUI, "familyColors", new List<Color> { Color.white, Color.red, Color.green, Color.white, Color.red });
+        Engine.Wire(dnaUI, "alterationTypesIcon", new List<Sprite> { null });
+        Engine.Wire(pause, "dnaUI", dnaUI);
+        Engine.Wire(pause, "characterDataUI", Fill(Add<CharacterDataUI>(ui, "CharacterDataUI")));
+
+        DnaManager dna = Fill(Add<DnaManager>(ui, "Dna"));
+        DnaTable table = Add<DnaTable>(ui, "Table");
+        Engine.Wire(table, "width", 9);
+        Engine.Wire(table, "height", 9);
+        Engine.Wire(table, "cellSize", new Vector2(100, 60));
+        Engine.Wire(dna, "table", table);
+        MutationSelectUIController selection = Add<MutationSelectUIController>(ui, "Choices", typeof(CanvasGroup));
+        Engine.Wire(selection, "mutationChoices", Enumerable.Range(0, 2).Select(i => Fill(Add<MutationChoice>(selection.transform, "Choice" + i, typeof(Animator)))).ToList());
+        Engine.Wire(dna, "pieceSelection", selection);
+        GameObject piece = Engine.Prefab("Piece", typeof(RectTransform));
+        Fill(piece.AddComponent<DnaPiece>());
+        Engine.Wire(dna, "piecePrefab", piece);
+        GameObject slot = Engine.Prefab("Slot", typeof(RectTransform));
+        Fill(slot.AddComponent<DnaSlot>());
+        Engine.Wire(dna, "slotPrefab", slot);
+
+        Child(root.transform, "Pool").AddComponent<PoolManager>();
+        Fill(Prefabs(Engine.Wire(Add<ParticleManager>(root.transform, "Particles"), "comboText", Engine.Prefab("Combo", typeof(DamageNumber)).GetComponent<DamageNumber>()), typeof(ParticleSystem)));
+        GameObject camera = Child(root.transform, "Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        Engine.Wire(run, "levelCamera", camera.AddComponent<LevelCamera>());
+        Engine.Wire(run, "rewardsLib", Rewards());
+        root.SetActive(true);
+
+        GameObject world = new GameObject("World");
+        world.SetActive(false);
+        Fill(world.AddComponent<WorldManager>());
+        world.SetActive(true);
+        return run;
+    }
+
+    /// <summary>A room of the world scene, entered as the run's first room.</summary>
+    private static T Room<T>(Action<T> setup) where T : RoomController
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T room = go.AddComponent<T>();
+        setup?.Invoke(room);
+        Fill(room);
+        go.SetActive(true);
+        Engine.Frame();
+        WorldManager.Instance.TeleportToRoom(room, RewardItemType.NoItem, true);
+        Engine.Frame();
+        return room;
+    }
+
+    /// <summary>An interactive stand with its trigger, 10 units from the next.</summary>
+    private static T Stand<T>(Transform parent, int i) where T : InteractiveObject
+    {
+        T stand = Fill(Add<T>(parent, typeof(T).Name + i, typeof(SphereCollider)));
+        stand.transform.position = new Vector3(10 * i, 0, 0);
+        SphereCollider trigger = stand.GetComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        return Engine.Wire(stand, "trigger", trigger);
+    }
+
+    private static RewardsLibrary Rewards()
+    {
+        RewardsLibrary library = ScriptableObject.CreateInstance<RewardsLibrary>();
+        library.rewards = new List<RewardData>();
+        foreach (RewardItemType type in Enum.GetValues(typeof(RewardItemType)))
+        {
+            GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
+            Engine.Wire(orb.GetComponent<AudioEntity>(), "audioPackage", ScriptableObject.CreateInstance<AudioPackage>());
+            Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
+            library.rewards.Add(new RewardData { rewardType = type, rewardPrefab = orb });
+        }
+        return library;
+    }
+
+    private static GameObject Reward(RewardItemType type)
+    {
+        GameObject orb = RunManager.Instance.CreateReward(type, Vector3.zero);
+        Engine.Frame();
+        return orb;
+    }
+
+    private static List<DnaPiece> Offered(DnaManager dna)
+    {
+        return ((List<DnaPiece>)typeof(DnaManager).GetField("possiblePieces", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dna)).ToList();
+    }
+
+    /// <summary>Creates a piece of the skill (as the dev keys do) and drops it on the first free slot.</summary>
+    private static DnaPiece Place(int id, SkillType type)
+    {
+        DnaManager.Instance.CreateDnaPiece(id, type);
+        Engine.Frame();
+        DnaPiece piece = DnaManager.Instance.GetComponentsInChildren<DnaPiece>().Last();
+        Drag(piece, DnaManager.Instance.GetDnaTable().GetSlots().Cast<DnaSlot>().First(s => s != null).GetPosition());
+        Engine.Frame();
+        return piece;
+    }
+
+    private static void Drag(DnaPiece piece, Vector2 to)
+    {
+        PointerEventData e = Pointer(Vector2.zero);
+        piece.OnPointerDown(e);
+        piece.OnBeginDrag(e);
+        piece.OnDrag(Pointer(to - (Vector2)piece.GetPosition()));
+        piece.OnPointerUp(e);
+    }
+
+    private static void Press(string action)
+    {
+        Engine.Input.Press(action);
+        Engine.Frame();
+        Engine.Input.Release(action);
+        Engine.Frame();
+    }
+
+    private static PointerEventData Pointer(Vector2 delta) => new PointerEventData(EventSystem.current) { delta = delta };
+
+    private static GameObject Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static T Add<T>(Transform parent, string name, params Type[] with) where T : Component
+    {
+        GameObject go = Child(parent, name);
+        go.SetActive(false);
+        foreach (Type t in with) go.AddComponent(t);
+        T c = go.AddComponent<T>();
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>
+    /// Stands for the scene's art: each unset serialized field holding an engine object (or a localized label) gets a
+    /// blank child; lists of them get four; GameObjects start inactive.
+    /// </summary>
+    private static T Fill<T>(T c) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                Type ft = f.FieldType;
+                Type item = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (item != null && Art(item) && ((f.GetValue(c) as IList)?.Count ?? 0) == 0)
+                {
+                    Array a = Array.CreateInstance(item, 4);
+                    for (int i = 0; i < 4; i++) a.SetValue(Blank(item, c.transform, f.Name + i), i);
+                    f.SetValue(c, ft.IsArray ? a : Activator.CreateInstance(ft, a));
+                }
+                else if (Art(ft) && !(f.GetValue(c) as UnityEngine.Object))
+                {
+                    f.SetValue(c, Blank(ft, c.transform, f.Name));
+                }
+            }
+        }
+        return c;
+    }
+
+    /// <summary>Unset prefab fields (GameObject) of the component get placeholder prefabs with the given components.</summary>
+    private static T Prefabs<T>(T c, params Type[] with) where T : Component
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(GameObject) && f.GetValue(c) == null))
+        {
+            f.SetValue(c, Engine.Prefab(f.Name, with));
+        }
+        return c;
+    }
+
+    private static bool Art(Type t) => t == typeof(LocalizeTM) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(GameObject).Assembly || t == typeof(GameObject);
+
+    private static object Blank(Type t, Transform parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        if (t == typeof(GameObject))
+        {
+            go.SetActive(false);
+            return go;
+        }
+        if (t == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
+        if (typeof(Selectable).IsAssignableFrom(t)) go.AddComponent<Image>();
+        return go.GetComponent(t) ?? go.AddComponent(t);
+    }
+}

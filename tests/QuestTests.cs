@@ -1,0 +1,509 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Dorradex.Managers;
+using Localization;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class QuestTests
+{
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    public void ChallengeRoomAppliesItsHandicapWhileItsWavesRunAndLiftsItWhenTheyFinish(int handicap)
+    {
+        Fresh.Start();
+        Type[] kinds = { typeof(RandomTeleportHandicap), typeof(SlowDeflectionsHandicap), typeof(SlowHandicap), typeof(SpikesHandicap) };
+        Run(Scene.World1, world => Engine.Wire(world, "handicapPrefabs", new List<RoomHandicap> { Handicap(kinds[handicap], handicap) }));
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        float speed = hero.GetCurrentSpeed();
+        Enter(RoomType.CHALLENGE);
+        Assert.Equal(RoomType.CHALLENGE, WorldManager.Instance.GetActiveRoom().GetRoomType());
+        Assert.Equal(handicap == 2, hero.GetAlteredStates().IsSlowed);
+        Engine.Run(6f);
+        Assert.Single(Seen.OfType<OnWavesStarted>());
+        ProjectileBehaviour shot = Object.Instantiate(DS(typeof(ProjectileBehaviour), Source.Enemy)).GetComponent<ProjectileBehaviour>();
+        shot.gameObject.SetActive(true);
+        shot.SetSpeed(20f);
+        AppController.Instance.GetEventManager().Publish(new OnPlayerParry(shot));
+        Engine.Frame();
+        Assert.Equal(handicap == 1 ? 15f : 20f, shot.GetSpeed());
+        Assert.Equal(handicap == 0, Playing("teleportPS"));
+        Assert.Equal(handicap == 3, Spikes().Any(s => s.GetDamage() == 15f && Vector3.Distance(s.GetPosition(), hero.GetPosition()) < 7f));
+
+        ClearWaves();
+        Assert.Single(Seen.OfType<OnWavesFinished>());
+        int spikes = Spikes().Count();
+        Engine.Run(11f);
+        Assert.False(hero.GetAlteredStates().IsSlowed);
+        Assert.Equal(speed, hero.GetCurrentSpeed());
+        Assert.False(Playing("teleportPS"));
+        Assert.True(Spikes().Count() <= spikes);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RayTrapHurtsThePlayerWhoTouchesItLessByTheUnlockAndStopsWhenTheWavesFinish()
+    {
+        Fresh.Start();
+        GameObject trap = Engine.Prefab("RayTrap", typeof(RotatingRayTrap));
+        GameObject ray = Child(trap, "Ray");
+        ray.transform.localPosition = new Vector3(0f, 0f, 4f);
+        ray.layer = LayerMask.NameToLayer("Damage Source");
+        ray.AddComponent<SphereCollider>().isTrigger = true;
+        ray.GetComponent<SphereCollider>().radius = 1.5f;
+        ray.AddComponent<Rigidbody>().isKinematic = true;
+        Fill(ray.AddComponent<AudioEntity>());
+        Fill(Engine.Wire(ray.AddComponent<AreaBehaviour>(), "initialSource", Source.Enemy));
+        ray.AddComponent<LaserTrap>();
+        Fill(Engine.Wire(trap.GetComponent<RotatingRayTrap>(), "raysList", new List<GameObject> { ray }));
+        AppController app = Run(Scene.World1, world => Engine.Wire(world, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(trap) }));
+        app.GetProgressionManager().GetUnlocks().AddLaserTrapDamageReduction(20);
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        Enter(RoomType.COMBAT);
+        Engine.Run(1f);
+
+        Walk(0f, 1f, 0.4f);
+        OnPlayerHit hit = Assert.Single(Seen.OfType<OnPlayerHit>());
+        Assert.IsType<AreaBehaviour>(hit.DamageSource);
+        Assert.Equal(92f, hero.GetCurrentHealth());
+        Walk(0f, -1f, 0.4f);
+        ClearWaves();
+        Walk(0f, 1f, 0.4f);
+        Engine.Run(1f);
+        Assert.Single(Seen.OfType<OnPlayerHit>());
+        Assert.Empty(Object.FindObjectsOfType<LaserTrap>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ArenaStartClosesTheDoorStartsItsForcedWavesAndClearingThemRevealsTheReward()
+    {
+        Fresh.Start();
+        GameObject room = Room<ArenaRoomController>();
+        ArenaRoomController arena = room.GetComponent<ArenaRoomController>();
+        foreach (string f in new[] { "door", "arenaReward" }) Engine.Wire(arena, f, Child(room, f));
+        Engine.Wire(arena, "roomCentre", Child(room, "Centre").transform);
+        room.transform.Find("Centre").position = new Vector3(0f, 0f, 2f);
+        room.transform.Find("door").gameObject.SetActive(false);
+        room.transform.Find("arenaReward").gameObject.SetActive(false);
+        ArenaStartInteractive start = Interactive<ArenaStartInteractive>(room.transform.Find("Base").gameObject, new Vector3(0f, 0f, 4f));
+        Engine.Wire(start, "arena", arena);
+        Run(Scene.World1, world => Engine.Wire(world, "questRoomPrefabs", new List<GameObject> { room }));
+        arena = (ArenaRoomController)WorldManager.Instance.GetActiveRoom();
+        GameObject door = arena.transform.Find("door").gameObject, reward = arena.transform.Find("arenaReward").gameObject;
+        Assert.Empty(WorldManager.Instance.GetWaveManager().GetActiveEnemies());
+
+        Walk(0f, 1f, 0.4f);
+        Press("Game/Interact");
+        Engine.Run(3f);
+        Assert.True(door.activeSelf);
+        Assert.Equal(2f, RunManager.Instance.GetActivePlayer().GetPosition().z, 1);
+        Assert.Single(Seen.OfType<OnWavesStarted>());
+        Assert.Equal(3, WorldManager.Instance.GetWaveManager().GetCurrentWave());
+        Assert.False(reward.activeSelf);
+
+        ClearWaves();
+        Engine.Run(3f);
+        Assert.Equal(3, Seen.OfType<OnWavesStarted>().Count());
+        Assert.False(door.activeSelf);
+        Assert.True(reward.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void QuestItemGoesToTheInventoryTheNpcAnswerTakesItAndTheUnlockCompletesTheQuestAndUnlocksTheHero()
+    {
+        string data = Fresh.Start();
+        InsightItem insight = null;
+        AppController app = Run(Scene.World1, scene: world =>
+        {
+            Engine.Wire(Engine.Wire(Interactive<QuestItem>(world, new Vector3(0f, 0f, 10f)), "item", QuestItemType.Battery), "insight", new Vector2(4f, 1f));
+            Engine.Wire(Interactive<InteractiveDialog>(world, new Vector3(10f, 0f, 0f)), "dialog", Resources.Load<DialogSO>("Dialogs/Robot"));
+            Engine.Wire(Interactive<CharacterUnlock>(world, new Vector3(-10f, 0f, 0f), Interactive<InteractiveObject>(world, Vector3.zero)), "character", CharacterType.Gunslinger);
+            insight = Child(world, "Quest4").AddComponent<InsightItem>();
+            Engine.Wire(insight, "questId", 4);
+            Engine.Wire(insight, "insights", Enumerable.Range(0, 2).Select(i => Placeholder(typeof(LocalizeTM), Child(world, "Insight" + i), "Text", 1)).Cast<LocalizeTM>().ToList());
+            Fill(insight);
+        });
+        ProgressionManager progression = app.GetProgressionManager();
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+
+        Use(hero, new Vector3(0f, 0f, 10f));
+        Assert.Equal(QuestItemType.Battery, Assert.Single(Seen.OfType<OnQuestItemPicked>()).Item);
+        Assert.True(progression.PlayerHasItem(QuestItemType.Battery));
+        Assert.Contains(Object.FindObjectsOfType<InventorySlot>(), s => s.GetItem() == QuestItemType.Battery && s.GetCanvasGroup().alpha == 1f);
+        Assert.Equal((4, 1), (Assert.Single(Seen.OfType<OnInsightAcquired>()).QuestId, Seen.OfType<OnInsightAcquired>().Single().InsightId));
+        Assert.Equal("quest_4_insight_1", ((List<LocalizeTM>)typeof(InsightItem).GetField("insights", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(insight))[1].localizationKey);
+
+        Use(hero, new Vector3(10f, 0f, 0f));
+        Object.FindObjectsOfType<DialogButton>().Single(b => b.name == "Answer0").ButtonPressed();
+        Engine.Run(1f);
+        Engine.Input.Key(KeyCode.Space, true);
+        Engine.Frame();
+        Engine.Input.Key(KeyCode.Space, false);
+        Engine.Run(1f);
+        Assert.False(progression.PlayerHasItem(QuestItemType.Battery));
+        Assert.DoesNotContain(Object.FindObjectsOfType<InventorySlot>(), s => s.GetItem() == QuestItemType.Battery && s.GetCanvasGroup().alpha == 1f);
+
+        Use(hero, new Vector3(-10f, 0f, 0f));
+        Assert.Equal(3, Assert.Single(Seen.OfType<OnQuestCompleted>()).QuestId);
+        Fresh.Start(data);
+        progression = Boot.Build().GetProgressionManager();
+        Assert.True(progression.CheckQuestCompleted(3) && progression.CheckInsightDiscovered(4, 1));
+        Assert.True(progression.IsCharacterUnlocked(CharacterType.Gunslinger));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    #region Scene
+    private static readonly List<Dorradex.Managers.Event> Seen = new List<Dorradex.Managers.Event>();
+
+    /// <summary>
+    /// Boots and starts a run in the given world scene (its manager set up by world: the first, quest, room is a plain
+    /// room with the pet, the combat room has three enemy spawns and a blank trap); the hero ends its spawn.
+    /// </summary>
+    private static AppController Run(Scene spawn, Action<WorldManager> world = null, bool tutorialDone = true, Action<GameObject> scene = null)
+    {
+        Seen.Clear();
+        AppController app = Boot.Build();
+        if (tutorialDone) app.GetProgressionManager().CompleteTutorial();
+        IEventBus bus = app.GetEventManager();
+        bus.Subscribe<OnWavesStarted>(Seen.Add);
+        bus.Subscribe<OnWavesFinished>(Seen.Add);
+        bus.Subscribe<OnQuestItemPicked>(Seen.Add);
+        bus.Subscribe<OnQuestCompleted>(Seen.Add);
+        bus.Subscribe<OnInsightAcquired>(Seen.Add);
+        bus.Subscribe<OnRunCompleted>(Seen.Add);
+        bus.Subscribe<OnPlayerHit>(Seen.Add);
+        app.GetCharacterData(CharacterType.Eradicator).characterSkins[0] = Hero();
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn));
+        Engine.RegisterScene((int)spawn, () =>
+        {
+            GameObject go = new GameObject("WorldManager");
+            go.SetActive(false);
+            WorldManager manager = go.AddComponent<WorldManager>();
+            Engine.Wire(manager, "worldRoot", Child(go, "WorldRoot").transform);
+            Engine.Wire(manager, "enemyRoot", Child(go, "EnemyRoot").transform);
+            WaveManager waves = Child(go, "WaveManager").AddComponent<WaveManager>();
+            Engine.Wire(manager, "waveManager", waves);
+            EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
+            enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
+            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
+            Engine.Wire(waves, "enemiesLibrary", enemies);
+            Engine.Wire(manager, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(Engine.Prefab("Trap")) });
+            Engine.Wire(manager, "questRoomPrefabs", new List<GameObject> { Room<RoomController>() });
+            foreach (string list in new[] { "challengeRoomPrefabs", "shopRoomPrefabs", "bossRoomPrefabs" }) Engine.Wire(manager, list, new List<GameObject>());
+            Engine.Wire(manager, "handicapPrefabs", new List<RoomHandicap>());
+            world?.Invoke(manager);
+            go.SetActive(true);
+            scene?.Invoke(go);
+        });
+        app.Load(Scene.Run);
+        Engine.Run(5f);
+        RunManager.Instance.GetActivePlayer().EndSpawn();
+        Engine.Run(0.5f);
+        return app;
+    }
+
+    /// <summary>The Run scene: the RunManager object with its managers, UI (HUD, pause with two inventory slots, pop-ups, dialog) and camera.</summary>
+    private static void RunScene(Scene spawn)
+    {
+        GameObject root = new GameObject("RunManager");
+        root.SetActive(false);
+        RunManager run = root.AddComponent<RunManager>();
+        run.spawnWorld = spawn;
+        Engine.Wire(run, "playerRoot", Child(root, "PlayerRoot").transform);
+        GameObject pet = Child(root, "Pet");
+        pet.AddComponent<Animator>();
+        Fill(pet.AddComponent<AudioEntity>());
+        pet.SetActive(false);
+        Engine.Wire(run, "pet", pet);
+        RewardsLibrary rewards = ScriptableObject.CreateInstance<RewardsLibrary>();
+        rewards.rewards = Enum.GetValues<RewardItemType>().Select(t => new RewardData { rewardType = t, rewardPrefab = Orb(t), nameKey = "reward_" + t }).ToList();
+        Engine.Wire(run, "rewardsLib", rewards);
+        LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
+        Camera cam = Child(level.gameObject, "Camera").AddComponent<Camera>();
+        cam.gameObject.tag = "MainCamera";
+        Fill(Engine.Wire(level, "cam", cam));
+        level.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        Engine.Wire(run, "levelCamera", level);
+        TreeCamera tree = Child(root, "TreeCamera").AddComponent<TreeCamera>();
+        Engine.Wire(tree, "cam", Child(tree.gameObject, "Camera").AddComponent<Camera>()).enabled = false;
+        Engine.Wire(run, "treeCamera", tree);
+        TreeMap(root, tree);
+
+        GameObject ui = Child(root, "UI");
+        ui.AddComponent<RectTransform>();
+        UIManager manager = ui.AddComponent<UIManager>();
+        foreach ((string field, Type controller) in new[] { ("hudCanvasGroup", typeof(HudUIController)), ("pauseCanvasGroup", typeof(PauseUIController)),
+            ("treeMapCanvasGroup", typeof(TreeMapUIController)), ("deathCanvasGroup", typeof(DeathUIController)),
+            ("popUpsCanvasGroup", typeof(PopUpsUIController)), ("dialogCanvasGroup", typeof(DialogController)) })
+        {
+            GameObject canvas = Child(ui, field);
+            Engine.Wire(manager, field, canvas.AddComponent<CanvasGroup>());
+            Component c = canvas.AddComponent(controller);
+            if (c is HudUIController) Engine.Wire(c, "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
+            if (c is PauseUIController) Engine.Wire(c, "inventorySlots", Enumerable.Range(0, 2).Select(i => Fill(Child(canvas, "Slot").AddComponent<InventorySlot>())).ToList());
+            if (c is DialogController) Engine.Wire(c, "messageDuration", 0.3f);
+            if (c is DialogController) Engine.Wire(c, "buttons", Enumerable.Range(0, 2).Select(i => Answer((DialogController)c, i)).ToList());
+            Fill(c);
+        }
+        Fill(manager);
+        ParticleManager particles = Child(root, "ParticleManager").AddComponent<ParticleManager>();
+        foreach (string ps in new[] { "enemyDeathBloodPS", "enemyDeathPoisonPS", "enemyDeathLaserPS", "dnaSamplesPS", "bulletDestroyPS", "stoneDestroyPS" })
+            Engine.Wire(particles, ps, Engine.Prefab(ps, typeof(ParticleSystem), typeof(ParticlesDNA)));
+        Fill(particles);
+        Child(root, "PoolManager").AddComponent<PoolManager>();
+        EffectManager effects = Child(root, "EffectManager").AddComponent<EffectManager>();
+        ForwardRendererData renderer = ScriptableObject.CreateInstance<ForwardRendererData>();
+        for (int i = 0; i < 13; i++) renderer.rendererFeatures.Add(ScriptableObject.CreateInstance<ScriptableRendererFeature>());
+        Engine.Wire(effects, "rendererData", renderer);
+        Engine.Wire(effects, "feedbacksList", new List<FeedbackObject>());
+        Fill(effects);
+        Child(root, "DnaManager").AddComponent<DnaManager>();
+        root.SetActive(true);
+        foreach (InventorySlot slot in Object.FindObjectsOfType<InventorySlot>()) slot.GetCanvasGroup().alpha = 0f;
+    }
+
+    /// <summary>The world's tree: the start and the boss.</summary>
+    private static void TreeMap(GameObject root, TreeCamera treeCamera)
+    {
+        TreeMapManager manager = Child(root, "TreeMapManager").AddComponent<TreeMapManager>();
+        GameObject map = Child(manager.gameObject, "Tree");
+        map.SetActive(false);
+        Type treeType = typeof(TreeMapManager).GetNestedType("WorldTree", BindingFlags.NonPublic);
+        object tree = Activator.CreateInstance(treeType);
+        treeType.GetField("worldTree").SetValue(tree, map);
+        treeType.GetField("firstNode").SetValue(tree, Node(map, 0, Node(map, 1)));
+        treeType.GetField("nodeShops").SetValue(tree, Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(TreeMapManager).GetNestedType("ShopNodeGroup", BindingFlags.NonPublic))));
+        System.Collections.IList worlds = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(treeType));
+        worlds.Add(tree);
+        Engine.Wire(manager, "worlds", worlds);
+        Engine.Wire(manager, "treeCamera", treeCamera);
+        Engine.Wire(treeCamera, "playerCursor", Engine.Wire(manager, "playerCursor", Child(manager.gameObject, "Cursor")).transform);
+        Fill(manager);
+    }
+
+    private static TreeMapNode Node(GameObject map, int id, params TreeMapNode[] next)
+    {
+        TreeMapNode node = Child(map, "Node" + id).AddComponent<TreeMapNode>();
+        node.transform.position = new Vector3(0f, 0f, 10f * id);
+        node.nodeId = id;
+        Engine.Wire(node, "connectedNodes", new List<TreeMapNode>(next));
+        Engine.Wire(node, "connectionLines", Array.ConvertAll(next, n => Child(node.gameObject, "Line").AddComponent<LineRenderer>()).ToList());
+        Engine.Wire(node, "content", Fill(Child(node.gameObject, "Content").AddComponent<TreeMapNodeContent>()));
+        return Fill(node);
+    }
+
+    private static T Interactive<T>(GameObject parent, Vector3 at, InteractiveObject oogles = null) where T : InteractiveObject
+    {
+        GameObject go = Child(parent, typeof(T).Name);
+        go.transform.position = at;
+        SphereCollider trigger = go.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        trigger.radius = 2f;
+        T obj = Engine.Wire(go.AddComponent<T>(), "trigger", trigger);
+        if (oogles != null) Engine.Wire(obj, "oogles", oogles);
+        return Fill(obj);
+    }
+
+    private static DialogButton Answer(DialogController dialog, int i)
+    {
+        GameObject go = new GameObject("Answer" + i, typeof(RectTransform), typeof(UnityEngine.UI.LayoutElement), typeof(CanvasGroup), typeof(UnityEngine.UI.Button));
+        go.transform.SetParent(dialog.transform);
+        Child(go, "Text").AddComponent<TMPro.TextMeshProUGUI>().gameObject.AddComponent<LocalizeTM>();
+        return Engine.Wire(go.AddComponent<DialogButton>(), "dialogController", dialog);
+    }
+
+    private static GameObject Orb(RewardItemType type)
+    {
+        GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
+        Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
+        orb.GetComponent<SphereCollider>().isTrigger = true;
+        Fill(orb.GetComponent<AudioEntity>());
+        return orb;
+    }
+
+    /// <summary>A room prefab: its base (with the exit pet) and one layout of three enemy spawns and the given traps.</summary>
+    private static GameObject Room<T>(params GameObject[] traps) where T : RoomController
+    {
+        GameObject room = Engine.Prefab(typeof(T).Name, typeof(T));
+        T controller = room.GetComponent<T>();
+        GameObject baseRoom = Child(room, "Base");
+        Engine.Wire(controller, "baseRoom", baseRoom);
+        Engine.Wire(controller, "playerSpawningPoint", Child(room, "Spawn").transform);
+        InstantiableAssets layout = new InstantiableAssets { assets = Engine.Prefab("Layout"), traps = traps };
+        for (int i = 0; i < 3; i++) Child(layout.assets, "EnemySpawn").AddComponent<EnemySpawn>().transform.position = new Vector3(i * 4f - 4f, 0f, 8f);
+        Engine.Wire(controller, "instantiableAssets", new List<InstantiableAssets> { layout });
+        GameObject exit = Child(baseRoom, "Pet");
+        exit.transform.position = new Vector3(0f, 0f, -6f);
+        SphereCollider trigger = exit.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        Pet pet = exit.AddComponent<Pet>();
+        Engine.Wire(pet, "trigger", trigger);
+        Engine.Wire(pet, "mesh", Child(exit, "Mesh"));
+        pet.transform.Find("Mesh").gameObject.AddComponent<Animator>();
+        return room;
+    }
+
+    private static RoomHandicap Handicap(Type kind, int id)
+    {
+        GameObject go = Engine.Prefab(kind.Name, kind);
+        RoomHandicap handicap = (RoomHandicap)go.GetComponent(kind);
+        Engine.Wire(handicap, "id", id);
+        if (handicap is RandomTeleportHandicap) Engine.Wire(handicap, "teleportPS", Engine.Prefab("teleportPS", typeof(ParticleSystem)));
+        if (handicap is SpikesHandicap)
+        {
+            Engine.Wire(handicap, "spikeRiseDS", DS(typeof(AreaBehaviour), Source.Enemy));
+            Engine.Wire(handicap, "dsMarkerFX", Engine.Prefab("markerPS", typeof(ParticleSystem)));
+            Engine.Wire(handicap, "numSpikes", 4);
+        }
+        return handicap;
+    }
+
+    /// <summary>A damage source prefab: a trigger sphere on the Damage Source layer.</summary>
+    private static GameObject DS(Type kind, Source source)
+    {
+        GameObject ds = Engine.Prefab(kind.Name, typeof(SphereCollider), typeof(Rigidbody), typeof(AudioEntity), kind);
+        ds.layer = LayerMask.NameToLayer("Damage Source");
+        ds.GetComponent<SphereCollider>().isTrigger = true;
+        ds.GetComponent<Rigidbody>().isKinematic = true;
+        Engine.Wire(ds.GetComponent(kind), "initialSource", source);
+        Fill(ds.GetComponent<AudioEntity>());
+        Fill((MonoBehaviour)ds.GetComponent(kind));
+        return ds;
+    }
+
+    private static EnemyBehaviour Enemy(int id)
+    {
+        GameObject go = Engine.Prefab("Enemy" + id, typeof(UnityEngine.AI.NavMeshAgent), typeof(CapsuleCollider), typeof(EnemyAlteredStates), typeof(EnemyBehaviour));
+        EnemyBehaviour enemy = go.GetComponent<EnemyBehaviour>();
+        Engine.Wire(enemy, "enemyType", (EnemyType)id);
+        Child(go, "Mesh").AddComponent<Animator>();
+        Engine.Wire(enemy, "mesh", go.transform.Find("Mesh").gameObject);
+        Engine.Wire(enemy, "rotationRoot", Child(go, "Rotation").transform);
+        Engine.Wire(enemy, "particlesRoot", go.transform);
+        return enemy;
+    }
+
+    /// <summary>The hero prefab: an Eradicator with its mesh, hitbox (Player Combat), shield and boomerang.</summary>
+    private static GameObject Hero()
+    {
+        GameObject hero = Engine.Prefab("Hero", typeof(Rigidbody), typeof(CapsuleCollider), typeof(AudioEntity), typeof(AutoAim), typeof(PlayerVisualEffects), typeof(PlayerAlteredStates), typeof(Eradicator));
+        hero.layer = LayerMask.NameToLayer("Player");
+        Eradicator player = hero.GetComponent<Eradicator>();
+        GameObject mesh = Child(hero, "Mesh");
+        mesh.AddComponent<Animator>();
+        Engine.Wire(player, "mesh", mesh);
+        hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
+        GameObject hitBox = Child(hero, "HitBox");
+        hitBox.layer = LayerMask.NameToLayer("Player Combat");
+        SphereCollider box = hitBox.AddComponent<SphereCollider>();
+        box.isTrigger = true;
+        Engine.Wire(player, "hitBox", box);
+        Engine.Wire(player, "dashCharges", new MoreMountains.Feedbacks.MMFeedbacks[0]);
+        Engine.Wire(player, "deflectShield", Child(hero, "Shield").AddComponent<SphereCollider>());
+        Engine.Wire(player, "boomerangDS", DS(typeof(BoomerangBehaviour), Source.Player));
+        Fill(player);
+        Fill(hero.GetComponent<PlayerVisualEffects>());
+        Fill(hero.GetComponent<AudioEntity>());
+        return hero;
+    }
+    #endregion
+
+    #region Driving
+    private static void Walk(float x, float z, float seconds)
+    {
+        Engine.Input.Set("Game/Movement", x, z);
+        Engine.Run(seconds);
+        Engine.Input.Set("Game/Movement", 0f, 0f);
+        Engine.Run(0.5f);
+    }
+
+    private static void Press(string action)
+    {
+        Engine.Input.Press(action);
+        Engine.Input.Release(action);
+        Engine.Frame();
+    }
+
+    /// <summary>The hero stands by an interactive object and presses Interact.</summary>
+    private static void Use(PlayerBehaviour hero, Vector3 at)
+    {
+        hero.SetPosition(at);
+        Engine.Run(0.2f);
+        Press("Game/Interact");
+        Engine.Run(1f);
+    }
+
+    /// <summary>The hero leaves the room (the exit cutscene hides it, the map clears the room) and the map's node sends it to a room of the type.</summary>
+    private static void Enter(RoomType type)
+    {
+        RunManager.Instance.GetActivePlayer().gameObject.SetActive(false);
+        WorldManager.Instance.ClearRoom();
+        Engine.Run(1f);
+        WorldManager.Instance.TeleportToRoom(WorldManager.Instance.GetRandomRoom(type, 0), RewardItemType.Cells);
+        Engine.Run(2f);
+    }
+
+    /// <summary>The hero's shots kill every enemy of each wave as it comes.</summary>
+    private static void ClearWaves()
+    {
+        for (int i = 0; i < 20 && WorldManager.Instance.GetWaveManager().GetActiveEnemies().Count > 0; i++)
+        {
+            foreach (EnemyBehaviour enemy in WorldManager.Instance.GetWaveManager().GetActiveEnemies().ToList()) enemy.ForceReceiveDamage(1000f);
+            Engine.Run(2f);
+        }
+    }
+
+    private static bool Playing(string name) => Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith(name) && p.isPlaying);
+
+    private static IEnumerable<AreaBehaviour> Spikes() => Object.FindObjectsOfType<AreaBehaviour>().Where(a => a.gameObject.activeInHierarchy && a.name.StartsWith("AreaBehaviour"));
+    #endregion
+
+    #region Placeholders
+    /// <summary>The scene's art and widgets: every unset serialized reference of c gets a blank placeholder child.</summary>
+    private static T Fill<T>(T c, int depth = 2) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                object value = f.GetValue(c);
+                if (value == null || (value is Object o && !o)) f.SetValue(c, Placeholder(f.FieldType, c.gameObject, f.Name, depth) ?? value);
+                else if (value.GetType().GetCustomAttribute<SerializableAttribute>() != null && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is string) && !(value is System.Collections.IList))
+                    foreach (FieldInfo g in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                        if (g.GetValue(value) == null && Placeholder(g.FieldType, c.gameObject, g.Name, depth) is object v) g.SetValue(value, v);
+            }
+        return c;
+    }
+
+    private static object Placeholder(Type type, GameObject parent, string name, int depth)
+    {
+        if (type == typeof(GameObject)) return Child(parent, name);
+        if (type == typeof(Transform)) return Child(parent, name).transform;
+        if (type == typeof(RectTransform)) return Child(parent, name).AddComponent<RectTransform>();
+        if (type == typeof(Material)) return new Material();
+        if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return ScriptableObject.CreateInstance(type);
+        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Collider).IsAssignableFrom(type)) return null;
+        GameObject go = Child(parent, name);
+        if (type == typeof(LocalizeTM)) go.AddComponent<TMPro.TextMeshProUGUI>();
+        Component c = go.AddComponent(type);
+        if (depth > 1 && c is MonoBehaviour) Fill(c, depth - 1);
+        return c;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go;
+    }
+    #endregion
+}

@@ -1,0 +1,549 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Dorradex.Managers;
+using Localization;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class RunTests
+{
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void RunCreatesTheHeroLoadsTheTutorialUntilDoneThenTheSpawnWorldAndCountsTime(bool tutorialDone)
+    {
+        Fresh.Start();
+        List<OnRunStarted> started = new List<OnRunStarted>();
+        AppController app = StartRun(tutorialDone, bus => bus.Subscribe<OnRunStarted>(e => started.Add(e)));
+
+        Assert.Equal(Scene.Run, app.GetCurrentScene());
+        Assert.Equal(!tutorialDone, app.IsTutorial());
+        Assert.Equal(tutorialDone ? World.BLOOD : World.NO_WORLD, RunManager.Instance.GetCurrentWorld());
+        Assert.Equal(tutorialDone, WorldManager.Instance.GetActiveRoom() != null);
+        Assert.Single(started);
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        Assert.Same(RunManager.Instance.GetPlayerRoot(), hero.transform.parent);
+        Assert.True(hero.gameObject.activeSelf);
+        Assert.True(RunManager.Instance.GetRunTimerInSeconds() >= 3);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void MapTypesTheRoomsShowsRewardsAndTeleportsOnlyToAConnectedNode()
+    {
+        Fresh.Start();
+        List<OnTreeMapNodeSelected> selected = new List<OnTreeMapNodeSelected>();
+        StartRun(true, bus => bus.Subscribe<OnTreeMapNodeSelected>(e => selected.Add(e)));
+        TreeMapNode[] nodes = Object.FindObjectsOfType<TreeMapNode>().OrderBy(n => n.nodeId).ToArray();
+        Assert.Equal(RoomType.QUEST, WorldManager.Instance.GetActiveRoom().GetRoomType());
+        Assert.Equal(new[] { RoomType.NO_TYPE, RoomType.COMBAT, RoomType.COMBAT, RoomType.BOSS }, nodes.Select(n => n.GetRoomType()));
+
+        LeaveByPet();
+        Assert.True(AppController.Instance.GetInputManager().IsInputMapEnabled("TreeMap"));
+        Assert.All(nodes.Skip(1).Take(2), n => Assert.NotEqual(RewardItemType.NoItem, n.GetRewardType()));
+        Click(nodes[3]);
+        Assert.Empty(selected);
+        Point(nodes[1]);
+        Assert.Equal("reward_" + nodes[1].GetRewardType(), Named<LocalizeTM>("rewardTitle").localizationKey);
+        Click(nodes[1]);
+        Engine.Run(2f);
+
+        Assert.Same(nodes[1], Assert.Single(selected).NodeSelected);
+        RoomController room = WorldManager.Instance.GetActiveRoom();
+        Assert.IsType<CombatRoomController>(room);
+        Assert.Equal(nodes[1].GetRewardType(), room.GetReward());
+        Assert.Equal(room.GetPlayerSpawningPoint().position.z, RunManager.Instance.GetActivePlayer().GetPosition().z);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    #region Scene
+    /// <summary>The hero ends the spawn clip, walks to the room's exit pet and uses it; the map opens.</summary>
+    private static void LeaveByPet()
+    {
+        RunManager.Instance.GetActivePlayer().EndSpawn();
+        Engine.Frame();
+        Engine.Input.Set("Game/Movement", 0f, 1f);
+        Engine.Run(0.5f);
+        Engine.Input.Set("Game/Movement", 0f, 0f);
+        Engine.Frame();
+        Engine.Input.Press("Game/Interact");
+        Engine.Input.Release("Game/Interact");
+        Engine.Run(3f);
+    }
+
+    [Fact]
+    public void CombatRoomRunsItsWavesGivesTheRewardAndThePetOpensTheMapUntilTheLastRoomEndsTheWorld()
+    {
+        Fresh.Start();
+        int wavesStarted = 0;
+        List<Event> events = new List<Event>();
+        StartRun(true, bus =>
+        {
+            bus.Subscribe<OnWavesStarted>(e => wavesStarted++);
+            bus.Subscribe<OnWavesFinished>(events.Add);
+            bus.Subscribe<OnRewardItemPicked>(events.Add);
+            bus.Subscribe<OnWorldFinished>(events.Add);
+            bus.Subscribe<OnWorldLoaded>(events.Add);
+        });
+        TreeMapNode[] nodes = Object.FindObjectsOfType<TreeMapNode>().OrderBy(n => n.nodeId).ToArray();
+        LeaveByPet();
+        Click(nodes[1]);
+        Engine.Run(3f);
+        WaveManager waves = WorldManager.Instance.GetWaveManager();
+        int total = waves.GetCurrentRoomTotalEnemies(), built = waves.GetCurrentWave();
+        Assert.True(built >= 1 && total >= 2 * built);
+        Assert.All(waves.GetActiveEnemies(), e => Assert.True(e.gameObject.activeSelf && e.GetCurrentHealth() > 0));
+
+        ClearWaves();
+        Assert.Equal(built, wavesStarted);
+        RewardItemType reward = nodes[1].GetRewardType();
+        Assert.IsType<OnWavesFinished>(Assert.Single(events, e => !(e is OnWorldLoaded)));
+        RewardOrb orb = Object.FindObjectsOfType<RewardOrb>().Single(o => o.transform.parent == null);
+        Engine.Input.Press("Game/Interact");
+        Engine.Run(3f);
+        Assert.Equal(reward, events.OfType<OnRewardItemPicked>().Single().ItemType);
+        Assert.False(orb);
+        Assert.True(AppController.Instance.GetInputManager().IsInputMapEnabled("TreeMap"));
+        Assert.Equal(2, RunManager.Instance.GetNodesCompleted());
+
+        Click(nodes[3]);
+        Engine.Run(3f);
+        Assert.Equal(RoomType.BOSS, WorldManager.Instance.GetActiveRoom().GetRoomType());
+        LeaveByPet();
+        Assert.Equal(World.BLOOD, events.OfType<OnWorldFinished>().Single().WorldFinished);
+        Assert.Equal(1, RunManager.Instance.GetWorldsCompleted());
+        Assert.Equal(new[] { Scene.World1, Scene.RunHub }, events.OfType<OnWorldLoaded>().Select(e => e.SceneLoaded));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void HudFollowsHealthPoisonCellsAndTimeAndPopUpsShowWorldAndPickedItems()
+    {
+        Fresh.Start();
+        StartRun(true);
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        hero.EndSpawn();
+        Engine.Run(1f);
+        Assert.Equal("world_blood", Named<LocalizeTM>("worldEnterText").localizationKey);
+
+        PlayerAlteredStates states = hero.GetAlteredStates();
+        states.ApplyPoison(0f);
+        Engine.Run(1f);
+        hero.ForceReceiveDamage(30f, true);
+        AppController.Instance.GetProgressionManager().EarnCells(25);
+        AppController.Instance.GetEventManager().Publish(new OnQuestItemPicked(QuestItemType.Egg));
+        Engine.Frame();
+        Assert.Equal("<color=#ff0d57>70</color>/100", Named<UnityEngine.UI.Text>("healthText").text);
+        Assert.Equal(0.7f, Named<MoreMountains.Tools.MMProgressBar>("healthBar").BarProgress, 3);
+        Assert.Equal("25", Named<UnityEngine.UI.Text>("cellsText").text);
+        Assert.Equal("item_egg_name", Named<LocalizeTM>("itemPopUpKey").localizationKey);
+        Vector3 time = RunManager.Instance.GetRunTimer();
+        Assert.Equal("<color=#3F455C>00</color> : <color=#3F455C>00</color> : 0" + (int)time.z, RunManager.Instance.GetUIManager().GetHudUI().GetTimerText());
+        MoreMountains.Tools.MMProgressBar poison = Named<MoreMountains.Tools.MMProgressBar>("poisonBar");
+        Assert.Equal(0.2f, poison.BarProgress, 1);
+
+        states.ResetAll();
+        Assert.False(poison.gameObject.activeSelf);
+        states.ApplyPoison(0f);
+        Engine.Run(1.5f);
+        Assert.True(poison.gameObject.activeSelf && poison.BarProgress > 0f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void PauseStopsTimeShowsCurrenciesAndItemsResumesAndGivingUpEndsTheRun()
+    {
+        Fresh.Start();
+        List<OnRunCompleted> ended = new List<OnRunCompleted>();
+        StartRun(true, bus => bus.Subscribe<OnRunCompleted>(ended.Add));
+        RunManager.Instance.GetActivePlayer().EndSpawn();
+        ProgressionManager progression = AppController.Instance.GetProgressionManager();
+        progression.EarnCells(25);
+        progression.EarnDNA(130);
+        AppController.Instance.GetEventManager().Publish(new OnQuestItemPicked(QuestItemType.Egg));
+        Engine.Run(1f);
+
+        Engine.Input.Press("Game/Pause");
+        Engine.Run(1f);
+        PauseUIController pause = RunManager.Instance.GetUIManager().GetPauseUI();
+        Vector3 timer = RunManager.Instance.GetRunTimer();
+        Engine.Run(1f);
+        Assert.True(pause.IsEnabled());
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(timer, RunManager.Instance.GetRunTimer());
+        Assert.Equal("000<color=#FFFFFF>25</color>", Named<TextMeshProUGUI>("cellsText").text);
+        Assert.Equal("00<color=#FFFFFF>130</color>", Named<TextMeshProUGUI>("dnaText").text);
+        InventorySlot slot = Object.FindObjectsOfType<InventorySlot>().Single(s => s.GetCanvasGroup().alpha == 1f);
+        Assert.Equal(QuestItemType.Egg, slot.GetItem());
+
+        Engine.Input.Press("Menu/Close");
+        Engine.Run(1f);
+        Assert.False(pause.IsEnabled());
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(AppController.Instance.GetInputManager().IsInputMapEnabled("Game"));
+        Assert.NotEqual(timer, RunManager.Instance.GetRunTimer());
+
+        Engine.Input.Press("Game/Pause");
+        Engine.Run(1f);
+        pause.AbandonButton();
+        Engine.Run(1f);
+        Assert.True(Assert.Single(ended).PlayerIsDead);
+        Assert.Equal(0f, RunManager.Instance.GetActivePlayer().GetCurrentHealth());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void DeathShowsTheSummarySavesTheStatsAndRetryOrHubLoadsTheNextScene(bool retry)
+    {
+        Fresh.Start();
+        AppController app = StartRun(true);
+        LeaveByPet();
+        Click(Object.FindObjectsOfType<TreeMapNode>().Single(n => n.nodeId == 1));
+        Engine.Run(3f);
+        WorldManager.Instance.GetWaveManager().GetActiveEnemies()[0].ForceReceiveDamage(1000f);
+        app.GetProgressionManager().EarnDNA(40);
+        RunManager.Instance.GetActivePlayer().ForceReceiveDamage(1000f, true);
+        Engine.Run(4f);
+
+        Assert.Equal("00000<color=#FFFFFF>1</color>", Named<TextMeshProUGUI>("runs").text);
+        Assert.Equal("00000<color=#FFFFFF>1</color>", Named<TextMeshProUGUI>("areas").text);
+        Assert.Equal("00000<color=#FFFFFF>1</color>", Named<TextMeshProUGUI>("threats").text);
+        Assert.Equal("40", Named<TextMeshProUGUI>("genericDNA").text);
+        Assert.Matches("^<color=#292B3C>00</color> : <color=#292B3C>00</color> : 1[0-9]$", Named<TextMeshProUGUI>("duration").text);
+        GameStats saved = app.GetProgressionManager().GetDataToSave().gameStats;
+        Assert.Equal((1, 1, 1), (saved.timesDead, saved.roomsCleared, saved.enemiesKilled));
+
+        RunManager.Instance.GetUIManager().GetDeathUI().OpenVirusUnlocksScreen(retry);
+        Engine.Run(2f);
+        Assert.Equal(retry ? Scene.Run : Scene.Hub, app.GetCurrentScene());
+        Assert.Equal(0, app.GetProgressionManager().GetRunDNA());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RewardOrbsGrantWhatTheirTypeSays()
+    {
+        Fresh.Start();
+        AppController app = StartRun(true);
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        hero.EndSpawn();
+        hero.ForceReceiveDamage(50f, true);
+        Engine.Run(1f);
+        float cells = app.GetProgressionManager().GetCells();
+        foreach (RewardItemType type in new[] { RewardItemType.Health, RewardItemType.Cells, RewardItemType.Dna, RewardItemType.Virus })
+            RunManager.Instance.CreateReward(type, hero.GetPosition());
+        Engine.Run(0.2f);
+        Engine.Input.Press("Game/Interact");
+        Engine.Run(0.5f);
+
+        Assert.Equal(70f, hero.GetCurrentHealth());
+        Assert.Equal(cells + 30, app.GetProgressionManager().GetCells());
+        Assert.Equal(20, app.GetProgressionManager().GetRunDNA());
+        Assert.Equal(1, app.GetProgressionManager().GetVirusSamples());
+        Assert.Empty(Object.FindObjectsOfType<RewardOrb>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>The hero's shots kill every enemy of each wave as it comes.</summary>
+    private static void ClearWaves()
+    {
+        for (int i = 0; i < 20 && WorldManager.Instance.GetWaveManager().GetActiveEnemies().Count > 0; i++)
+        {
+            foreach (EnemyBehaviour enemy in WorldManager.Instance.GetWaveManager().GetActiveEnemies().ToList()) enemy.ForceReceiveDamage(1000f);
+            Engine.Run(2f);
+        }
+    }
+
+    /// <summary>The mouse goes over a map node.</summary>
+    private static void Point(TreeMapNode node)
+    {
+        Engine.Input.MousePosition(Camera.main.WorldToScreenPoint(node.transform.position));
+        Engine.Frame();
+    }
+
+    /// <summary>The mouse goes over a map node and clicks.</summary>
+    private static void Click(TreeMapNode node)
+    {
+        Point(node);
+        Engine.Input.Key(KeyCode.Mouse0, true);
+        Engine.Frame();
+        Engine.Input.Key(KeyCode.Mouse0, false);
+        Engine.Frame();
+    }
+
+    /// <summary>
+    /// Boots, loads the Run scene (with the tutorial done or not) and runs until the first world's room has started.
+    /// </summary>
+    private static AppController StartRun(bool tutorialDone, Action<IEventBus> listen = null)
+    {
+        AppController app = Boot.Build();
+        if (tutorialDone) app.GetProgressionManager().CompleteTutorial();
+        listen?.Invoke(app.GetEventManager());
+        app.GetCharacterData(CharacterType.Eradicator).characterSkins[0] = Hero();
+        Engine.RegisterScene((int)Scene.Run, RunScene);
+        Engine.RegisterScene((int)Scene.World1, () => WorldScene(true));
+        Engine.RegisterScene((int)Scene.Tutorial, () => WorldScene(false));
+        app.Load(Scene.Run);
+        Engine.Run(5f);
+        return app;
+    }
+
+    /// <summary>The Run scene: the RunManager object with its managers, UI, cameras, tree map and pet.</summary>
+    private static void RunScene()
+    {
+        GameObject root = new GameObject("RunManager");
+        root.SetActive(false);
+        RunManager run = root.AddComponent<RunManager>();
+        run.spawnWorld = Scene.World1;
+        Engine.Wire(run, "playerRoot", Child(root, "PlayerRoot").transform);
+        GameObject pet = Child(root, "Pet");
+        pet.AddComponent<Animator>();
+        Fill(pet.AddComponent<AudioEntity>());
+        pet.SetActive(false);
+        Engine.Wire(run, "pet", pet);
+        Engine.Wire(run, "rewardsLib", Rewards());
+
+        LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
+        Fill(Engine.Wire(level, "cam", MainCamera(level.gameObject, true)));
+        level.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        Engine.Wire(run, "levelCamera", level);
+        TreeCamera treeCamera = Child(root, "TreeCamera").AddComponent<TreeCamera>();
+        Engine.Wire(treeCamera, "cam", MainCamera(treeCamera.gameObject, false));
+        treeCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        Engine.Wire(treeCamera, "offset", new Vector3(0f, 10f, 0f));
+        Engine.Wire(run, "treeCamera", treeCamera);
+
+        UI(root);
+        TreeMap(root, treeCamera);
+        GameObject particles = Child(root, "ParticleManager");
+        ParticleManager pm = particles.AddComponent<ParticleManager>();
+        foreach (string ps in new[] { "enemyDeathBloodPS", "enemyDeathPoisonPS", "enemyDeathLaserPS", "dnaSamplesPS", "bulletDestroyPS", "stoneDestroyPS" })
+            Engine.Wire(pm, ps, Engine.Prefab(ps, typeof(ParticleSystem), typeof(ParticlesDNA)));
+        Fill(pm);
+        Child(root, "PoolManager").AddComponent<PoolManager>();
+        EffectManager effects = Child(root, "EffectManager").AddComponent<EffectManager>();
+        ForwardRendererData renderer = ScriptableObject.CreateInstance<ForwardRendererData>();
+        for (int i = 0; i < 13; i++) renderer.rendererFeatures.Add(ScriptableObject.CreateInstance<ScriptableRendererFeature>());
+        Engine.Wire(effects, "rendererData", renderer);
+        Engine.Wire(effects, "feedbacksList", new List<FeedbackObject>());
+        Fill(effects);
+        Child(root, "DnaManager").AddComponent<DnaManager>();
+        root.SetActive(true);
+        foreach (InventorySlot slot in Object.FindObjectsOfType<InventorySlot>()) slot.GetCanvasGroup().alpha = 0f;
+    }
+
+    private static void UI(GameObject root)
+    {
+        GameObject ui = Child(root, "UI");
+        ui.AddComponent<RectTransform>();
+        UIManager manager = ui.AddComponent<UIManager>();
+        foreach ((string field, Type controller) in new[] { ("hudCanvasGroup", typeof(HudUIController)), ("pauseCanvasGroup", typeof(PauseUIController)),
+            ("treeMapCanvasGroup", typeof(TreeMapUIController)), ("deathCanvasGroup", typeof(DeathUIController)),
+            ("popUpsCanvasGroup", typeof(PopUpsUIController)), ("dialogCanvasGroup", typeof(DialogController)) })
+        {
+            GameObject canvas = Child(ui, field);
+            Engine.Wire(manager, field, canvas.AddComponent<CanvasGroup>());
+            Component c = canvas.AddComponent(controller);
+            if (c is HudUIController) Engine.Wire(c, "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
+            if (c is PauseUIController) Engine.Wire(c, "inventorySlots", Enumerable.Range(0, 2).Select(i => Fill(Child(canvas, "Slot").AddComponent<InventorySlot>())).ToList());
+            if (c is DeathUIController) foreach (string row in new[] { "genericDNA", "virusSamples" }) Engine.Wire(c, row, Child(Child(canvas, row + "Row"), row).AddComponent<TextMeshProUGUI>());
+            Fill(c);
+        }
+        Fill(manager);
+    }
+
+    /// <summary>The world's tree: start, two rooms side by side, then the boss.</summary>
+    private static void TreeMap(GameObject root, TreeCamera treeCamera)
+    {
+        GameObject go = Child(root, "TreeMapManager");
+        TreeMapManager manager = go.AddComponent<TreeMapManager>();
+        GameObject map = Child(go, "BloodTree");
+        map.SetActive(false);
+        TreeMapNode boss = Node(map, 3, new Vector3(0f, 0f, 20f));
+        TreeMapNode start = Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(-5f, 0f, 10f), boss), Node(map, 2, new Vector3(5f, 0f, 10f), boss));
+        Type treeType = typeof(TreeMapManager).GetNestedType("WorldTree", BindingFlags.NonPublic);
+        object tree = Activator.CreateInstance(treeType);
+        treeType.GetField("worldTree").SetValue(tree, map);
+        treeType.GetField("firstNode").SetValue(tree, start);
+        treeType.GetField("nodeShops").SetValue(tree, Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(TreeMapManager).GetNestedType("ShopNodeGroup", BindingFlags.NonPublic))));
+        System.Collections.IList worlds = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(treeType));
+        worlds.Add(tree);
+        Engine.Wire(manager, "worlds", worlds);
+        Engine.Wire(manager, "treeCamera", treeCamera);
+        Engine.Wire(treeCamera, "playerCursor", Engine.Wire(manager, "playerCursor", Child(go, "Cursor")).transform);
+        Fill(manager);
+    }
+
+    private static TreeMapNode Node(GameObject map, int id, Vector3 position, params TreeMapNode[] next)
+    {
+        GameObject go = Child(map, "Node" + id);
+        go.transform.position = position;
+        go.layer = LayerMask.NameToLayer("Menu Mouse Raycast");
+        go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+        TreeMapNode node = go.AddComponent<TreeMapNode>();
+        node.nodeId = id;
+        Engine.Wire(node, "connectedNodes", new List<TreeMapNode>(next));
+        Engine.Wire(node, "connectionLines", Array.ConvertAll(next, n => Child(go, "Line").AddComponent<LineRenderer>()).ToList());
+        Engine.Wire(node, "content", Fill(Child(go, "Content").AddComponent<TreeMapNodeContent>()));
+        return Fill(node);
+    }
+
+    private static RewardsLibrary Rewards()
+    {
+        RewardsLibrary lib = ScriptableObject.CreateInstance<RewardsLibrary>();
+        lib.rewards = new List<RewardData>();
+        foreach (RewardItemType type in Enum.GetValues<RewardItemType>())
+        {
+            GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
+            Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
+            orb.GetComponent<SphereCollider>().isTrigger = true;
+            orb.GetComponent<SphereCollider>().radius = 1.5f;
+            Fill(orb.GetComponent<AudioEntity>());
+            lib.rewards.Add(new RewardData { rewardType = type, rewardPrefab = orb, nameKey = "reward_" + type });
+        }
+        return lib;
+    }
+
+    /// <summary>World 1: the WorldManager with its wave manager, roots and room prefabs.</summary>
+    private static void WorldScene(bool rooms)
+    {
+        GameObject go = new GameObject("WorldManager");
+        go.SetActive(false);
+        WorldManager world = go.AddComponent<WorldManager>();
+        Engine.Wire(world, "worldRoot", Child(go, "WorldRoot").transform);
+        Engine.Wire(world, "enemyRoot", Child(go, "EnemyRoot").transform);
+        WaveManager waves = Child(go, "WaveManager").AddComponent<WaveManager>();
+        Engine.Wire(world, "waveManager", waves);
+        EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
+        enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
+        foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
+        Engine.Wire(waves, "enemiesLibrary", enemies);
+        Engine.Wire(world, "combatRoomPrefabs", rooms ? new List<GameObject> { Room<CombatRoomController>(true) } : new List<GameObject>());
+        Engine.Wire(world, "questRoomPrefabs", rooms ? new List<GameObject> { Room<RoomController>(false) } : new List<GameObject>());
+        Engine.Wire(world, "bossRoomPrefabs", rooms ? new List<GameObject> { Room<BossRoomController>(false) } : new List<GameObject>());
+        foreach (string list in new[] { "challengeRoomPrefabs", "shopRoomPrefabs" }) Engine.Wire(world, list, new List<GameObject>());
+        Engine.Wire(world, "handicapPrefabs", new List<RoomHandicap>());
+        go.SetActive(true);
+    }
+
+    /// <summary>A room prefab: its base with the exit pet (or a layout of enemy spawns and a trap, for combat).</summary>
+    private static GameObject Room<T>(bool combat) where T : RoomController
+    {
+        GameObject room = Engine.Prefab(typeof(T).Name, typeof(T));
+        T controller = room.GetComponent<T>();
+        GameObject baseRoom = Child(room, "Base");
+        Engine.Wire(controller, "baseRoom", baseRoom);
+        Engine.Wire(controller, "playerSpawningPoint", Child(room, "Spawn").transform);
+        InstantiableAssets layout = new InstantiableAssets { assets = Engine.Prefab("Layout"), traps = new[] { Engine.Prefab("Trap") } };
+        for (int i = 0; i < 3; i++) Child(layout.assets, "EnemySpawn").AddComponent<EnemySpawn>().transform.position = new Vector3(i * 4f, 0f, 8f);
+        Engine.Wire(controller, "instantiableAssets", combat ? new List<InstantiableAssets> { layout } : new List<InstantiableAssets>());
+        if (!combat)
+        {
+            GameObject exit = Child(baseRoom, "Pet");
+            exit.transform.position = new Vector3(0f, 0f, 6f);
+            SphereCollider trigger = exit.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.radius = 2f;
+            Pet pet = exit.AddComponent<Pet>();
+            Engine.Wire(pet, "trigger", trigger);
+            Child(exit, "Mesh").AddComponent<Animator>();
+            Engine.Wire(pet, "mesh", exit.transform.Find("Mesh").gameObject);
+        }
+        return room;
+    }
+
+    /// <summary>An enemy prefab of the given id, with the parts the base enemy reaches for.</summary>
+    private static EnemyBehaviour Enemy(int id)
+    {
+        GameObject go = Engine.Prefab("Enemy" + id, typeof(UnityEngine.AI.NavMeshAgent), typeof(CapsuleCollider), typeof(EnemyAlteredStates), typeof(EnemyBehaviour));
+        EnemyBehaviour enemy = go.GetComponent<EnemyBehaviour>();
+        Engine.Wire(enemy, "enemyType", (EnemyType)id);
+        Child(go, "Mesh").AddComponent<Animator>();
+        Engine.Wire(enemy, "mesh", go.transform.Find("Mesh").gameObject);
+        Engine.Wire(enemy, "rotationRoot", Child(go, "Rotation").transform);
+        Engine.Wire(enemy, "particlesRoot", go.transform);
+        return enemy;
+    }
+
+    /// <summary>The hero prefab: a PlayerBehaviour with the parts it reaches for.</summary>
+    private static GameObject Hero()
+    {
+        GameObject hero = Engine.Prefab("Hero", typeof(Rigidbody), typeof(CapsuleCollider), typeof(AudioEntity), typeof(AutoAim), typeof(PlayerVisualEffects), typeof(PlayerAlteredStates), typeof(PlayerBehaviour));
+        PlayerBehaviour player = hero.GetComponent<PlayerBehaviour>();
+        Child(hero, "mesh").AddComponent<Animator>();
+        Engine.Wire(player, "mesh", hero.transform.Find("mesh").gameObject);
+        hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
+        Engine.Wire(player, "hitBox", hero.GetComponent<CapsuleCollider>());
+        Engine.Wire(player, "dashCharges", new MoreMountains.Feedbacks.MMFeedbacks[0]);
+        Engine.Wire(player, "deflectShield", Child(hero, "Shield").AddComponent<SphereCollider>());
+        Fill(player);
+        Fill(hero.GetComponent<PlayerVisualEffects>());
+        Fill(hero.GetComponent<AudioEntity>());
+        return hero;
+    }
+    #endregion
+
+    #region Placeholders
+    /// <summary>The scene's art and widgets: every unset serialized reference of c gets a blank placeholder child.</summary>
+    private static T Fill<T>(T c, int depth = 2) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                object value = f.GetValue(c);
+                if (value == null || (value is Object o && !o)) f.SetValue(c, Placeholder(f.FieldType, c.gameObject, f.Name, depth) ?? value);
+                else if (value.GetType().GetCustomAttribute<SerializableAttribute>() != null && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is string) && !(value is System.Collections.IList))
+                    FillPlain(value, c.gameObject, depth);
+            }
+        return c;
+    }
+
+    private static void FillPlain(object value, GameObject owner, int depth)
+    {
+        foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            if (f.GetValue(value) == null && Placeholder(f.FieldType, owner, f.Name, depth) is object v) f.SetValue(value, v);
+    }
+
+    private static object Placeholder(Type type, GameObject parent, string name, int depth)
+    {
+        if (type == typeof(GameObject)) return Child(parent, name);
+        if (type == typeof(Transform)) return Child(parent, name).transform;
+        if (type == typeof(RectTransform)) return Child(parent, name).AddComponent<RectTransform>();
+        if (type == typeof(Material)) return new Material();
+        if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return ScriptableObject.CreateInstance(type);
+        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+        GameObject go = Child(parent, name);
+        if (type == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
+        if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) go.AddComponent<UnityEngine.UI.Image>();
+        if (go.transform is RectTransform && typeof(MonoBehaviour).IsAssignableFrom(type)) go.AddComponent<CanvasGroup>();
+        Component c = go.AddComponent(type);
+        if (depth > 1 && c is MonoBehaviour) Fill(c, depth - 1);
+        return c;
+    }
+
+    private static Camera MainCamera(GameObject parent, bool enabled)
+    {
+        Camera cam = Child(parent, "Camera").AddComponent<Camera>();
+        cam.gameObject.tag = "MainCamera";
+        cam.enabled = enabled;
+        return cam;
+    }
+
+    private static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go;
+    }
+    #endregion
+}
