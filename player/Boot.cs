@@ -15,8 +15,6 @@ public static class Boot
     /// <summary>Registers the first scene (the logo, which holds the boot objects) and loads it.</summary>
     public static AppController Build()
     {
-        // The project's script execution order: the data is parsed before the managers read it.
-        Engine.ExecutionOrder(typeof(JSONParser), -100);
         Engine.RegisterScene((int)Scene.Logo, () =>
         {
             BootObjects();
@@ -29,6 +27,8 @@ public static class Boot
     /// <summary>The AppController object with its managers on children, as AppController.Awake requires.</summary>
     public static void BootObjects()
     {
+        // The project's script execution order: the data is parsed before the managers read it.
+        Engine.ExecutionOrder(typeof(JSONParser), -100);
         GameObject root = new GameObject("AppController");
         root.SetActive(false);
         Child(root, "ProgressionManager").AddComponent<ProgressionManager>();

@@ -111,7 +111,7 @@ public class TutorialManager : MonoBehaviour
 
     /// <summary>
     /// Flipped on every enemy projectile in the nonDeflect stage, so shots alternate between
-    /// deflectable and not, starting with deflectable since false is passed first.
+    /// deflectable and not, starting with non-deflectable since false is passed first.
     /// </summary>
     private bool nonDeflectable = false;
     private bool piecePlaced = false;

@@ -169,14 +169,20 @@ public class MutationTests
     [Fact]
     public void EverySkillAssetStartsWhenPlaced()
     {
-        Run();
-        foreach (SkillSO so in new[] { "Neutral", "Alteration", "Stat" }.SelectMany(f => Resources.LoadAll<SkillSO>("Skills/" + f)))
+        List<SkillSO> skills = null;
+        do
         {
-            Place(so.id, so.type);
+            Run();
+            skills ??= new[] { "Neutral", "Alteration", "Stat" }.SelectMany(f => Resources.LoadAll<SkillSO>("Skills/" + f)).ToList();
+            for (; skills.Count > 0 && DnaManager.Instance.GetDnaTable().GetSlots().Cast<DnaSlot>().Any(s => s); skills.RemoveAt(0))
+            {
+                Place(skills[0].id, skills[0].type);
+            }
+            Room<RoomController>(null);
+            Engine.Run(1);
+            Assert.Empty(Engine.Exceptions);
         }
-        Room<RoomController>(null);
-        Engine.Run(1);
-        Assert.Empty(Engine.Exceptions);
+        while (skills.Count > 0);
     }
 
     // ---- the run scene: what the Run scene and the world scene would hold ----

@@ -161,6 +161,119 @@ public class QuestTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void TutorialStagesUnlockTheirAbilityCountTheirGoalAndTheExitCompletesTheTutorialAndEndsTheRun()
+    {
+        string data = Fresh.Start();
+        TutorialManager tutorial = null;
+        List<EnemyBehaviour> bots = null;
+        List<GameObject> skills = null;
+        GameObject bomb = null;
+        Run(Scene.Tutorial, tutorialDone: false, scene: world =>
+        {
+            GameObject floor = Child(world, "Floor");
+            floor.layer = LayerMask.NameToLayer("Mouse Raycast");
+            (floor.AddComponent<BoxCollider>().center, floor.GetComponent<BoxCollider>().size) = (new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 100f));
+            GameObject go = Child(world, "Tutorial");
+            go.SetActive(false);
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            tutorial = go.AddComponent<TutorialManager>();
+            Engine.Wire(tutorial, "movementPoints", new[] { new Vector3(0f, 0f, 4f), new Vector3(4f, 0f, 4f) }.Select(p => Point(go, p)).ToList());
+            foreach ((string f, int n) in new[] { ("timesToDash", 2), ("timesToDeflect", 2), ("timesToDeflectAura", 1), ("timesToDeflectBoomerang", 1) }) Engine.Wire(tutorial, f, n);
+            GameObject bombPrefab = DS(typeof(ProjectileBehaviour), Source.Enemy);
+            Engine.Wire(bombPrefab.GetComponent<ProjectileBehaviour>(), "initialDeflectable", true);
+            bomb = Object.Instantiate(bombPrefab, go.transform);
+            bomb.transform.position = new Vector3(0f, 0f, 2f);
+            bomb.SetActive(false);
+            Engine.Wire(tutorial, "bombsDS", new List<DamageSource> { bomb.GetComponent<DamageSource>() });
+            skills = new List<GameObject> { Child(go, "Skill"), Child(go, "Skill") };
+            skills.ForEach(s => s.SetActive(false));
+            Engine.Wire(tutorial, "skills", skills);
+            bots = Enumerable.Range(0, 3).Select(i => Dummy(world)).ToList();
+            for (int i = 1; i <= 3; i++) Engine.Wire(tutorial, "enemiesCombat" + i, bots.Take(i).ToList());
+            Fill(tutorial);
+            go.SetActive(true);
+        });
+        PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
+        string Stage() => typeof(TutorialManager).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tutorial).ToString();
+        string Counter() => Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Single(t => t.name == "instructionCounter").text;
+
+        Assert.Equal("movement", Stage());
+        Assert.False(hero.CanAttack() || hero.GetDeflectStats().canDeflect);
+        Walk(0f, 1f, 0.6f);
+        Walk(1f, 0f, 0.6f);
+        Assert.Equal("dash", Stage());
+        Engine.Run(2f);
+        for (int i = 0; i < 2; i++) { Press("Game/Dash"); Engine.Run(0.3f); }
+        Assert.Equal("2<color=#FFFFFF> / 2</color>", Counter());
+        Engine.Run(2.5f);
+
+        Assert.Equal("deflect", Stage());
+        Assert.True(hero.GetDeflectStats().canDeflect);
+        Parry(hero, bots[0]);
+        Assert.StartsWith("1<", Counter());
+        Parry(hero, bots[0]);
+        Assert.Equal("nonDeflect", Stage());
+        Assert.False(bots[0].gameObject.activeSelf);
+        Engine.Run(2f);
+        Parry(hero, bots[1]);
+        Assert.StartsWith("0<", Counter());
+        for (int i = 0; i < 3; i++) Parry(hero, bots[1]);
+        Assert.Equal("deflectAura", Stage());
+        Engine.Run(2f);
+        Assert.True(bomb.activeSelf);
+        Deflect(hero);
+        Engine.Run(0.5f);
+        Assert.Equal("attack", Stage());
+        Engine.Run(2f);
+        Assert.True(hero.CanAttack());
+        bots[2].ForceReceiveDamage(1000f);
+        Engine.Frame();
+        Assert.Equal("deflectBoomerang", Stage());
+        Engine.Run(2f);
+        Attack(hero);
+        Engine.Run(0.75f);
+        Deflect(hero);
+        Engine.Run(0.5f);
+        Assert.Equal("active", Stage());
+        Engine.Run(3f);
+
+        Press("Game/Active");
+        Attack(hero);
+        Engine.Run(0.5f);
+        Attack(hero);
+        Engine.Run(1f);
+        Assert.Equal("skill", Stage());
+        Engine.Run(2f);
+        Assert.All(skills, s => Assert.True(s.activeSelf));
+        IEventBus bus = AppController.Instance.GetEventManager();
+        foreach (string next in new[] { "alteration", "combat1" })
+        {
+            Press("Game/Pause");
+            bus.Publish(new OnDnaPieceCreated());
+            bus.Publish(new OnDnaPiecePlaced(null));
+            Engine.Run(0.5f);
+            Assert.NotEqual(next, Stage());
+            Press("Menu/Close");
+            Engine.Run(2f);
+            Assert.Equal(next, Stage());
+        }
+        Assert.All(skills, s => Assert.False(s));
+        for (int i = 1; i <= 3; i++)
+        {
+            Assert.True(bots.Take(i).All(b => b.gameObject.activeSelf));
+            foreach (EnemyBehaviour bot in bots.Take(i)) bot.ForceReceiveDamage(1000f);
+            Engine.Run(2f);
+        }
+        Assert.Equal("exit", Stage());
+        Walk(0f, 1f, 0.6f);
+        Assert.IsType<OnRunCompleted>(Seen.Last());
+        Assert.Empty(Engine.Exceptions);
+        Fresh.Start(data);
+        ProgressionManager saved = Boot.Build().GetProgressionManager();
+        Assert.True(saved.IsTutorialCompleted() && saved.GetGameStage() == GameStage.STAGE_ZERO);
+    }
+
     #region Scene
     private static readonly List<Dorradex.Managers.Event> Seen = new List<Dorradex.Managers.Event>();
 
@@ -231,7 +344,7 @@ public class QuestTests
         Camera cam = Child(level.gameObject, "Camera").AddComponent<Camera>();
         cam.gameObject.tag = "MainCamera";
         Fill(Engine.Wire(level, "cam", cam));
-        level.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        level.transform.SetPositionAndRotation(new Vector3(0f, 20f, 0f), Quaternion.Euler(90f, 0f, 0f));
         Engine.Wire(run, "levelCamera", level);
         TreeCamera tree = Child(root, "TreeCamera").AddComponent<TreeCamera>();
         Engine.Wire(tree, "cam", Child(tree.gameObject, "Camera").AddComponent<Camera>()).enabled = false;
@@ -258,6 +371,7 @@ public class QuestTests
         ParticleManager particles = Child(root, "ParticleManager").AddComponent<ParticleManager>();
         foreach (string ps in new[] { "enemyDeathBloodPS", "enemyDeathPoisonPS", "enemyDeathLaserPS", "dnaSamplesPS", "bulletDestroyPS", "stoneDestroyPS" })
             Engine.Wire(particles, ps, Engine.Prefab(ps, typeof(ParticleSystem), typeof(ParticlesDNA)));
+        Engine.Wire(particles, "activeSkillParticles", Enum.GetValues<CharacterType>().Select(c => Child(particles.gameObject, "Active" + c).AddComponent<ParticleSystem>()).ToList());
         Fill(particles);
         Child(root, "PoolManager").AddComponent<PoolManager>();
         EffectManager effects = Child(root, "EffectManager").AddComponent<EffectManager>();
@@ -392,6 +506,40 @@ public class QuestTests
         return enemy;
     }
 
+    /// <summary>A tutorial movement point: a trigger, hidden until its turn.</summary>
+    private static Collider Point(GameObject tutorial, Vector3 at)
+    {
+        GameObject point = Child(tutorial, "Point");
+        point.transform.position = at;
+        SphereCollider trigger = point.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        point.SetActive(false);
+        return trigger;
+    }
+
+    /// <summary>A training dummy placed in the scene, asleep until the tutorial wakes it: it shoots deflectable bullets.</summary>
+    private static EnemyBehaviour Dummy(GameObject world)
+    {
+        GameObject go = Child(world, "DummyBot");
+        go.SetActive(false);
+        foreach (Type t in new[] { typeof(Rigidbody), typeof(UnityEngine.AI.NavMeshAgent), typeof(AudioEntity), typeof(EnemyAlteredStates) }) go.AddComponent(t);
+        DummyBot bot = Engine.Wire(go.AddComponent<DummyBot>(), "enemyType", (EnemyType)40);
+        GameObject mesh = Child(go, "Mesh");
+        mesh.AddComponent<Animator>();
+        Engine.Wire(mesh.AddComponent<DummyBotAnimationEvents>(), "owner", bot);
+        Engine.Wire(bot, "mesh", mesh);
+        GameObject bullet = DS(typeof(ProjectileBehaviour), Source.Enemy);
+        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialDeflectable", true);
+        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "lifeTime", 3f);
+        Engine.Wire(bot, "damageSource", bullet);
+        Engine.Wire(bot, "numInstances", 3);
+        EnemyHud hud = Child(go, "Hud").AddComponent<EnemyHud>();
+        Engine.Wire(bot, "enemyHud", Fill(Engine.Wire(hud, "billboard", hud.gameObject.AddComponent<Billboard>())));
+        Fill(go.GetComponent<AudioEntity>());
+        Fill(bot).transform.position = new Vector3(0f, 0f, 6f);
+        return bot;
+    }
+
     /// <summary>The hero prefab: an Eradicator with its mesh, hitbox (Player Combat), shield and boomerang.</summary>
     private static GameObject Hero()
     {
@@ -400,6 +548,7 @@ public class QuestTests
         Eradicator player = hero.GetComponent<Eradicator>();
         GameObject mesh = Child(hero, "Mesh");
         mesh.AddComponent<Animator>();
+        Engine.Wire(mesh.AddComponent<EradicatorAnimationEvents>(), "owner", player);
         Engine.Wire(player, "mesh", mesh);
         hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
         GameObject hitBox = Child(hero, "HitBox");
@@ -407,9 +556,13 @@ public class QuestTests
         SphereCollider box = hitBox.AddComponent<SphereCollider>();
         box.isTrigger = true;
         Engine.Wire(player, "hitBox", box);
-        Engine.Wire(player, "dashCharges", new MoreMountains.Feedbacks.MMFeedbacks[0]);
-        Engine.Wire(player, "deflectShield", Child(hero, "Shield").AddComponent<SphereCollider>());
-        Engine.Wire(player, "boomerangDS", DS(typeof(BoomerangBehaviour), Source.Player));
+        Engine.Wire(player, "dashCharges", new[] { Child(hero, "Dash"), Child(hero, "Dash") }.Select(d => d.AddComponent<MoreMountains.Feedbacks.MMFeedbacks>()).ToArray());
+        SphereCollider shield = Child(hero, "Shield").AddComponent<SphereCollider>();
+        Engine.Wire(player, "deflectShield", shield);
+        (shield.isTrigger, shield.radius, shield.center, shield.gameObject.layer) = (true, 1.5f, new Vector3(0f, 1f, 1.5f), LayerMask.NameToLayer("Deflectors"));
+        shield.gameObject.SetActive(false);
+        GameObject boomerang = DS(typeof(BoomerangBehaviour), Source.Player);
+        Engine.Wire(player, "boomerangDS", Engine.Wire(boomerang.GetComponent<BoomerangBehaviour>(), "triggerH", boomerang.GetComponent<Collider>()).gameObject);
         Fill(player);
         Fill(hero.GetComponent<PlayerVisualEffects>());
         Fill(hero.GetComponent<AudioEntity>());
@@ -424,6 +577,38 @@ public class QuestTests
         Engine.Run(seconds);
         Engine.Input.Set("Game/Movement", 0f, 0f);
         Engine.Run(0.5f);
+    }
+
+    private static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
+
+    /// <summary>The hero aims ahead, presses Attack and its clip throws.</summary>
+    private static void Attack(PlayerBehaviour hero)
+    {
+        Engine.Input.MousePosition(Camera.main.WorldToScreenPoint(hero.GetPosition() + new Vector3(0f, 0f, 8f)));
+        Engine.Frame();
+        Press("Game/Attack");
+        Anim(hero, "Attack");
+        Anim(hero, "EndAttack");
+    }
+
+    /// <summary>The hero aims ahead, presses Deflect and its clip opens the shield, then closes it.</summary>
+    private static void Deflect(PlayerBehaviour hero)
+    {
+        Engine.Input.MousePosition(Camera.main.WorldToScreenPoint(hero.GetPosition() + new Vector3(0f, 0f, 8f)));
+        Engine.Frame();
+        Press("Game/Deflect");
+        Anim(hero, "Deflect");
+        Engine.Run(0.3f);
+        Anim(hero, "EndDeflect");
+    }
+
+    /// <summary>The dummy's clip fires its shot and the hero deflects in time; then the cooldown passes.</summary>
+    private static void Parry(PlayerBehaviour hero, EnemyBehaviour bot)
+    {
+        bot.GetMesh().SendMessage("ShootEvent");
+        Engine.Run(0.1f);
+        Deflect(hero);
+        Engine.Run(0.6f);
     }
 
     private static void Press(string action)
@@ -494,6 +679,8 @@ public class QuestTests
         if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Collider).IsAssignableFrom(type)) return null;
         GameObject go = Child(parent, name);
         if (type == typeof(LocalizeTM)) go.AddComponent<TMPro.TextMeshProUGUI>();
+        if (type == typeof(UnityEngine.UI.Button)) go.AddComponent<UnityEngine.UI.Image>();
+        if (type == typeof(DnaUIController) || type == typeof(SettingsMenu)) go.AddComponent<CanvasGroup>();
         Component c = go.AddComponent(type);
         if (depth > 1 && c is MonoBehaviour) Fill(c, depth - 1);
         return c;
