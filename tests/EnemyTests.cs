@@ -80,6 +80,58 @@ public class EnemyTests
         Assert.Empty(Engine.Exceptions);
     }
 
+
+    /// <summary>An elite's first attack: its shots, how many of them are deflectable, and its lasers' damage.</summary>
+    [Theory]
+    [InlineData(typeof(Blob), 10, "ShootEvent", "8 6 0")] // a random half circle deflectable
+    [InlineData(typeof(Fred), 23, "ShootEvent", "5 2 0")] // its elite fan, one half deflectable
+    [InlineData(typeof(Wavecoil), 33, "", "10 5 0")]
+    [InlineData(typeof(Dreggbird), 24, "ShootEvent", "8 4 0")] // one fire point's burst deflectable
+    [InlineData(typeof(Ermit), 20, "ShootEvent", "5 0 0")] // each arc rolls its own
+    [InlineData(typeof(Aidbot), 35, "ShootEvent", "1 0 0")]
+    [InlineData(typeof(Grage), 22, "ShootEvent", "1 0 0")]
+    [InlineData(typeof(Volt), 30, "ShootEvent", "2 0 15")] // two special shots joined by a laser
+    [InlineData(typeof(Wraith), 1, "ShootEvent", "2 2 0")] // two big spikes
+    [InlineData(typeof(Goreslug), 13, "ShootEvent", "15 15 0")] // two side lines more
+    [InlineData(typeof(Lamprea), 15, "", "0 0 5")] // its drain hurts
+    [InlineData(typeof(WattTF), 32, "ShootLaserEvent", "0 0 20", 12f)] // its laser, once charged
+    public void ElitesDifferWhereTheirCodeSays(Type kind, int id, string clip, string expected, float clipAt = 2f)
+    {
+        Fresh.Start();
+        EnemyBehaviour enemy = Spawn(kind, id, new Vector3(0, 0, 8), true);
+        Engine.Run(clipAt);
+        Clip(enemy, clip);
+        HashSet<DamageSource> seen = new HashSet<DamageSource>();
+        for (int i = 0; i < 60; i++, Engine.Frame())
+            seen.UnionWith(UnityEngine.Object.FindObjectsOfType<DamageSource>().Where(d => d.GetSource() == Source.Enemy || d is LaserBehaviour));
+        IEnumerable<ProjectileBehaviour> shots = seen.OfType<ProjectileBehaviour>();
+        Assert.Equal(expected, $"{shots.Count()} {shots.Count(p => p.IsDeflectable())} {seen.OfType<LaserBehaviour>().Sum(l => l.GetDamage())}");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>An elite DefleKT shields a neighbour for its time; the shield sends a player's shot back.</summary>
+    [Fact]
+    public void EliteDefleKTShieldsANeighbourWhoseShieldReflectsShots()
+    {
+        Fresh.Start();
+        EnemyBehaviour cell = Spawn(typeof(Cell), 0, new Vector3(1, 0, 8));
+        Spawn(typeof(DefleKT), 34, new Vector3(-1, 0, 8), true);
+        EnemyAlteredStates states = Engine.Wire(cell.GetAlteredStates(), "allowShield", true);
+        BoxCollider shield = (BoxCollider)Field(states, "shield");
+        shield.gameObject.layer = LayerMask.NameToLayer("Deflectors");
+        shield.size = 3 * Vector3.one;
+        shield.gameObject.SetActive(false);
+        for (int i = 0; i < 700 && !states.IsShielded; i++) Engine.Frame();
+        Engine.Run(3.4f);
+        float health = cell.GetCurrentHealth();
+        Shot(cell, 10);
+        Assert.Equal(health, cell.GetCurrentHealth());
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<ProjectileBehaviour>(), p => p.GetSource() == Source.Enemy && p.GetDirection() == Vector3.right);
+        Engine.Run(0.4f);
+        Assert.False(states.IsShielded || shield.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Fact]
     public void AlteredStatesActForTheirTimeThenWearOff()
     {
@@ -215,7 +267,7 @@ public class EnemyTests
     /// <summary>An ordinary enemy built as its prefab would be, pooled, placed by a combat room's spawn point and counted in its wave.</summary>
     private static EnemyBehaviour Spawn(Type kind, int id, Vector3 at, bool elite = false)
     {
-        WorldManager world = RunScene();
+        WorldManager world = WorldManager.Instance ? WorldManager.Instance : RunScene();
         EnemyBehaviour enemy = (EnemyBehaviour)UnityEngine.Object.Instantiate(Prefab(kind, id), world.GetEnemyRoot()).GetComponent(kind);
         enemy.DisableEntity();
         Engine.Frame();
@@ -309,7 +361,7 @@ public class EnemyTests
         Engine.Wire(enemy, "id", id);
         Engine.Wire(enemy, "enemyType", (EnemyType)id);
         Engine.Wire(enemy, "damageSource", Bullet(Source.Enemy));
-        Engine.Wire(enemy, "numInstances", 10);
+        Engine.Wire(enemy, "numInstances", 15);
         GameObject mesh = Child(prefab, "Mesh", typeof(Animator), kind.Assembly.GetType(kind.Name + "AnimationEvents") ?? typeof(Animator));
         if (mesh.GetComponents<MonoBehaviour>().FirstOrDefault() is MonoBehaviour events) Engine.Wire(events, "owner", enemy);
         Engine.Wire(enemy, "mesh", mesh);
@@ -376,7 +428,7 @@ public class EnemyTests
                             "cellPrefab" => Prefab(typeof(Cell), 0),
                             "shootingWallPrefab" => Prefab(typeof(ShootingWall), 41),
                             "shootTentaclePrefab" => Prefab(typeof(ShootingTentacle), 102),
-                            _ when c is EnemyBehaviour && (n.Contains("Laser") || n.StartsWith("suck")) => Fill(Engine.Prefab(n, typeof(LineRenderer), typeof(LaserBehaviour))),
+                            _ when c is EnemyBehaviour && (n.Contains("aser") || n.StartsWith("suck")) => Fill(Engine.Prefab(n, typeof(LineRenderer), typeof(LaserBehaviour))),
                             _ when n.Contains("PS") || n.Contains("Ps") || n.Contains("FX") || n.StartsWith("moleSpawn") || c is LaserBehaviour
                                 => Fill(Child(go, n, n == "dnaSamplesPS" ? new[] { typeof(ParticleSystem), typeof(ParticlesDNA) } : new[] { typeof(ParticleSystem) }), 1),
                             _ => n.Contains("DS") || n.Contains("Prefab") ? Bullet(Source.Enemy) : Child(go, n)
