@@ -167,6 +167,26 @@ public class MutationTests
     }
 
     [Fact]
+    public void ActiveWaveTurnsAnEnemyShotBackToThePlayersSide()
+    {
+        RunManager run = Run();
+        Place(47, SkillType.Neutral);
+        Room<RoomController>(null);
+        AppController.Instance.GetEventManager().Publish(new OnPlayerActiveUsed());
+        GameObject bullet = Engine.Prefab("Bullet", typeof(SphereCollider), typeof(Rigidbody), typeof(ProjectileBehaviour));
+        bullet.layer = LayerMask.NameToLayer("Damage Source");
+        bullet.GetComponent<Collider>().isTrigger = true;
+        Engine.Wire(Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialSource", Source.Enemy), "initialDeflectable", true);
+        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "meshRoot", Child(bullet.transform, "Mesh"));
+        ProjectileBehaviour shot = UnityEngine.Object.Instantiate(bullet).GetComponent<ProjectileBehaviour>();
+        shot.Shoot(run.GetActivePlayer().GetPosition() + new Vector3(5, 0, 0), Vector3.left, 20, 10);
+        Engine.Run(0.3f);
+        Assert.Equal(Source.Player, shot.GetSource());
+        Assert.Equal(Vector3.right, shot.GetDirection());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void EverySkillAssetStartsWhenPlaced()
     {
         List<SkillSO> skills = null;
