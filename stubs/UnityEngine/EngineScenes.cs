@@ -37,6 +37,7 @@ namespace UnityEngine
             {
                 foreach (GameObject go in Live().Where(g => g.transform.parent == null && g.scene != DontDestroyScene).ToList()) DestroyNow(go);
                 LoadedScenes.Clear();
+                Time.levelLoadTime = Time.time;
             }
             LoadedScenes.Add(index);
             int previous = ActiveSceneIndex;
