@@ -20,13 +20,13 @@ namespace UnityEngine
         public static bool visible
         {
             get => s_Visible;
-            set { EngineInput.Hook(); s_Visible = value; }
+            set { s_Visible = value; }
         }
 
         public static CursorLockMode lockState
         {
             get => s_LockState;
-            set { EngineInput.Hook(); s_LockState = value; }
+            set { s_LockState = value; }
         }
 
         internal static void Reset()

@@ -23,7 +23,6 @@ namespace UnityEngine
         private static readonly List<InputActionAsset> assets = new List<InputActionAsset>();
         private static readonly HashSet<string> heldPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private static readonly List<Action> afterNextFrame = new List<Action>();
-        private static bool hooked;
 
         /// <summary>Presses a button: started, then performed. False when no enabled action answered.</summary>
         public bool Press(string actionOrPath) => Drive(actionOrPath, new Vector2(1f, 0f));
@@ -37,7 +36,6 @@ namespace UnityEngine
         /// <summary>A legacy key or mouse button (KeyCode.Mouse0...) goes down or up.</summary>
         public void Key(KeyCode key, bool isDown)
         {
-            Hook();
             if (isDown && held.Add(key)) down.Add(key);
             else if (!isDown && held.Remove(key)) up.Add(key);
         }
@@ -45,13 +43,11 @@ namespace UnityEngine
         /// <summary>A legacy named axis ("Horizontal", "Mouse ScrollWheel", "Aim Horizontal"...).</summary>
         public void Axis(string axisName, float value)
         {
-            Hook();
             axes[axisName] = value;
         }
 
         public void MousePosition(Vector3 position)
         {
-            Hook();
             mouse = position;
         }
 
@@ -61,7 +57,6 @@ namespace UnityEngine
         /// <summary>Sends a control ("&lt;Keyboard&gt;/k") to the waiting rebinding; false if none took it.</summary>
         public bool SendControl(string path)
         {
-            Hook();
             bool taken = false;
             foreach (InputActionRebindingExtensions.RebindingOperation operation in rebinds.ToArray()) taken |= operation.Offer(path);
             return taken;
@@ -73,7 +68,6 @@ namespace UnityEngine
         /// </summary>
         public void UseDevice(string device)
         {
-            Hook();
             bool gamepad = device.IndexOf("Gamepad", StringComparison.OrdinalIgnoreCase) >= 0;
             if (gamepad && Gamepad.current == null) InputSys.AddDevice(new Gamepad());
             string axis = gamepad ? "Controller Horizontal" : "Horizontal";
@@ -91,22 +85,11 @@ namespace UnityEngine
 
         internal static void Register(InputActionAsset asset)
         {
-            Hook();
             assets.Add(asset);
-        }
-
-        internal static void Hook()
-        {
-            if (hooked) return;
-            hooked = true;
-            Engine.BeforeFrame += BeforeFrame;
-            Engine.AfterFrame += AfterFrame;
-            Engine.OnReset += Reset;
         }
 
         private static bool Drive(string name, Vector2 value)
         {
-            Hook();
             bool answered = false;
             if (!name.StartsWith("<"))
             {
@@ -174,9 +157,9 @@ namespace UnityEngine
             return value;
         }
 
-        private static void BeforeFrame() => InputSys.Update();
+        internal static void BeforeFrame() => InputSys.Update();
 
-        private static void AfterFrame()
+        internal static void AfterFrame()
         {
             down.Clear();
             up.Clear();
@@ -186,12 +169,8 @@ namespace UnityEngine
             foreach (InputActionRebindingExtensions.RebindingOperation operation in rebinds.ToArray()) operation.Tick();
         }
 
-        private static void Reset()
+        internal static void Reset()
         {
-            Engine.BeforeFrame -= BeforeFrame;
-            Engine.AfterFrame -= AfterFrame;
-            Engine.OnReset -= Reset;
-            hooked = false;
             held.Clear();
             down.Clear();
             up.Clear();

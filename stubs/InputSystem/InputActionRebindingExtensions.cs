@@ -94,7 +94,6 @@ namespace UnityEngine.InputSystem
 
             public RebindingOperation Start()
             {
-                EngineInput.Hook();
                 if (!EngineInput.rebinds.Contains(this)) EngineInput.rebinds.Add(this);
                 return this;
             }

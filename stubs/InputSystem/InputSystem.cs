@@ -17,7 +17,6 @@ namespace UnityEngine.InputSystem
         {
             add
             {
-                EngineInput.Hook();
                 s_AfterUpdate += value;
             }
             remove => s_AfterUpdate -= value;
@@ -34,7 +33,6 @@ namespace UnityEngine.InputSystem
 
         public static void AddDevice(InputDevice device)
         {
-            EngineInput.Hook();
             if (device.added) throw new InvalidOperationException("Device '" + device.m_Name + "' has already been added");
             devices.Add(device);
             device.added = true;

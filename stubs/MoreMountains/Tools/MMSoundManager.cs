@@ -71,7 +71,6 @@ namespace MoreMountains.Tools
         }
 
         private static MMSoundManager instance;
-        private static bool hooked;
 
         public MMSoundManagerSettingsSO settingsSo;
         public readonly List<MMSoundManagerSound> Sounds = new List<MMSoundManagerSound>();
@@ -100,11 +99,6 @@ namespace MoreMountains.Tools
             if (instance == null)
             {
                 instance = this;
-            }
-            if (!hooked)
-            {
-                hooked = true;
-                Engine.OnReset += ResetStatic;
             }
             if (settingsSo == null)
             {
@@ -199,10 +193,8 @@ namespace MoreMountains.Tools
             return created;
         }
 
-        private static void ResetStatic()
+        internal static void ResetStatic()
         {
-            Engine.OnReset -= ResetStatic;
-            hooked = false;
             instance = null;
         }
     }

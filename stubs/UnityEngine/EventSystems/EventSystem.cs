@@ -43,8 +43,6 @@ namespace UnityEngine.EventSystems
 
         private void OnEnable()
         {
-            Engine.OnReset -= ClearSystems;
-            Engine.OnReset += ClearSystems;
             systems.Add(this);
         }
 
@@ -53,7 +51,7 @@ namespace UnityEngine.EventSystems
             systems.Remove(this);
         }
 
-        private static void ClearSystems()
+        internal static void ClearSystems()
         {
             systems.Clear();
         }

@@ -15,7 +15,6 @@ namespace UnityEngine
         private static readonly List<Collider> colliders = new List<Collider>();
         private static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         private static Dictionary<long, (Collider a, Collider b)> touching = new Dictionary<long, (Collider a, Collider b)>();
-        private static bool hooked;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
             => SphereCast(origin, 0f, direction, out hitInfo, maxDistance, layerMask);
@@ -53,29 +52,16 @@ namespace UnityEngine
 
         internal static void Register(Collider c)
         {
-            Hook();
             colliders.Add(c);
         }
 
         internal static void Register(Rigidbody body)
         {
-            Hook();
             bodies.Add(body);
         }
 
-        private static void Hook()
+        internal static void Reset()
         {
-            if (hooked) return;
-            hooked = true;
-            Engine.PhysicsStep += Step;
-            Engine.OnReset += Reset;
-        }
-
-        private static void Reset()
-        {
-            Engine.PhysicsStep -= Step;
-            Engine.OnReset -= Reset;
-            hooked = false;
             colliders.Clear();
             bodies.Clear();
             touching.Clear();
@@ -94,7 +80,7 @@ namespace UnityEngine
             return null;
         }
 
-        private static void Step()
+        internal static void Step()
         {
             bodies.RemoveAll(b => b == null);
             foreach (Rigidbody b in bodies.ToArray())

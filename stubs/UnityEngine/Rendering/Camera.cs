@@ -11,17 +11,11 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         private static readonly List<Camera> all = new List<Camera>();
-        private static bool hooked;
 
         [SerializeField] private float m_FieldOfView = 60f;
 
         public Camera()
         {
-            if (!hooked)
-            {
-                hooked = true;
-                Engine.OnReset += Reset;
-            }
             all.Add(this);
         }
 
@@ -83,10 +77,8 @@ namespace UnityEngine
 
         private static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
-        private static void Reset()
+        internal static void Reset()
         {
-            Engine.OnReset -= Reset;
-            hooked = false;
             all.Clear();
         }
     }

@@ -50,11 +50,9 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, float> globalFloats = new Dictionary<string, float>();
         private static readonly Dictionary<string, Vector3> globalVectors = new Dictionary<string, Vector3>();
-        private static bool hooked;
 
         public static void SetGlobalFloat(string name, float value)
         {
-            Hook();
             globalFloats[name] = value;
         }
 
@@ -65,21 +63,11 @@ namespace UnityEngine
         /// </summary>
         public static void SetGlobalVector(string name, Vector3 value)
         {
-            Hook();
             globalVectors[name] = value;
         }
 
-        private static void Hook()
+        internal static void Reset()
         {
-            if (hooked) return;
-            hooked = true;
-            Engine.OnReset += Reset;
-        }
-
-        private static void Reset()
-        {
-            Engine.OnReset -= Reset;
-            hooked = false;
             globalFloats.Clear();
             globalVectors.Clear();
         }

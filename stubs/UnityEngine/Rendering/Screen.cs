@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         private static int w = 1920, h = 1080;
         private static FullScreenMode mode = FullScreenMode.FullScreenWindow;
-        private static bool hooked;
 
         public static int width => w;
 
@@ -29,7 +28,6 @@ namespace UnityEngine
             get => mode != FullScreenMode.Windowed;
             set
             {
-                Hook();
                 mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
             }
         }
@@ -41,23 +39,13 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
-            Hook();
             w = width;
             h = height;
             mode = fullscreenMode;
         }
 
-        private static void Hook()
+        internal static void Reset()
         {
-            if (hooked) return;
-            hooked = true;
-            Engine.OnReset += Reset;
-        }
-
-        private static void Reset()
-        {
-            Engine.OnReset -= Reset;
-            hooked = false;
             w = 1920;
             h = 1080;
             mode = FullScreenMode.FullScreenWindow;
@@ -70,39 +58,28 @@ namespace UnityEngine
     public static class QualitySettings
     {
         private static int level = 5, aa = 2, vsync = 1;
-        private static bool hooked;
 
         public static int antiAliasing
         {
             get => aa;
-            set { Hook(); aa = value; }
+            set => aa = value;
         }
 
         public static int vSyncCount
         {
             get => vsync;
-            set { Hook(); vsync = value; }
+            set => vsync = value;
         }
 
         public static int GetQualityLevel() => level;
 
         public static void SetQualityLevel(int index)
         {
-            Hook();
             level = index;
         }
 
-        private static void Hook()
+        internal static void Reset()
         {
-            if (hooked) return;
-            hooked = true;
-            Engine.OnReset += Reset;
-        }
-
-        private static void Reset()
-        {
-            Engine.OnReset -= Reset;
-            hooked = false;
             level = 5;
             aa = 2;
             vsync = 1;
