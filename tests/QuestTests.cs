@@ -37,7 +37,7 @@ public class QuestTests
         Assert.Equal(handicap == 0, Playing("teleportPS"));
         Assert.Equal(handicap == 3, Spikes().Any(s => s.GetDamage() == 15f && Vector3.Distance(s.GetPosition(), hero.GetPosition()) < 7f));
 
-        ClearWaves();
+        RunTests.ClearWaves();
         Assert.Single(Seen.OfType<OnWavesFinished>());
         int spikes = Spikes().Count();
         Engine.Run(11f);
@@ -74,7 +74,7 @@ public class QuestTests
         Assert.IsType<AreaBehaviour>(hit.DamageSource);
         Assert.Equal(92f, hero.GetCurrentHealth());
         Walk(0f, -1f, 0.4f);
-        ClearWaves();
+        RunTests.ClearWaves();
         Walk(0f, 1f, 0.4f);
         Engine.Run(1f);
         Assert.Single(Seen.OfType<OnPlayerHit>());
@@ -109,7 +109,7 @@ public class QuestTests
         Assert.Equal(3, WorldManager.Instance.GetWaveManager().GetCurrentWave());
         Assert.False(reward.activeSelf);
 
-        ClearWaves();
+        RunTests.ClearWaves();
         Engine.Run(3f);
         Assert.Equal(3, Seen.OfType<OnWavesStarted>().Count());
         Assert.False(door.activeSelf);
@@ -307,7 +307,7 @@ public class QuestTests
             Engine.Wire(manager, "waveManager", waves);
             EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
             enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
-            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
+            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(RunTests.Enemy(id));
             Engine.Wire(waves, "enemiesLibrary", enemies);
             Engine.Wire(manager, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(Engine.Prefab("Trap")) });
             Engine.Wire(manager, "questRoomPrefabs", new List<GameObject> { Room<RoomController>() });
@@ -494,18 +494,6 @@ public class QuestTests
         return ds;
     }
 
-    private static EnemyBehaviour Enemy(int id)
-    {
-        GameObject go = Engine.Prefab("Enemy" + id, typeof(UnityEngine.AI.NavMeshAgent), typeof(CapsuleCollider), typeof(EnemyAlteredStates), typeof(EnemyBehaviour));
-        EnemyBehaviour enemy = go.GetComponent<EnemyBehaviour>();
-        Engine.Wire(enemy, "enemyType", (EnemyType)id);
-        Child(go, "Mesh").AddComponent<Animator>();
-        Engine.Wire(enemy, "mesh", go.transform.Find("Mesh").gameObject);
-        Engine.Wire(enemy, "rotationRoot", Child(go, "Rotation").transform);
-        Engine.Wire(enemy, "particlesRoot", go.transform);
-        return enemy;
-    }
-
     /// <summary>A tutorial movement point: a trigger, hidden until its turn.</summary>
     private static Collider Point(GameObject tutorial, Vector3 at)
     {
@@ -635,16 +623,6 @@ public class QuestTests
         Engine.Run(1f);
         WorldManager.Instance.TeleportToRoom(WorldManager.Instance.GetRandomRoom(type, 0), RewardItemType.Cells);
         Engine.Run(2f);
-    }
-
-    /// <summary>The hero's shots kill every enemy of each wave as it comes.</summary>
-    private static void ClearWaves()
-    {
-        for (int i = 0; i < 20 && WorldManager.Instance.GetWaveManager().GetActiveEnemies().Count > 0; i++)
-        {
-            foreach (EnemyBehaviour enemy in WorldManager.Instance.GetWaveManager().GetActiveEnemies().ToList()) enemy.ForceReceiveDamage(1000f);
-            Engine.Run(2f);
-        }
     }
 
     private static bool Playing(string name) => Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith(name) && p.isPlaying);

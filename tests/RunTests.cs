@@ -252,7 +252,7 @@ public class RunTests
     }
 
     /// <summary>The hero's shots kill every enemy of each wave as it comes.</summary>
-    private static void ClearWaves()
+    internal static void ClearWaves()
     {
         for (int i = 0; i < 20 && WorldManager.Instance.GetWaveManager().GetActiveEnemies().Count > 0; i++)
         {
@@ -460,7 +460,7 @@ public class RunTests
     }
 
     /// <summary>An enemy prefab of the given id, with the parts the base enemy reaches for.</summary>
-    private static EnemyBehaviour Enemy(int id)
+    internal static EnemyBehaviour Enemy(int id)
     {
         GameObject go = Engine.Prefab("Enemy" + id, typeof(UnityEngine.AI.NavMeshAgent), typeof(CapsuleCollider), typeof(EnemyAlteredStates), typeof(EnemyBehaviour));
         EnemyBehaviour enemy = go.GetComponent<EnemyBehaviour>();
