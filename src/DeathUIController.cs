@@ -131,9 +131,9 @@ public class DeathUIController : MonoBehaviour
             }
             else if (AppController.Instance.GetProgressionManager().GetGameStage() == GameStage.STAGE_ONE)
             {
-                // Precedence makes this 33 * worlds + ((33 / rooms) % 15) in integer math, e.g. 2
-                // worlds and 4 rooms gives 66 + 8 = 74.
-                int numerator = 33 * RunManager.Instance.GetWorldsCompleted() + 33 / localStats.roomsCleared % 15;
+                // 33 per world completed plus the current world's share of its 15 rooms, e.g. 2
+                // worlds and 35 rooms gives 66 + 33 * 5 / 15 = 77.
+                int numerator = 33 * RunManager.Instance.GetWorldsCompleted() + 33 * (localStats.roomsCleared % 15) / 15;
                 efficiency.text = numerator.ToString() + "%";
             }
         }

@@ -59,8 +59,7 @@ public class HubUICharacterSelection : UIScreen
 
         ShowCharacterSelectionMessage();
 
-        // Shows the default costume of the character kept from the last pick; Eradicator is the
-        // one whose data is then displayed.
+        // Shows the default costume and the data of the character kept from the last pick.
         activeModel = characterModels[(int)selectedCharacter].costumes[0];
         activeModel.SetActive(true);
         AppController.Instance.FadeScreen(characterSelection, 1, 0, 0, true);
@@ -116,7 +115,7 @@ public class HubUICharacterSelection : UIScreen
 
     public void ShowCharacterSelectionMessage()
     {
-        SetDataBasedOnCharacter(CharacterType.Eradicator);
+        SetDataBasedOnCharacter(selectedCharacter);
 
         if (app.GetInputManager().UsingController())
         {

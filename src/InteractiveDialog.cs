@@ -29,8 +29,9 @@ public class InteractiveDialog : InteractiveObject
             anim.Play(startAnimName, 0, -1);
     }
 
-    protected virtual void OnDestroy()
+    protected override void OnDestroy()
     {
+        base.OnDestroy();
         // Guards against Start never having run, which would leave eventBus unassigned.
         if (eventBus != null)
         {

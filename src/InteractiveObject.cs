@@ -38,7 +38,7 @@ public class InteractiveObject : MonoBehaviour
         suscribedToInput = true;
     }
 
-    private void OnDestroy()
+    protected virtual void OnDestroy()
     {
         if (eventBus != null)
         {

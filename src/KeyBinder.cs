@@ -220,9 +220,9 @@ public class KeyBinder : MonoBehaviour
                 actions[i].action.ApplyBindingOverride(compositeIndex, bindingString);
             }
         } else {
-            // Saved mouse buttons would otherwise be rebuilt as "<Keyboard>/leftButton"; these two
+            // Saved mouse buttons would otherwise be rebuilt as "<Keyboard>/leftButton"; their
             // names are remapped to the Mouse device.
-            string mouseBinding = (bindingString == "leftButton" || bindingString == "rightButton") ? "Mouse" : bindingMask;
+            string mouseBinding = bindingString is "leftButton" or "rightButton" or "middleButton" or "forwardButton" or "backButton" ? "Mouse" : bindingMask;
 
             for(int i = 0; i < actions.Count; i++) {
                 // Without an index this overrides whichever bindings match the bindingMask group.

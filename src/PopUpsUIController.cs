@@ -119,9 +119,9 @@ public class PopUpsUIController : MonoBehaviour
         itemPopUpKey.SetLocalizationKey(newKey);
         itemRemovedPopUp.SetActive(removed);
         itemReceivedPopUp.SetActive(!removed);
-        // Each call starts a new 2-second fade coroutine without stopping earlier ones, so calls
-        // close together overlap.
-        StartCoroutine(ItemPopUp());
+        // A new pop-up stops the earlier one's timer, so its fade-out cannot hide this one early.
+        StopCoroutine("ItemPopUp");
+        StartCoroutine("ItemPopUp");
     }
     private IEnumerator ItemPopUp()
     {

@@ -356,8 +356,13 @@ public class SettingsMenu : MonoBehaviour
     {
         AppController.Instance.GetSoundtrackManager().SetTrackVolume(MMSoundManager.MMSoundManagerTracks.Sfx, newValue * 0.1f);
     }
+    /// <summary>
+    /// Scaled like the volumes: step 10 gives the full cursor speed of 1000 (InputManager's
+    /// default), step 7 gives 700.
+    /// </summary>
     void ChangeMouseSensibility(float newValue)
     {
+        inputManager.SetCursorSpeed(newValue * 100f);
     }
     void ChangeLanguage(int newValue)
     {

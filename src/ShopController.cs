@@ -55,10 +55,10 @@ public class ShopController : RoomController {
         }
 
         var discount = AppController.Instance.GetProgressionManager().GetUnlocks().GetShopDiscount();
-        // The discount targets a random stand from the full list, which may be inactive or already
-        // bought.
-        if (discount > 0)
-            shops[UnityEngine.Random.Range(0, shops.Count)].DiscountPrice(discount);
+        // The discount goes to a random stand among those just stocked.
+        var stocked = shopsToShuffle.FindAll(s => s.gameObject.activeSelf);
+        if (discount > 0 && stocked.Count > 0)
+            stocked[UnityEngine.Random.Range(0, stocked.Count)].DiscountPrice(discount);
     }
 
     private RewardItemType ChooseItemToSale(Shop shop, bool forceHealth) {

@@ -27,11 +27,9 @@ public class SliderSettings : MonoBehaviour
 
     void Awake()
     {
-        // The value is set before the limits, so the slider clamps initialValue against whatever
-        // range it had before.
-        slider.value = initialValue;
         slider.maxValue = maxValue;
         slider.minValue = minValue;
+        slider.value = initialValue;
     }
 
     public void ChangeValue()

@@ -184,9 +184,8 @@ public class TreeMapNode : MonoBehaviour
         return rewardType;
     }
     /// <summary>
-    /// Rolls 0..99 against stacked cumulative weights; with health 30 and cells 20, 0..30 gives
-    /// Health and 31..50 gives Cells. Because the comparisons use &lt;=, the first band holds one
-    /// more value than its weight. Any roll past the sum of the four weights falls through to
+    /// Rolls 0..99 against stacked cumulative weights; with health 30 and cells 20, 0..29 gives
+    /// Health and 30..49 gives Cells. Any roll past the sum of the four weights falls through to
     /// Virus, so the virusSamples weight is not read here.
     /// </summary>
     private RewardItemType ChooseRandomReward(int health, int cells, int dna, int stat, int worldDna)
@@ -194,18 +193,18 @@ public class TreeMapNode : MonoBehaviour
         int id = Random.Range(0, 100);
 
 
-        if (id <=  health)
+        if (id <  health)
         {
             return RewardItemType.Health;
         }
-        else if (id <= health + cells)
+        else if (id < health + cells)
         {
             return RewardItemType.Cells;
         }
-        else if (id <= health + cells + dna)
+        else if (id < health + cells + dna)
         {
             return RewardItemType.Dna;
-        }else if(id<= health + cells + dna + stat)
+        }else if(id< health + cells + dna + stat)
         {
             return RewardItemType.StatSkill;
         }

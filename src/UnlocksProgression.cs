@@ -832,9 +832,7 @@ public class UnlocksProgression : MonoBehaviour {
                 if (!IsChallengeUnlocked(0) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Eradicator) {
                     challengesProgression.livingEntrailsCompleted++;
                     UpdateChallengeProgression();
-                    // Uses == rather than >=, so a counter that has already passed the target (for
-                    // example after the data target is lowered) never triggers the unlock.
-                    if (challengesProgression.livingEntrailsCompleted == unlocksData.challengesUnlocks[0].data[0]) {
+                    if (challengesProgression.livingEntrailsCompleted >= unlocksData.challengesUnlocks[0].data[0]) {
                         AddChallengeToUnlocked(0, true);
                     }
                 }
@@ -843,7 +841,7 @@ public class UnlocksProgression : MonoBehaviour {
                 if (!IsChallengeUnlocked(12) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Slasher) {
                     challengesProgression.toxicSeaCompleted++;
                     UpdateChallengeProgression();
-                    if (challengesProgression.toxicSeaCompleted == unlocksData.challengesUnlocks[12].data[0]) {
+                    if (challengesProgression.toxicSeaCompleted >= unlocksData.challengesUnlocks[12].data[0]) {
                         AddChallengeToUnlocked(12, true);
                     }
                 }
@@ -852,7 +850,7 @@ public class UnlocksProgression : MonoBehaviour {
                 if (!IsChallengeUnlocked(24) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Gunslinger) {
                     challengesProgression.magneticFieldsCompleted++;
                     UpdateChallengeProgression();
-                    if (challengesProgression.magneticFieldsCompleted == unlocksData.challengesUnlocks[24].data[0]) {
+                    if (challengesProgression.magneticFieldsCompleted >= unlocksData.challengesUnlocks[24].data[0]) {
                         AddChallengeToUnlocked(24, true);
                     }
                 }
@@ -861,7 +859,7 @@ public class UnlocksProgression : MonoBehaviour {
 
         // The same challenge 36 can also be completed by the boss-kill counter in OnEnemyDeath;
         // whichever reaches the target first unlocks it.
-        if (!IsChallengeUnlocked(36) && RunManager.Instance.GetWorldsCompleted() == unlocksData.challengesUnlocks[36].data[0] && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Spark) {
+        if (!IsChallengeUnlocked(36) && RunManager.Instance.GetWorldsCompleted() >= unlocksData.challengesUnlocks[36].data[0] && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Spark) {
             AddChallengeToUnlocked(36, true);
         }
     }
@@ -892,34 +890,8 @@ public class UnlocksProgression : MonoBehaviour {
         if (eventData.IsBoss()) {
             if (!IsChallengeUnlocked(36) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Spark) {
                 worldBossesKilled++;
-                if (worldBossesKilled == unlocksData.challengesUnlocks[36].data[0]) {
+                if (worldBossesKilled >= unlocksData.challengesUnlocks[36].data[0]) {
                     AddChallengeToUnlocked(36, true);
-                }
-            }
-
-            // Boss kills of each world's final boss feed the same trial counters as
-            // OnWorldFinished, so one world can add twice in a run.
-            if (eventData.Enemy.GetEnemyType() == EnemyType.HornedGiant && !IsChallengeUnlocked(0) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Eradicator) {
-                challengesProgression.livingEntrailsCompleted++;
-                UpdateChallengeProgression();
-                if (challengesProgression.livingEntrailsCompleted == unlocksData.challengesUnlocks[0].data[0]) {
-                    AddChallengeToUnlocked(0, true);
-                }
-            }
-
-            if (eventData.Enemy.GetEnemyType() == EnemyType.ToxicTentacles && !IsChallengeUnlocked(12) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Slasher) {
-                challengesProgression.toxicSeaCompleted++;
-                UpdateChallengeProgression();
-                if (challengesProgression.toxicSeaCompleted == unlocksData.challengesUnlocks[12].data[0]) {
-                    AddChallengeToUnlocked(12, true);
-                }
-            }
-
-            if (eventData.Enemy.GetEnemyType() == EnemyType.McQueen && !IsChallengeUnlocked(24) && RunManager.Instance.GetActivePlayer().GetCharacterType() == CharacterType.Gunslinger) {
-                challengesProgression.magneticFieldsCompleted++;
-                UpdateChallengeProgression();
-                if (challengesProgression.magneticFieldsCompleted == unlocksData.challengesUnlocks[24].data[0]) {
-                    AddChallengeToUnlocked(24, true);
                 }
             }
 
@@ -948,7 +920,7 @@ public class UnlocksProgression : MonoBehaviour {
                     if (!IsChallengeUnlocked(1) && boomerangBehaviour.GetId() == RunManager.Instance.GetActivePlayer().GetMainWeaponId() && boomerangDeflected) {
                         challengesProgression.deflectedBoomerangKills++;
                         UpdateChallengeProgression();
-                        if (challengesProgression.deflectedBoomerangKills == unlocksData.challengesUnlocks[1].data[0]) {
+                        if (challengesProgression.deflectedBoomerangKills >= unlocksData.challengesUnlocks[1].data[0]) {
                             AddChallengeToUnlocked(1, true);
                         }
                     }
@@ -956,7 +928,7 @@ public class UnlocksProgression : MonoBehaviour {
                     // parry, so the target must be met within one flight.
                     if (!IsChallengeUnlocked(3) && boomerangBehaviour.GetId() == RunManager.Instance.GetActivePlayer().GetMainWeaponId() && !enemiesKilledWithBoomerang.Contains(eventData.Enemy.GetEnemyType())) {
                         enemiesKilledWithBoomerang.Add(eventData.Enemy.GetEnemyType());
-                        if (enemiesKilledWithBoomerang.Count == unlocksData.challengesUnlocks[3].data[0]) {
+                        if (enemiesKilledWithBoomerang.Count >= unlocksData.challengesUnlocks[3].data[0]) {
                             AddChallengeToUnlocked(3, true);
                         }
                     }
@@ -966,7 +938,7 @@ public class UnlocksProgression : MonoBehaviour {
                 if (eventData.DamageSource.GetDamageType() == DamageType.Sword && !IsChallengeUnlocked(13)) {
                     challengesProgression.flyingSwordKills++;
                     UpdateChallengeProgression();
-                    if (challengesProgression.flyingSwordKills == unlocksData.challengesUnlocks[13].data[0]) {
+                    if (challengesProgression.flyingSwordKills >= unlocksData.challengesUnlocks[13].data[0]) {
                         AddChallengeToUnlocked(13, true);
                     }
                 }
@@ -986,7 +958,7 @@ public class UnlocksProgression : MonoBehaviour {
                     if (!IsChallengeUnlocked(25) && projectileBehaviour.EnemyProjDeflectedByPlayer) {
                         challengesProgression.deflectedShotgunKills++;
                         UpdateChallengeProgression();
-                        if (challengesProgression.deflectedShotgunKills == unlocksData.challengesUnlocks[25].data[0]) {
+                        if (challengesProgression.deflectedShotgunKills >= unlocksData.challengesUnlocks[25].data[0]) {
                             AddChallengeToUnlocked(25, true);
                         }
                     }
@@ -1009,7 +981,7 @@ public class UnlocksProgression : MonoBehaviour {
                     if (!IsChallengeUnlocked(37) && magicOrbBehaviour.GetState() == MagicOrbState.Orbit) {
                         challengesProgression.orbitKills++;
                         UpdateChallengeProgression();
-                        if (challengesProgression.orbitKills == unlocksData.challengesUnlocks[37].data[0]) {
+                        if (challengesProgression.orbitKills >= unlocksData.challengesUnlocks[37].data[0]) {
                             AddChallengeToUnlocked(37, true);
                         }
                     }

@@ -32,9 +32,9 @@ namespace Localization{
             Locale.PlayerLanguage = language;
 
 
-            // Only active objects are found; inactive labels keep their old text.
-            Localize[] translations = UnityEngine.Object.FindObjectsOfType<Localize>();
-            LocalizeTM[] translationsTM = UnityEngine.Object.FindObjectsOfType<LocalizeTM>();
+            // Inactive labels are found too, so a hidden panel shows the new language when shown.
+            Localize[] translations = UnityEngine.Object.FindObjectsOfType<Localize>(true);
+            LocalizeTM[] translationsTM = UnityEngine.Object.FindObjectsOfType<LocalizeTM>(true);
 
             for (int i = 0; i < translations.Length; i++){
                 translations[i].UpdateLocale();

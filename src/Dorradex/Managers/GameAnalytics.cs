@@ -228,8 +228,7 @@ namespace Dorradex.Managers
     {
       if (!this.analyticsEnabled)
         return;
-      // The event name carries a trailing space, so it is a different name from "OnRoomFinished".
-      AnalyticsResult analyticsResult = Analytics.CustomEvent("OnRoomFinished ", new Dictionary<string, object>()
+      AnalyticsResult analyticsResult = Analytics.CustomEvent("OnRoomFinished", new Dictionary<string, object>()
       {
         {
           "World",

@@ -249,12 +249,12 @@ namespace Dorradex.Managers
     private void OnInputChanged(OnInputChanged eventData)
     {
       this.canvasGroup.blocksRaycasts = !eventData.IsController();
-      // While settings are open, controller focus moves to pauseFirstElement.
+      // While settings are open, controller focus moves to settingsFirstElement.
       if (this.settings.IsEnabled())
       {
         if (!this.inputManager.UsingController())
           return;
-        this.inputManager.GetEventSystem().SetSelectedGameObject(this.pauseFirstElement);
+        this.inputManager.GetEventSystem().SetSelectedGameObject(this.settingsFirstElement);
       }
       else
       {

@@ -515,6 +515,10 @@ namespace Dorradex.Managers
             // Xbox Keyboard or PS Keyboard
             return preferedController;
         }
+        public void SetCursorSpeed(float newSpeed)
+        {
+            cursorSpeed = newSpeed;
+        }
         /// <summary>
         /// Sets the type of controller the user is currently using.
         /// </summary>

@@ -13,10 +13,8 @@ namespace Dorradex.Managers
         public float currentTimeScale = 1;
         public float timeScaleInc = 0.2f;
 
-        void FixedUpdate()
+        void Update()
         {
-            // Key presses are read in FixedUpdate, so a press that falls between physics steps can
-            // be missed or seen twice.
             if (AppController.Instance.GetDevKeys().DevKeysEnabled())
             {
                 UpdateTime();
@@ -33,9 +31,8 @@ namespace Dorradex.Managers
 
             if (Input.GetKeyDown(KeyCode.KeypadMinus))
             {
-                // Nothing keeps the scale from reaching zero or going negative; starting at 1 with
-                // a 0.2 step, five presses reach about 0.
-                currentTimeScale -= timeScaleInc;
+                // One step is the lowest scale, so it stays above zero.
+                currentTimeScale = Mathf.Max(currentTimeScale - timeScaleInc, timeScaleInc);
                 MMTimeScaleEvent.Trigger(MMTimeScaleMethods.For, currentTimeScale, 0f, false, 1, true);
             }
         }

@@ -219,9 +219,8 @@ namespace Dorradex.Managers
                             if (i != 0)
                             {
                                 // Compares each new type with the node to its left to limit runs
-                                // of the same type. Postfix increment assigns the old value, so a
-                                // matching type keeps sameValue unchanged rather than raising it.
-                                sameValue = roomTypeAux == rowAux[i - 1].GetRoomType() ? sameValue++ : 0;
+                                // of the same type.
+                                sameValue = roomTypeAux == rowAux[i - 1].GetRoomType() ? sameValue + 1 : 0;
                             }
 
                             // A type is rerolled when three in a row match, or when a challenge
@@ -229,7 +228,7 @@ namespace Dorradex.Managers
                             if (sameValue >= 3 || (sameValue >= 1 && roomTypeAux == RoomType.CHALLENGE))
                             {
                                 noLoop = false;
-                                sameValue = (sameValue != 0) ? sameValue-- : 0;
+                                sameValue = (sameValue != 0) ? sameValue - 1 : 0;
                             }
                             else
                             {
