@@ -175,7 +175,7 @@ public class EffectsTests
         Assert.Equal(new[]
         {
             "OnDnaPiecePlaced {ID=12, Family=Damage}",
-            "OnRoomFinished  {World=BLOOD, Room ID=7, Character=Eradicator, Skills=1, Time=3}",
+            "OnRoomFinished {World=BLOOD, Room ID=7, Character=Eradicator, Skills=1, Time=3}",
             "OnDnaUnlockPurchased {DnaUnlock=2}",
             "OnQuestCompleted {Quest=4}",
             "OnRunCompleted {Character=Eradicator, Succesful Run=True, Worlds Completed=0, Run Time=3, Skills=1, Cells Amount=0, Generic DNA=0, Virus Samples=0}",
@@ -248,9 +248,12 @@ public class EffectsTests
         Assert.Contains("Char DPS:15 Total DPS:15", Engine.Labels);
 
         Tap(KeyCode.KeypadPlus);
-        Assert.Equal(1.2f, Time.timeScale, 3);
+        Tap(KeyCode.KeypadPlus);
+        Assert.Equal(1.4f, Time.timeScale, 3);
         Tap(KeyCode.KeypadMinus);
-        Assert.Equal(1f, Time.timeScale, 3);
+        Assert.Equal(1.2f, Time.timeScale, 3);
+        for (int i = 0; i < 6; i++) Tap(KeyCode.KeypadMinus);
+        Assert.Equal(0.2f, Time.timeScale, 3);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -19,7 +19,7 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
-    public void SwitchingLanguageInTheSettingsRelabelsEveryActiveLabel()
+    public void SwitchingLanguageInTheSettingsRelabelsEveryLabelHiddenOnesToo()
     {
         Fresh.Start();
         Boot.Build();
@@ -29,6 +29,7 @@ public class SettingsTests : IDisposable
         ArrowSettings language = Arrow(Menu(), 30, 0, "English", "Español", "Русский", "Français", "中文");
         Engine.Frame();
         Assert.Equal("<color=#FF0000>Dash</color> to dodge.", tip.GetText());
+        play.gameObject.SetActive(false);
 
         language.RightArrowClicked();
 
@@ -120,9 +121,8 @@ public class SettingsTests : IDisposable
         string data = Fresh.Start();
         BootInput();
         Rebind(Binder(2, "", "Game/Dash"), "<Keyboard>/k");
-        Binder(3, "", "Game/Attack");
-        Engine.Frame();
-        Assert.Equal(("k", "leftButton"), (PlayerPrefs.GetString("rebind_Keyboard2"), PlayerPrefs.GetString("rebind_Keyboard3")));
+        Rebind(Engine.Wire(Binder(3, "", "Game/Attack"), "acceptMouseInput", true), "<Mouse>/middleButton");
+        Assert.Equal(("k", "middleButton"), (PlayerPrefs.GetString("rebind_Keyboard2"), PlayerPrefs.GetString("rebind_Keyboard3")));
         Application.Quit();
 
         Fresh.Start(data);
@@ -132,8 +132,8 @@ public class SettingsTests : IDisposable
         Engine.Frame();
 
         Assert.Equal("<Keyboard>/k", actions.FindAction("Game/Dash").bindings[0].effectivePath);
-        Assert.Equal("<Mouse>/leftButton", actions.FindAction("Game/Attack").bindings[0].effectivePath);
-        Assert.Equal(("K", "Left click"), (Shown(dash), Shown(attack)));
+        Assert.Equal("<Mouse>/middleButton", actions.FindAction("Game/Attack").bindings[0].effectivePath);
+        Assert.Equal(("K", "Middle click"), (Shown(dash), Shown(attack)));
         Assert.Empty(Engine.Exceptions);
     }
 
