@@ -173,16 +173,27 @@ public class MutationTests
         Place(47, SkillType.Neutral);
         Room<RoomController>(null);
         AppController.Instance.GetEventManager().Publish(new OnPlayerActiveUsed());
-        GameObject bullet = Engine.Prefab("Bullet", typeof(SphereCollider), typeof(Rigidbody), typeof(ProjectileBehaviour));
-        bullet.layer = LayerMask.NameToLayer("Damage Source");
-        bullet.GetComponent<Collider>().isTrigger = true;
-        Engine.Wire(Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialSource", Source.Enemy), "initialDeflectable", true);
-        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "meshRoot", Child(bullet.transform, "Mesh"));
-        ProjectileBehaviour shot = UnityEngine.Object.Instantiate(bullet).GetComponent<ProjectileBehaviour>();
-        shot.Shoot(run.GetActivePlayer().GetPosition() + new Vector3(5, 0, 0), Vector3.left, 20, 10);
+        ProjectileBehaviour shot = EnemyShot(run);
         Engine.Run(0.3f);
         Assert.Equal(Source.Player, shot.GetSource());
         Assert.Equal(Vector3.right, shot.GetDirection());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ActiveDomeDestroysEnemyShotsOnlyWhileItLasts()
+    {
+        RunManager run = Run();
+        Place(48, SkillType.Neutral);
+        Room<RoomController>(null);
+        AppController.Instance.GetEventManager().Publish(new OnPlayerActiveUsed());
+        ProjectileBehaviour during = EnemyShot(run);
+        Engine.Run(0.3f);
+        Assert.False(during.gameObject.activeSelf);
+        Engine.Run(3f);
+        ProjectileBehaviour after = EnemyShot(run);
+        Engine.Run(0.3f);
+        Assert.True(after.gameObject.activeSelf);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -327,6 +338,19 @@ public class MutationTests
             library.rewards.Add(new RewardData { rewardType = type, rewardPrefab = orb });
         }
         return library;
+    }
+
+    /// <summary>An enemy's deflectable shot fired at the player from 5 units to its right.</summary>
+    private static ProjectileBehaviour EnemyShot(RunManager run)
+    {
+        GameObject bullet = Engine.Prefab("Bullet", typeof(SphereCollider), typeof(Rigidbody), typeof(ProjectileBehaviour));
+        bullet.layer = LayerMask.NameToLayer("Damage Source");
+        bullet.GetComponent<Collider>().isTrigger = true;
+        Engine.Wire(Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialSource", Source.Enemy), "initialDeflectable", true);
+        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "meshRoot", Child(bullet.transform, "Mesh"));
+        ProjectileBehaviour shot = UnityEngine.Object.Instantiate(bullet).GetComponent<ProjectileBehaviour>();
+        shot.Shoot(run.GetActivePlayer().GetPosition() + new Vector3(5, 0, 0), Vector3.left, 20, 10);
+        return shot;
     }
 
     private static GameObject Reward(RewardItemType type)

@@ -1,15 +1,18 @@
-// Stand-in for Feel (MoreMountains.Feedbacks): a feedback player that records its plays and stops; no effect is shown.
+// Stand-in for Feel (MoreMountains.Feedbacks): a feedback player that records its plays and stops and sets its target
+// objects active or inactive on play (Feel's SetActive feedback); no other effect is shown.
 using UnityEngine;
 
 namespace MoreMountains.Feedbacks
 {
     /// <summary>
     /// A set of feedbacks played together. It counts its plays and is playing from a play until
-    /// a stop or until TotalDuration has passed in game time.
+    /// a stop or until TotalDuration has passed in game time. A play sets TargetGameObjects to StateOnPlay.
     /// </summary>
     public class MMFeedbacks : MonoBehaviour
     {
         [SerializeField] private float totalDuration;
+        public GameObject[] TargetGameObjects = new GameObject[0];
+        public bool StateOnPlay;
         private bool playing;
         private float startedAt;
 
@@ -34,6 +37,7 @@ namespace MoreMountains.Feedbacks
             PlayCount++;
             playing = true;
             startedAt = Time.time;
+            foreach (GameObject target in TargetGameObjects) target.SetActive(StateOnPlay);
         }
 
         public void StopFeedbacks()
