@@ -70,10 +70,21 @@ namespace UnityEngine.InputSystem
             m_Phase = InputActionPhase.Waiting;
         }
 
+        /// <summary>Calls each callback; one that throws is logged, as Unity does, and the others still run.</summary>
         private void Fire(InputActionPhase phase, Action<CallbackContext> callbacks)
         {
             m_Phase = phase;
-            callbacks?.Invoke(new CallbackContext(phase));
+            foreach (Action<CallbackContext> callback in callbacks?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try
+                {
+                    callback(new CallbackContext(phase));
+                }
+                catch (Exception ex)
+                {
+                    Debug.LogException(ex);
+                }
+            }
         }
 
         /// <summary>
