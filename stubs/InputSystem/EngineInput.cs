@@ -9,8 +9,9 @@ namespace UnityEngine
     /// <summary>
     /// The host's hand on the input, reached as Engine.Input. Input System actions are driven by "Map/Action",
     /// by bare action name (every map) or by control path ("&lt;Keyboard&gt;/space": every action bound to it in the
-    /// control scheme in use, after rebinds); only enabled actions answer. Legacy keys, axes and the mouse position
-    /// feed UnityEngine.Input; key-down/up flags last until the end of the next frame.
+    /// control scheme in use, after rebinds; a control also presses its legacy key); only enabled actions answer.
+    /// Legacy keys, axes and the mouse position feed UnityEngine.Input; key-down/up flags last until the end of the
+    /// next frame.
     /// </summary>
     public class EngineInput
     {
@@ -34,7 +35,9 @@ namespace UnityEngine
         public bool Set(string actionOrPath, float x, float y = 0f) => Drive(actionOrPath, new Vector2(x, y));
 
         /// <summary>A legacy key or mouse button (KeyCode.Mouse0...) goes down or up.</summary>
-        public void Key(KeyCode key, bool isDown)
+        public void Key(KeyCode key, bool isDown) => SetKey(key, isDown);
+
+        private static void SetKey(KeyCode key, bool isDown)
         {
             if (isDown && held.Add(key)) down.Add(key);
             else if (!isDown && held.Remove(key)) up.Add(key);
@@ -98,6 +101,7 @@ namespace UnityEngine
             }
             if (value.x != 0f || value.y != 0f) heldPaths.Add(name);
             else heldPaths.Remove(name);
+            if (LegacyKey(name) is KeyCode key) SetKey(key, value.x != 0f || value.y != 0f);
             if (Gamepad.current != null && name.StartsWith("<Gamepad>/", StringComparison.OrdinalIgnoreCase)
                 && Gamepad.current.m_Controls.TryGetValue(name.Substring(10), out InputControl control))
             {
@@ -116,6 +120,28 @@ namespace UnityEngine
             }
             return answered;
         }
+
+        /// <summary>
+        /// The legacy key a control also presses: a keyboard key by its name ("&lt;Keyboard&gt;/space": Space), Enter as
+        /// Return, the mouse buttons, and the gamepad buttons as the joystick buttons of an Xbox pad in Unity.
+        /// </summary>
+        private static KeyCode? LegacyKey(string path)
+        {
+            if (pathKeys.TryGetValue(path, out KeyCode key)) return key;
+            const string keyboard = "<Keyboard>/";
+            bool named = path.StartsWith(keyboard, StringComparison.OrdinalIgnoreCase)
+                && Enum.TryParse(path.Substring(keyboard.Length), true, out key) && Enum.IsDefined(key);
+            return named ? key : null;
+        }
+
+        private static readonly Dictionary<string, KeyCode> pathKeys = new Dictionary<string, KeyCode>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "<Keyboard>/enter", KeyCode.Return }, { "<Mouse>/leftButton", KeyCode.Mouse0 }, { "<Mouse>/rightButton", KeyCode.Mouse1 },
+            { "<Gamepad>/buttonSouth", KeyCode.JoystickButton0 }, { "<Gamepad>/buttonEast", KeyCode.JoystickButton1 },
+            { "<Gamepad>/buttonWest", KeyCode.JoystickButton2 }, { "<Gamepad>/buttonNorth", KeyCode.JoystickButton3 },
+            { "<Gamepad>/leftShoulder", KeyCode.JoystickButton4 }, { "<Gamepad>/rightShoulder", KeyCode.JoystickButton5 },
+            { "<Gamepad>/select", KeyCode.JoystickButton6 }, { "<Gamepad>/start", KeyCode.JoystickButton7 }
+        };
 
         /// <summary>Live actions: by "Map/Action", by action name in every map, or all of them (null).</summary>
         private static List<InputAction> Named(string name)

@@ -7,7 +7,7 @@ namespace UnityEngine
     /// </summary>
     public enum KeyCode
     {
-        Escape = 27,
+        Return = 13, Escape = 27,
         Space = 32,
         Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
         A = 97, B = 98, D = 100, E = 101, F = 102, G = 103, I = 105, J = 106, K = 107, L = 108, M = 109, O = 111,
