@@ -282,7 +282,7 @@ public class EnemyTests
 
     /// <summary>
     /// The Run scene as this job needs it, registered and loaded: boot objects, the run's managers and hud, the world
-    /// with its wave manager and enemy root, and a minimal player at the origin (floor height 1). The RunManager's own
+    /// with its wave manager and enemy root, and a minimal player at the origin. The RunManager's own
     /// Start (world loading, character creation) is left off: the test places the player and the room itself.
     /// </summary>
     private static WorldManager RunScene()
@@ -326,7 +326,7 @@ public class EnemyTests
             Engine.Wire(hero, "particlesRoot", Child(player, "Particles").transform);
             Engine.Wire(hero, "particles", new PlayerParticles { orbPickUp = Child(player, "PickUp", typeof(ParticleSystem)).GetComponent<ParticleSystem>() });
             hero.GetHitBox().gameObject.layer = LayerMask.NameToLayer("Player Combat");
-            player.transform.position = Vector3.up;
+            player.transform.position = Vector3.zero;
             player.SetActive(true);
             hero.SetCanReceiveDamage(false);
             runManager.SetEnemyTarget(player);

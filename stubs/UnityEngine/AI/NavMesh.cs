@@ -1,8 +1,9 @@
-// Stand-in for Unity (UnityEngine.AI): a navmesh that is one flat floor everywhere.
+// Stand-in for Unity (UnityEngine.AI): a navmesh that is one flat floor at y 0 everywhere.
 namespace UnityEngine.AI
 {
     /// <summary>
-    /// Navmesh queries on an open flat floor: a sample answers the point given and every path is complete and straight.
+    /// Navmesh queries on an open flat floor at y 0: a sample answers the floor point under or over the point given
+    /// (none farther than maxDistance) and every path is complete and straight.
     /// </summary>
     public static class NavMesh
     {
@@ -13,8 +14,9 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition };
-            return true;
+            bool found = Mathf.Abs(sourcePosition.y) <= maxDistance;
+            hit = new NavMeshHit { position = found ? new Vector3(sourcePosition.x, 0f, sourcePosition.z) : Vector3.one * Mathf.Infinity };
+            return found;
         }
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
