@@ -454,9 +454,7 @@ public class Bastion : Boss
 		audioEntity.Play("hitGround");
 		RunManager.Instance.GetEffectManager().ShakeCamera(0.2f, 0.5f);
 
-		// The bound is inclusive, so numBulletsPerDisc+1 bullets fire and the last overlaps the
-		// first at 360 degrees.
-		for (int i = 0; i <= numBulletsPerDisc; i++)
+		for (int i = 0; i < numBulletsPerDisc; i++)
 		{
 			DamageSource damageSource = poolManager.GetDamageSource(damageSourceId);
 			if (damageSource != null)

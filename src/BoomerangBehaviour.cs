@@ -57,8 +57,8 @@ public class BoomerangBehaviour : DamageSource
     {
         if (state == BoomerangState.Floating)
         {
-            // Runs every physics step while floating, so several ChangeToComing calls get queued.
-            Invoke("ChangeToComing", stats.timeFloating);
+            // Scheduled once per float; Shoot cancels a call still pending from an earlier throw.
+            if (!IsInvoking("ChangeToComing")) Invoke("ChangeToComing", stats.timeFloating);
         }
         else if (state == BoomerangState.Going)
         {
@@ -100,6 +100,7 @@ public class BoomerangBehaviour : DamageSource
 
     public void Shoot(Vector3 newPosition, Vector3 newDirection, float newDamage)
     {
+        CancelInvoke("ChangeToComing");
         state = BoomerangState.Going;
         transform.position = newPosition;
         // Flattened to the ground plane so the boomerang never climbs or dives.

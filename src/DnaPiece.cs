@@ -1,7 +1,6 @@
 using Dorradex.Managers;
 using Localization;
 using MoreMountains.Feedbacks;
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
@@ -58,9 +57,6 @@ public class DnaPiece : MonoBehaviour, IBeginDragHandler, IDragHandler, IPointer
         generalLibrary = AppController.Instance.GetStatsManager().GetGeneralLibrary();
         table = DnaManager.Instance.GetDnaTable();
         connectedPieces = new DnaPiece[4];
-        // The random state is reseeded from the clock for each piece, which affects every later
-        // Unity random call.
-        UnityEngine.Random.InitState((int)DateTime.Now.Ticks);
 
         eventManager = AppController.Instance.GetEventManager();
         eventManager.Subscribe<OnDnaPiecePlaced>(OnDnaPiecePlaced);

@@ -67,11 +67,14 @@ public class EnemyAlteredStates : MonoBehaviour
     }
 
     /// <summary>
-    /// Every flag except IsRooted is cleared here and all coroutines stop. A state cut short this
-    /// way never runs its end step, so its effects and particles are not undone here.
+    /// Every flag is cleared here and all coroutines stop. A state cut short this way never runs
+    /// its end step, so root and electrify are undone here; particles are not.
     /// </summary>
     private void OnDisable()
     {
+        if (IsRooted) enemy.SetCanMove(true);
+        if (IsElectrified) ResetElectrify();
+        IsRooted = false;
         IsStunned = false;
         IsElectrified = false;
         IsKnocked = false;

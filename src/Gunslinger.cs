@@ -224,7 +224,8 @@ public class Gunslinger : PlayerBehaviour
 	protected override void UseActive()
 	{
 		// Each activation places up to activeTurrets turrets in free slots; if every slot is busy
-		// nothing is placed and UseActive in the base is not called.
+		// nothing is placed and UseActive in the base is not called. The base runs once a press, with
+		// the first turret (if the first finds no free slot, neither do the later ones).
 		for (int i = 0; i < activeTurrets; ++i)
 		{
 			for (int j = 0; j < maxTurrets; ++j)
@@ -236,7 +237,7 @@ public class Gunslinger : PlayerBehaviour
 					// instead of bullets.
 					turrets[j].Init(shotgunUsed);
 					turrets[j].transform.position = WorldManager.Instance.GetFloorPoint(transform.position);
-					base.UseActive();
+					if (i == 0) base.UseActive();
 					break;
 				}
 			}

@@ -48,8 +48,7 @@ public class GunslingerTurret : MonoBehaviour
     {
         useShotgun = newUseShotgun;
         ResetShootCooldown();
-        // Any pending DisableTurret call from an earlier activation is not cancelled, so a reused
-        // turret can turn off early.
+        CancelInvoke("DisableTurret");
         Invoke("DisableTurret", stats.activeTime);
     }
 

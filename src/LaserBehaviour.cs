@@ -168,12 +168,6 @@ public class LaserBehaviour : DamageSource
     protected override void TriggerHit(Collider collider)
     {
         base.TriggerHit(collider);
-        // Base TriggerHit already applied OnTrigger effects, so this publishes the effect a second
-        // time and adds the entity to the list twice.
-        if (effectType == EffectType.OnTrigger)
-        {
-            ApplyEffect(collider);
-        }
 
         if (collider.gameObject.layer == LayerMask.NameToLayer("Player Combat") && currSource == Source.Enemy)
         {

@@ -401,8 +401,7 @@ public class McQueen : Boss
         //Arrow should shoot towards the player (No raycast needed)
         LookAtPosition(target);
 
-        // This is integer division: width 5 with 3 bullets gives a step of 1.
-        float distBtwBullets = arrowWidth / arrowNumBullets;
+        float distBtwBullets = (float)arrowWidth / arrowNumBullets;
         Vector3 middlePoint = firePoint.position;
         // The tip bullet is fired once here. Each later index adds a mirrored pair stepped back
         // and out, which forms the arrow's V shape.

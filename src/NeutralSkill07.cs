@@ -12,6 +12,7 @@ public class NeutralSkill07 : Skill
     private float damage;
     private float distance;
     private List<ParticleSystem> activableMarks;
+    private Coroutine[] markTimers;
     private LaserBehaviour laser;
 
     [SerializeField] private GameObject instantLaserDS;
@@ -24,6 +25,7 @@ public class NeutralSkill07 : Skill
         damage = skillData.variables[0];
         distance = skillData.variables[1];
         activableMarks = new List<ParticleSystem>();
+        markTimers = new Coroutine[marksFX.Length];
 
         for (int i = 0; i < marksFX.Length; i++)
         {
@@ -58,7 +60,7 @@ public class NeutralSkill07 : Skill
             activableMarks[index].Play();
             activableMarks.Remove(activableMarks[index]);
             // An unused mark expires after 30 seconds and returns to the free list.
-            StartCoroutine(DisableMarkDelay(markId, 30));
+            markTimers[markId] = StartCoroutine(DisableMarkDelay(markId, 30));
         }
     }
     
@@ -80,10 +82,11 @@ public class NeutralSkill07 : Skill
 
     private void DisableMark(int id)
     {
-        // The activeSelf check prevents a mark from being added to the free list twice when its
-        // timer and an activation both end it.
+        // The activeSelf check prevents a mark from being added to the free list twice; ending a
+        // mark stops its expiry timer, so the timer cannot end the mark's next spawn.
         if (marksFX[id].gameObject.activeSelf)
         {
+            StopCoroutine(markTimers[id]);
             marksFX[id].Stop();
             marksFX[id].gameObject.SetActive(false);
             activableMarks.Add(marksFX[id]);

@@ -57,8 +57,7 @@ public class NeutralSkill32 : Skill
             if (counter >= currCombo)
             {
                 deflector.gameObject.SetActive(true);
-                // Each trigger schedules its own disable, so an earlier timer can drop a shield
-                // raised later.
+                CancelInvoke(nameof(DisableDeflector));
                 Invoke(nameof(DisableDeflector), duration);
 
                 counter = 0;

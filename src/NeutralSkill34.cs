@@ -38,9 +38,8 @@ public class NeutralSkill34 : Skill
 
     private void OnPlayerActiveUsed(OnPlayerActiveUsed eventData)
     {
-        // Each use schedules its own disable; an earlier timer can end the shield before a later
-        // one expires.
         deflector.gameObject.SetActive(true);
+        CancelInvoke(nameof(DisableDeflector));
         Invoke(nameof(DisableDeflector), currDuration);
     }
 

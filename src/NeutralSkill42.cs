@@ -51,9 +51,8 @@ public class NeutralSkill42 : Skill
 
     private void OnDamageSourceDeflectorCollide(OnDamageSourceDeflectorCollide eventData)
     {
-        // Only deflectors[0] is checked, so extra bots do not trigger reflections here. Range(0,
-        // 100) is 0..99 and the test is <=, so a chance of 99 or more always succeeds.
-        if (deflectors[0] == eventData.DeflectorCollider && eventData.DamageSource.GetSource() == Source.Enemy && UnityEngine.Random.Range(0, 100) <= currChance)
+        // Range(0, 100) is 0..99 and the test is <=, so a chance of 99 or more always succeeds.
+        if (deflectors.Contains(eventData.DeflectorCollider) && eventData.DamageSource.GetSource() == Source.Enemy && UnityEngine.Random.Range(0, 100) <= currChance)
         {
             ProjectileBehaviour bullet = eventData.DamageSource as ProjectileBehaviour;
             if (bullet.IsDeflectable())

@@ -103,8 +103,6 @@ public class PlayerAlteredStates : MonoBehaviour
         {
             if (list[i].id == id)
             {
-                // Removes every entry with this id; ids can repeat after RemoveForceField resets
-                // the counter.
                 list.Remove(list[i]);
                 UpdateAlteredStates(list);
             }
@@ -211,12 +209,11 @@ public class PlayerAlteredStates : MonoBehaviour
     }
 
     /// <summary>
-    /// Drops every force field at once whatever its id, and restarts ids at 0.
+    /// Drops every force field at once whatever its id.
     /// </summary>
     public void RemoveForceField()
     {
         forceFields.Clear();
-        forceFieldId = 0;
         UpdateForceField();
     }
 

@@ -350,8 +350,10 @@ public class PlayerBehaviour : Entity
 
     protected virtual IEnumerator Dash() {
         isDashing = true;
-        // The player is immune for the whole dash. When it ends, ApplyInvencibility grants a short
-        // extra window, and that window's coroutine is what turns damage back on.
+        // The player is immune for the whole dash; a running hit window is stopped so it cannot
+        // turn damage back on mid-dash. When it ends, ApplyInvencibility grants a short extra
+        // window, and that window's coroutine is what turns damage back on.
+        if (invencibilityCoroutine != null) StopCoroutine(invencibilityCoroutine);
         canReceiveDamage = false;
         eventBus.Publish<OnPlayerDash>(new OnPlayerDash());
         audioEntity.Play("dash");

@@ -73,9 +73,7 @@ public class SinkingObject : MonoBehaviour
     {
         StopAllCoroutines();
         idle = true;
-        // The object is reset to local zero, not to origin, so origin and zero differ when the
-        // object is disabled.
-        transform.localPosition = Vector3.zero;
+        transform.localPosition = origin;
     }
 
     private void FixedUpdate()

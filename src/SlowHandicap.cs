@@ -13,7 +13,7 @@ public class SlowHandicap : RoomHandicap
         speedDecrement = (int)challengeData[id].variables[0];
         // The slow starts as soon as the room loads, not when waves start, and is removed only
         // when waves finish.
-        slowId = RunManager.Instance.GetActivePlayer().GetAlteredStates().ApplySlow(speedDecrement);
+        slowId = RunManager.Instance.GetActivePlayer().GetAlteredStates().ApplySlow(speedDecrement, 0f);
         eventBus.Subscribe<OnWavesFinished>(OnWavesFinished);
     }
 

@@ -42,8 +42,7 @@ public class SpikesTrap : MonoBehaviour
     private void SpawnSpikes()
     {
         anim.Play("SpikesAppear", -1, 0);
-        // The length read here is the clip-info array count, not the clip duration in seconds.
-        Invoke("SpikesFinished", anim.GetCurrentAnimatorClipInfo(0).Length);
+        Invoke("SpikesFinished", anim.GetCurrentAnimatorClipInfo(0)[0].clip.length);
     }
 
     private void SpikesFinished()

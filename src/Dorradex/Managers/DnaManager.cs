@@ -101,13 +101,14 @@ namespace Dorradex.Managers
 
                     // Up to 10 random draws try to avoid an id already offered. After the tenth
                     // the last draw is kept, so duplicates stay possible with small pools.
+                    int selectedId = 0;
                     for (int j = 0; j < 10; j++)
                     {
-                        int selectedId = possibleIds[Random.Range(0, possibleIds.Count)];
-                        newPiece.InitData(GetSkillSO(selectedId, type));
+                        selectedId = possibleIds[Random.Range(0, possibleIds.Count)];
 
                         if (!addedIds.Contains(selectedId)) break;
                     }
+                    newPiece.InitData(GetSkillSO(selectedId, type));
 
                     newPiece.SetPosition(initPos.localPosition);
                     newPiece.gameObject.SetActive(false);

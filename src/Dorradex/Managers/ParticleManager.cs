@@ -306,9 +306,7 @@ namespace Dorradex.Managers
 
             if (hitParticle != null)
             {
-                // Sets localPosition, so the projectile position is taken relative to the pool's
-                // parent, unlike the other handlers, which set world position.
-                hitParticle.transform.localPosition =  eventData.Projectile.GetPosition();
+                hitParticle.transform.position =  eventData.Projectile.GetPosition();
                 hitParticle.Play();
             }
         }
@@ -337,7 +335,7 @@ namespace Dorradex.Managers
             StopAllParticleSystems(enemyDeathLaserId);
 
             // Walks backwards so removals do not shift entries still to be visited.
-            for (int i = particles.Count - 1; i > 0; i--)
+            for (int i = particles.Count - 1; i >= 0; i--)
             {
                 if (enemyRoot != null && particles[i].item != null)
                 {

@@ -147,7 +147,7 @@ namespace Dorradex.Managers
         private void OnRoomUnloaded(OnRoomUnloaded eventData)
         {
             // Walks backwards so RemoveAt does not shift entries still to be visited.
-            for (int i = damageSources.Count - 1; i > 0; i--)
+            for (int i = damageSources.Count - 1; i >= 0; i--)
             {
                 if (enemyRoot != null && damageSources[i].item != null)
                 {

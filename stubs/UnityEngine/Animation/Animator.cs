@@ -37,8 +37,8 @@ namespace UnityEngine
             state = stateName;
         }
 
-        /// <summary>The clips of the current state: one, as each state of the game's controllers plays one clip.</summary>
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[1];
+        /// <summary>The clips of the current state: one, as each state of the game's controllers plays one clip (blank art).</summary>
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state } } };
     }
 
     /// <summary>A parameter of an animator: its name and type.</summary>
@@ -57,8 +57,15 @@ namespace UnityEngine
         Trigger = 9
     }
 
-    /// <summary>A clip playing in an animator state (no clip data here).</summary>
+    /// <summary>A clip playing in an animator state.</summary>
     public struct AnimatorClipInfo
     {
+        public AnimationClip clip;
+    }
+
+    /// <summary>An animation clip; art is blank here, so its length is 0 s unless set.</summary>
+    public class AnimationClip : Object
+    {
+        public float length;
     }
 }
