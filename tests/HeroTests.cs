@@ -58,11 +58,14 @@ public class HeroTests
         Engine.Frame();
         Press("Game/Attack");
         Assert.Equal(Vector3.forward, Round(hero.GetRotationRoot().forward));
-        Engine.Run(1f);
+        for (int i = 0; i < 60 && boomerang.gameObject.activeSelf; i++) Engine.Frame();
 
         Assert.False(boomerang.gameObject.activeSelf);
         Assert.Equal(new[] { 10f, 10f }, Hits);
         Assert.Equal(30f, dummy.GetCurrentHealth());
+        Attack(hero); // thrown again at once: nothing left from the last float turns it back
+        Engine.Run(0.3f);
+        Assert.Equal(BoomerangState.Floating, boomerang.GetState());
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -198,7 +201,7 @@ public class HeroTests
         for (int i = 1; i < charges; i++)
             Parry(hero);
         Press("Game/Active");
-        Assert.Contains(Seen, e => e is OnPlayerActiveUsed);
+        Assert.Single(Seen, e => e is OnPlayerActiveUsed);
         Assert.Equal(charges + 1, Seen.Count(e => e is OnPlayerDeflect));
         Assert.Empty(Engine.Exceptions);
     }

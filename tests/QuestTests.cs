@@ -28,6 +28,7 @@ public class QuestTests
         Assert.Equal(handicap == 2, hero.GetAlteredStates().IsSlowed);
         Engine.Run(6f);
         Assert.Single(Seen.OfType<OnWavesStarted>());
+        Assert.DoesNotContain(Engine.Logs, l => l.Contains("Coroutine couldn't be started"));
         ProjectileBehaviour shot = Object.Instantiate(DS(typeof(ProjectileBehaviour), Source.Enemy)).GetComponent<ProjectileBehaviour>();
         shot.gameObject.SetActive(true);
         shot.SetSpeed(20f);
