@@ -338,7 +338,7 @@ public class Eradicator : PlayerBehaviour
 		{
 			if (charVariant == CharacterVariant.Alpha)
 			{
-				// Default grows travel distance, e.g. 10 + 10*5*3*0.01 = 11.5 at 5% and combo 3.
+				// Alpha grows travel distance, e.g. 10 + 10*5*3*0.01 = 11.5 at 5% and combo 3.
 				boomerang.SetMaxDistance(boomerangStats.travelDistance + (boomerangStats.travelDistance * incFactor * 0.01f));
 			}
 			if (charVariant == CharacterVariant.Beta)

@@ -385,7 +385,7 @@ public class Spark : PlayerBehaviour
 
     private void OnEnemyHit(OnEnemyHit eventData)
     {
-        // Only Base gains an orb, only for outgoing orbs and up to maxRotateMagic; the cast
+        // Only Alpha gains an orb, only for outgoing orbs and up to maxRotateMagic; the cast
         // assumes MagicOrb damage always comes from a MagicOrbBehaviour.
         if (charVariant == CharacterVariant.Alpha && eventData.DamageSource.GetDamageType() == DamageType.MagicOrb &&
             ((MagicOrbBehaviour)eventData.DamageSource).GetState() == MagicOrbState.Going &&
