@@ -22,14 +22,6 @@ public class LevelCamera : MonoBehaviour
     private float zoomTarget = 60f;
     private float zoomSpeed;
 
-    private void Awake()
-    {
-        if (cam == null)
-        {
-            cam = GetComponentInChildren<Camera>();
-        }
-    }
-
     private void LateUpdate()
     {
         // In picture mode the free camera moves on its own and the rig holds still.
@@ -51,10 +43,7 @@ public class LevelCamera : MonoBehaviour
         if (zoom != zoomTarget)
         {
             zoom = Mathf.MoveTowards(zoom, zoomTarget, zoomSpeed * Time.unscaledDeltaTime);
-            if (cam != null)
-            {
-                cam.fieldOfView = zoom;
-            }
+            cam.fieldOfView = zoom;
         }
     }
 
@@ -99,10 +88,7 @@ public class LevelCamera : MonoBehaviour
         zoom = start;
         zoomTarget = target;
         zoomSpeed = speed;
-        if (cam != null)
-        {
-            cam.fieldOfView = zoom;
-        }
+        cam.fieldOfView = zoom;
     }
 
     public void Activate()
@@ -121,10 +107,6 @@ public class LevelCamera : MonoBehaviour
     public void SetPictureMode(bool state)
     {
         pictureMode = state;
-        if (freeCam == null)
-        {
-            return;
-        }
         freeCam.enabled = state;
         if (!state)
         {
@@ -135,13 +117,6 @@ public class LevelCamera : MonoBehaviour
 
     private void SetCameraEnabled(bool state)
     {
-        if (cam != null)
-        {
-            cam.enabled = state;
-        }
-        else
-        {
-            gameObject.SetActive(state);
-        }
+        cam.enabled = state;
     }
 }

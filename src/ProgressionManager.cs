@@ -356,7 +356,7 @@ public class ProgressionManager : MonoBehaviour
     {
         questItems.Add(item);
         ItemSO info = GetItemInfo(item);
-        GetPauseUI()?.CreateItemInInventory(item, info.itemNameKey, info.icon);
+        GetPauseUI().CreateItemInInventory(item, info.itemNameKey, info.icon);
     }
 
     public bool PlayerHasItem(QuestItemType item)
@@ -375,7 +375,7 @@ public class ProgressionManager : MonoBehaviour
             Destroy(questObject);
             questObjects.Remove(item);
         }
-        GetPauseUI()?.RemoveItemInInventory(item);
+        GetPauseUI().RemoveItemInInventory(item);
     }
 
     public ItemSO GetItemInfo(QuestItemType item)
@@ -395,7 +395,7 @@ public class ProgressionManager : MonoBehaviour
 
     private PauseUIController GetPauseUI()
     {
-        return RunManager.Instance?.GetUIManager()?.GetPauseUI();
+        return RunManager.Instance.GetUIManager().GetPauseUI();
     }
     #endregion
 

@@ -27,27 +27,21 @@ public class Shop : InteractiveObject
         DeleteItem();
         itemType = newItemType;
         bought = false;
-        item = RunManager.Instance.CreateReward(itemType, itemRoot != null ? itemRoot : transform);
+        item = RunManager.Instance.CreateReward(itemType, itemRoot);
         // The orb on display cannot be picked up by walking into it; only buying hands it over.
         foreach (Collider itemCollider in item.GetComponentsInChildren<Collider>())
         {
             itemCollider.enabled = false;
         }
-        if (priceTag != null)
-        {
-            priceTag.gameObject.SetActive(true);
-        }
+        priceTag.gameObject.SetActive(true);
         EnableInteraction();
     }
 
     public void ChangePrice(int newPrice, bool discounted)
     {
         price = Mathf.Max(0, newPrice);
-        if (priceTag != null)
-        {
-            priceTag.text = price.ToString();
-            priceTag.color = discounted ? discountColor : priceColor;
-        }
+        priceTag.text = price.ToString();
+        priceTag.color = discounted ? discountColor : priceColor;
     }
 
     /// <summary>
@@ -66,10 +60,7 @@ public class Shop : InteractiveObject
         }
         item = null;
         itemType = RewardItemType.NoItem;
-        if (priceTag != null)
-        {
-            priceTag.gameObject.SetActive(false);
-        }
+        priceTag.gameObject.SetActive(false);
         DisableInteraction();
     }
 
@@ -99,10 +90,7 @@ public class Shop : InteractiveObject
 
         base.Interact();
         bought = true;
-        if (priceTag != null)
-        {
-            priceTag.gameObject.SetActive(false);
-        }
+        priceTag.gameObject.SetActive(false);
         eventBus.Publish(new OnRewardItemBought(this));
 
         // The orb grants its reward, announces the pick and destroys itself.

@@ -14,10 +14,6 @@ public class TheJailor : InteractiveDialog
     protected override void Start()
     {
         base.Start();
-        if (room == null)
-        {
-            room = GetComponentInParent<W1Quest04RoomController>();
-        }
         DisableInteraction();
     }
 

@@ -11,19 +11,11 @@ public class TreeCamera : MonoBehaviour
     [SerializeField] private Vector3 offset;
     [SerializeField] private float followSpeed = 5f;
 
-    private void Awake()
-    {
-        if (cam == null)
-        {
-            cam = GetComponentInChildren<Camera>();
-        }
-    }
-
     private void LateUpdate()
     {
         // The map opens and closes behind a fade at time scale 1, but menus may freeze time, so the
         // glide uses unscaled time.
-        if (playerCursor != null && (cam == null || cam.enabled))
+        if (cam.enabled)
         {
             transform.position = Vector3.Lerp(transform.position, playerCursor.position + offset, Mathf.Clamp01(followSpeed * Time.unscaledDeltaTime));
         }
@@ -34,10 +26,7 @@ public class TreeCamera : MonoBehaviour
     /// </summary>
     public void MoveCameraToCurrentNode()
     {
-        if (playerCursor != null)
-        {
-            transform.position = playerCursor.position + offset;
-        }
+        transform.position = playerCursor.position + offset;
     }
 
     public void Activate()
@@ -53,13 +42,6 @@ public class TreeCamera : MonoBehaviour
 
     private void SetCameraEnabled(bool state)
     {
-        if (cam != null)
-        {
-            cam.enabled = state;
-        }
-        else
-        {
-            gameObject.SetActive(state);
-        }
+        cam.enabled = state;
     }
 }

@@ -294,7 +294,9 @@ public class EffectsTests
         RunManager run = root.AddComponent<RunManager>();
         Engine.Wire(run, "pet", new GameObject("Pet", typeof(Animator)));
         Engine.Wire(run, "playerRoot", Child(root, "Players").transform);
-        Engine.Wire(run, "levelCamera", Child(root, "Camera").AddComponent<LevelCamera>());
+        FreeCam freeCam = Child(root, "FreeCam").AddComponent<FreeCam>();
+        freeCam.enabled = false;
+        Engine.Wire(run, "levelCamera", Engine.Wire(Child(root, "Camera").AddComponent<LevelCamera>(), "freeCam", freeCam));
         UIManager ui = Child(root, "UI").AddComponent<UIManager>();
         Engine.Wire(ui, "canvas", ui.gameObject.AddComponent<Canvas>());
         foreach (string group in new[] { "canvasGroup", "pauseCanvasGroup", "treeMapCanvasGroup", "deathCanvasGroup", "popUpsCanvasGroup", "dialogCanvasGroup" })

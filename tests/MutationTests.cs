@@ -278,8 +278,7 @@ public class MutationTests
         Fill(Prefabs(Engine.Wire(Add<ParticleManager>(root.transform, "Particles"), "comboText", Engine.Prefab("Combo", typeof(DamageNumber)).GetComponent<DamageNumber>()), typeof(ParticleSystem)));
         GameObject camera = Child(root.transform, "Camera");
         camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-        Engine.Wire(run, "levelCamera", camera.AddComponent<LevelCamera>());
+        Engine.Wire(run, "levelCamera", Engine.Wire(camera.AddComponent<LevelCamera>(), "cam", camera.AddComponent<Camera>()));
         Engine.Wire(run, "rewardsLib", Rewards());
         root.SetActive(true);
 
