@@ -1,6 +1,4 @@
 // Stand-in for Unity (UnityEngine): coroutine handles and yield instructions.
-using System;
-
 namespace UnityEngine
 {
     public class YieldInstruction { }
@@ -19,8 +17,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     /// <summary>A yield instruction that waits while keepWaiting is true.</summary>
     public abstract class CustomYieldInstruction
@@ -44,19 +40,5 @@ namespace UnityEngine
                 return Time.realtimeSinceStartup < until - 0.00001f;
             }
         }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 }

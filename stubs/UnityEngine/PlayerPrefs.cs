@@ -31,14 +31,9 @@ namespace UnityEngine
         internal static void Reload() => values = null;
 
         public static void SetInt(string key, int value) => Values[key] = JsonSerializer.SerializeToElement(value);
-        public static void SetFloat(string key, float value) => Values[key] = JsonSerializer.SerializeToElement(value);
         public static void SetString(string key, string value) => Values[key] = JsonSerializer.SerializeToElement(value);
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

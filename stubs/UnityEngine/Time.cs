@@ -14,13 +14,10 @@ namespace UnityEngine
         public static float deltaTime => inFixedStep ? fixedDeltaTime : step * scale;
         public static float unscaledDeltaTime => step;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static int frameCount => Engine.frame;
-        public static float smoothDeltaTime => deltaTime;
         internal static float levelLoadTime;
 
         internal static void Advance(float dt)

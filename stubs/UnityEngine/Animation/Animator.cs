@@ -1,17 +1,15 @@
-// Stand-in for Unity (UnityEngine animation): an animator that keeps its parameters and current state; it plays no clips.
+// Stand-in for Unity (UnityEngine animation): an animator that keeps its parameters; it plays no clips.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// An animator without clips: it keeps the parameters set on it and the state last played. Animation events
+    /// An animator without clips: it keeps the parameters set on it. Animation events
     /// are methods that the host calls on the game's components.
     /// </summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, (AnimatorControllerParameterType type, bool value)> values = new Dictionary<string, (AnimatorControllerParameterType type, bool value)>();
-        private string state;
-        private float stateTime;
 
         /// <summary>The parameters set so far.</summary>
         public AnimatorControllerParameter[] parameters
@@ -30,11 +28,9 @@ namespace UnityEngine
 
         public void ResetTrigger(string name) => values[name] = (AnimatorControllerParameterType.Trigger, false);
 
-        /// <summary>Makes stateName current at normalizedTime (by default from the start, unless it is current already).</summary>
+        /// <summary>Plays a state; without clips there is nothing to play.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            stateTime = !float.IsNegativeInfinity(normalizedTime) ? normalizedTime : stateName == state ? stateTime : 0f;
-            state = stateName;
         }
 
         /// <summary>The clips of the current state: one, as each state of the game's controllers plays one clip.</summary>

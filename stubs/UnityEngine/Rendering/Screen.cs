@@ -71,8 +71,6 @@ namespace UnityEngine
             set => vsync = value;
         }
 
-        public static int GetQualityLevel() => level;
-
         public static void SetQualityLevel(int index)
         {
             level = index;
