@@ -347,7 +347,8 @@ public class PlayerAlteredStates : MonoBehaviour
     {
         DamageSource source = eventData.DamageSource;
         Collider collider = eventData.Hitbox;
-        if (collider == player.GetHitBox() && source.GetSource() == Source.Enemy)
+        // Only OnStay effects last until this reset; the others keep their default duration.
+        if (collider == player.GetHitBox() && source.GetSource() == Source.Enemy && source.GetEffectType() == EffectType.OnStay)
         {
             switch (source.GetEffect())
             {

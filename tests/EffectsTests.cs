@@ -287,7 +287,9 @@ public class EffectsTests
         Engine.Wire(app, "releaseBuild", release);
         app.GetProgressionManager().CompleteTutorial();
         GameObject hero = Engine.Prefab("Hero");
-        Engine.Wire(hero.AddComponent<PlayerBehaviour>(), "mesh", Child(hero, "Mesh"));
+        PlayerBehaviour player = hero.AddComponent<PlayerBehaviour>();
+        Engine.Wire(player, "mesh", Child(hero, "Mesh"));
+        Engine.Wire(player, "dashFeedbackRoot", Child(hero, "DashFeedback"));
         CharacterData data = ScriptableObject.CreateInstance<CharacterData>();
         data.characterSkins = new List<GameObject> { hero };
         Engine.Wire(app, "eradicatorData", data);

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
 
         /// <summary>The clips of the current state: one, as each state of the game's controllers plays one clip (blank art).</summary>
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state } } };
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new[] { new AnimatorClipInfo { clip = new AnimationClip() } };
     }
 
     /// <summary>A parameter of an animator: its name and type.</summary>
