@@ -302,7 +302,6 @@ public class HeroTests
         app.GetProgressionManager().GetUnlocks().AddReviveHealth(revive);
         Engine.Wire(app.GetInputManager(), "playerControllerAim", Fill(Child(app.GetInputManager().gameObject, "Aim", null, typeof(PlayerControllerAim))).GetComponent<PlayerControllerAim>());
         app.characterType = type;
-        app.GetCharacterData(type).characterSkins[0] = Hero(type);
         Seen.Clear();
         Hits.Clear();
         IEventBus bus = app.GetEventManager();
@@ -390,59 +389,6 @@ public class HeroTests
         spawn.transform.position = new Vector3(0f, 0f, enemyZ);
         dummy = Object.Instantiate(bot, worldManager.GetEnemyRoot()).GetComponent<DummyBot>();
         spawn.CreateEnemy(dummy);
-    }
-
-    /// <summary>The hero prefab: the hero with its body, mesh (animator and animation events), hitbox, shield, dash slots and weapons.</summary>
-    private static GameObject Hero(CharacterType type)
-    {
-        Type kind = typeof(PlayerBehaviour).Assembly.GetType(type.ToString());
-        GameObject hero = Engine.Prefab(type.ToString(), typeof(Rigidbody), typeof(AudioEntity), typeof(AutoAim), typeof(PlayerVisualEffects), typeof(PlayerAlteredStates), kind);
-        hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
-        PlayerBehaviour player = (PlayerBehaviour)hero.GetComponent(kind);
-        Engine.Wire(player, "charType", type);
-        GameObject mesh = Child(hero, "Mesh", null, typeof(Animator), kind.Assembly.GetType(type + "AnimationEvents"));
-        Engine.Wire(mesh.GetComponent<MonoBehaviour>(), "owner", player);
-        Engine.Wire(player, "mesh", mesh);
-        Engine.Wire(player, "hitBox", Trigger(hero, "HitBox", "Player Combat", new Vector3(0f, 1f, 0f), 0.8f));
-        Collider shield = Trigger(hero, "Shield", "Deflectors", new Vector3(0f, 1f, 1.5f), 1.5f);
-        shield.gameObject.SetActive(false);
-        Engine.Wire(player, "deflectShield", shield);
-        Engine.Wire(player, "dashCharges", new[] { "Dash1", "Dash2" }.Select(n => Child(hero, n, null, typeof(MMFeedbacks)).GetComponent<MMFeedbacks>()).ToArray());
-        switch (player)
-        {
-            case Eradicator eradicator:
-                GameObject boomerang = DS("Boomerang", typeof(BoomerangBehaviour));
-                Engine.Wire(boomerang.GetComponent<BoomerangBehaviour>(), "triggerH", boomerang.GetComponent<Collider>());
-                Engine.Wire(eradicator, "boomerangDS", boomerang);
-                break;
-            case Slasher slasher:
-                foreach (string f in new[] { "swordSlashRightDS", "swordSlashLeftDS", "swordStabDS", "energyCloneDS" })
-                    Engine.Wire(slasher, f, DS(f, typeof(AreaBehaviour), Source.Player, 0.2f, new Vector3(0f, 0f, 0.5f)));
-                GameObject sword = DS("Sword", typeof(SwordBehaviour));
-                Engine.Wire(sword.GetComponent<SwordBehaviour>(), "swordMesh", Child(sword, "Mesh", null, typeof(CFX_AutoRotate)).transform);
-                Engine.Wire(slasher, "swordThrowDS", sword);
-                break;
-            case Gunslinger gunslinger:
-                GameObject shotgun = DS("Shotgun", typeof(AreaBehaviour), Source.Player, 0.3f);
-                Engine.Wire(shotgun.GetComponent<AreaBehaviour>(), "deflector", Trigger(shotgun, "Deflector", "Deflectors", new Vector3(0f, 1f, 1.5f), 1.5f));
-                Engine.Wire(gunslinger, "shotgunDS", shotgun);
-                Engine.Wire(gunslinger, "gunDS", DS("Bullet", typeof(ProjectileBehaviour)));
-                GameObject turret = Engine.Prefab("Turret", typeof(GunslingerTurret));
-                Engine.Wire(turret.GetComponent<GunslingerTurret>(), "gunslingerDS", DS("TurretBullet", typeof(ProjectileBehaviour)));
-                Engine.Wire(turret.GetComponent<GunslingerTurret>(), "shotgunDS", DS("TurretShotgun", typeof(AreaBehaviour), Source.Player, 0.3f));
-                Engine.Wire(gunslinger, "turretPrefab", Fill(turret));
-                Engine.Wire(gunslinger, "chestAim", Child(hero, "Chest", null, typeof(BoneLookAt)).GetComponent<BoneLookAt>());
-                break;
-            case Spark spark:
-                Engine.Wire(spark, "magicOrbDS", DS("Orb", typeof(MagicOrbBehaviour)));
-                Engine.Wire(spark, "magicOrbExplosionDS", DS("Explosion", typeof(AreaBehaviour)));
-                Engine.Wire(spark, "rotatingRoot", Child(hero, "Ring", null, typeof(CurveRotation)).GetComponent<CurveRotation>());
-                Collider orbShield = Trigger(hero, "OrbShield", "Deflectors", Vector3.zero, 2.5f);
-                orbShield.gameObject.SetActive(false);
-                Engine.Wire(spark, "orbDeflectShield", orbShield);
-                break;
-        }
-        return Fill(hero);
     }
 
     /// <summary>A damage source prefab: a trigger sphere with a kinematic body on the Damage Source layer.</summary>
