@@ -283,11 +283,6 @@ public class EffectsTests
         AppController app = Boot.Build();
         Engine.Wire(app, "releaseBuild", release);
         app.GetProgressionManager().CompleteTutorial();
-        GameObject hero = Engine.Prefab("Hero");
-        Engine.Wire(hero.AddComponent<PlayerBehaviour>(), "mesh", Child(hero, "Mesh"));
-        CharacterData data = ScriptableObject.CreateInstance<CharacterData>();
-        data.characterSkins = new List<GameObject> { hero };
-        Engine.Wire(app, "eradicatorData", data);
 
         GameObject root = new GameObject("Run");
         root.SetActive(false);
