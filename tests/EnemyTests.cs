@@ -297,11 +297,7 @@ public class EnemyTests
             runManager.enabled = false;
             Engine.Wire(runManager, "pet", Child(run, "Pet", typeof(Animator)));
             Engine.Wire(runManager, "levelCamera", Fill(Child(run, "LevelCamera", typeof(LevelCamera))).GetComponent<LevelCamera>());
-            GameObject orb = Engine.Prefab("VirusOrb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
-            Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", RewardItemType.Virus);
-            RewardsLibrary rewards = ScriptableObject.CreateInstance<RewardsLibrary>();
-            rewards.rewards = new List<RewardData> { new RewardData { rewardType = RewardItemType.Virus, rewardPrefab = Fill(orb) } };
-            Engine.Wire(runManager, "rewardsLib", rewards);
+            Engine.Wire(runManager, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
             GameObject ui = Child(run, "UIManager", typeof(UIManager));
             foreach (Type t in new[] { typeof(HudUIController), typeof(DeathUIController), typeof(PopUpsUIController) })
             {

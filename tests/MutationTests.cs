@@ -99,11 +99,11 @@ public class MutationTests
 
         Place(58, SkillType.Neutral);
         Engine.Frame();
-        Assert.Equal(1.7f, player.GetCurrentDashRegen(), 3);
+        Assert.Equal(1.275f, player.GetCurrentDashRegen(), 3);
         Place(58, SkillType.Neutral);
         Engine.Frame();
         Assert.Single(run.GetPlayerRoot().GetComponentsInChildren<NeutralSkill58>());
-        Assert.Equal(1.6f, player.GetCurrentDashRegen(), 3);
+        Assert.Equal(1.2f, player.GetCurrentDashRegen(), 3);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -228,20 +228,6 @@ public class MutationTests
         Engine.Wire(AppController.Instance.GetInputManager(), "playerControllerAim", Add<PlayerControllerAim>(null, "Aim"));
         Engine.Wire(AppController.Instance.GetSoundtrackManager(), "audioMixer", new UnityEngine.Audio.AudioMixer());
 
-        GameObject playerPrefab = Engine.Prefab("Player", typeof(Rigidbody), typeof(CapsuleCollider), typeof(PlayerAlteredStates));
-        PlayerBehaviour player = Fill(playerPrefab.AddComponent<PlayerBehaviour>());
-        PlayerParticles particles = new PlayerParticles();
-        foreach (FieldInfo f in typeof(PlayerParticles).GetFields())
-        {
-            f.SetValue(particles, Add<ParticleSystem>(playerPrefab.transform, f.Name));
-        }
-        Engine.Wire(player, "particles", particles);
-        Engine.Wire(player, "basicStats", new BasicStats { maxHealth = 100, currentHealth = 100, damage = 10 });
-        Engine.Wire(player, "dashStats", new DashStats { regenTime = 2 });
-        playerPrefab.SetActive(false);
-        CharacterData character = ScriptableObject.CreateInstance<CharacterData>();
-        character.characterSkins = new List<GameObject> { playerPrefab };
-        Engine.Wire(AppController.Instance, "eradicatorData", character);
 
         GameObject root = new GameObject("Run");
         root.SetActive(false);
@@ -250,7 +236,7 @@ public class MutationTests
         UIManager uiManager = Fill(Add<UIManager>(ui, "UIManager"));
         PopUpsUIController popUps = uiManager.transform.Find("popUpsCanvasGroup").gameObject.AddComponent<PopUpsUIController>();
         Fill(Engine.Wire(popUps, "interactionMessage", Fill(Engine.Wire(Add<InteractionMessage>(ui, "InteractionMessage"), "billboard", Add<Billboard>(ui, "Billboard")))));
-        Fill(Engine.Wire(uiManager.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>(), "characterDataList", new List<CharacterData> { character }));
+        Fill(Engine.Wire(uiManager.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>(), "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) }));
         PauseUIController pause = Fill(uiManager.GetPauseCanvasGroup().gameObject.AddComponent<PauseUIController>());
         DnaUIController dnaUI = Fill(Add<DnaUIController>(ui, "DnaUI", typeof(CanvasGroup)));
         Engine.Wire(dnaUI, "familyColors", new List<Color> { Color.white, Color.red, Color.green, Color.white, Color.red });
@@ -275,12 +261,15 @@ public class MutationTests
         Engine.Wire(dna, "slotPrefab", slot);
 
         Child(root.transform, "Pool").AddComponent<PoolManager>();
+        UnityEngine.Rendering.Universal.ForwardRendererData renderer = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ForwardRendererData>();
+        renderer.rendererFeatures.AddRange(Enumerable.Range(0, 13).Select(_ => ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ScriptableRendererFeature>()));
+        Engine.Wire(Engine.Wire(Add<EffectManager>(root.transform, "Effects"), "rendererData", renderer), "customPostProcessing", new Material());
         Fill(Prefabs(Engine.Wire(Add<ParticleManager>(root.transform, "Particles"), "comboText", Engine.Prefab("Combo", typeof(DamageNumber)).GetComponent<DamageNumber>()), typeof(ParticleSystem)));
         GameObject camera = Child(root.transform, "Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         Engine.Wire(run, "levelCamera", camera.AddComponent<LevelCamera>());
-        Engine.Wire(run, "rewardsLib", Rewards());
+        Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
         root.SetActive(true);
 
         GameObject world = new GameObject("World");
@@ -313,20 +302,6 @@ public class MutationTests
         SphereCollider trigger = stand.GetComponent<SphereCollider>();
         trigger.isTrigger = true;
         return Engine.Wire(stand, "trigger", trigger);
-    }
-
-    private static RewardsLibrary Rewards()
-    {
-        RewardsLibrary library = ScriptableObject.CreateInstance<RewardsLibrary>();
-        library.rewards = new List<RewardData>();
-        foreach (RewardItemType type in Enum.GetValues(typeof(RewardItemType)))
-        {
-            GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
-            Engine.Wire(orb.GetComponent<AudioEntity>(), "audioPackage", ScriptableObject.CreateInstance<AudioPackage>());
-            Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
-            library.rewards.Add(new RewardData { rewardType = type, rewardPrefab = orb });
-        }
-        return library;
     }
 
     private static GameObject Reward(RewardItemType type)

@@ -294,7 +294,6 @@ public class QuestTests
         bus.Subscribe<OnInsightAcquired>(Seen.Add);
         bus.Subscribe<OnRunCompleted>(Seen.Add);
         bus.Subscribe<OnPlayerHit>(Seen.Add);
-        app.GetCharacterData(CharacterType.Eradicator).characterSkins[0] = Hero();
         Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn));
         Engine.RegisterScene((int)spawn, () =>
         {
@@ -337,9 +336,7 @@ public class QuestTests
         Fill(pet.AddComponent<AudioEntity>());
         pet.SetActive(false);
         Engine.Wire(run, "pet", pet);
-        RewardsLibrary rewards = ScriptableObject.CreateInstance<RewardsLibrary>();
-        rewards.rewards = Enum.GetValues<RewardItemType>().Select(t => new RewardData { rewardType = t, rewardPrefab = Orb(t), nameKey = "reward_" + t }).ToList();
-        Engine.Wire(run, "rewardsLib", rewards);
+        Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
         LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
         Camera cam = Child(level.gameObject, "Camera").AddComponent<Camera>();
         cam.gameObject.tag = "MainCamera";
@@ -435,15 +432,6 @@ public class QuestTests
         return Engine.Wire(go.AddComponent<DialogButton>(), "dialogController", dialog);
     }
 
-    private static GameObject Orb(RewardItemType type)
-    {
-        GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
-        Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
-        orb.GetComponent<SphereCollider>().isTrigger = true;
-        Fill(orb.GetComponent<AudioEntity>());
-        return orb;
-    }
-
     /// <summary>A room prefab: its base (with the exit pet) and one layout of three enemy spawns and the given traps.</summary>
     private static GameObject Room<T>(params GameObject[] traps) where T : RoomController
     {
@@ -528,34 +516,6 @@ public class QuestTests
         return bot;
     }
 
-    /// <summary>The hero prefab: an Eradicator with its mesh, hitbox (Player Combat), shield and boomerang.</summary>
-    private static GameObject Hero()
-    {
-        GameObject hero = Engine.Prefab("Hero", typeof(Rigidbody), typeof(CapsuleCollider), typeof(AudioEntity), typeof(AutoAim), typeof(PlayerVisualEffects), typeof(PlayerAlteredStates), typeof(Eradicator));
-        hero.layer = LayerMask.NameToLayer("Player");
-        Eradicator player = hero.GetComponent<Eradicator>();
-        GameObject mesh = Child(hero, "Mesh");
-        mesh.AddComponent<Animator>();
-        Engine.Wire(mesh.AddComponent<EradicatorAnimationEvents>(), "owner", player);
-        Engine.Wire(player, "mesh", mesh);
-        hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
-        GameObject hitBox = Child(hero, "HitBox");
-        hitBox.layer = LayerMask.NameToLayer("Player Combat");
-        SphereCollider box = hitBox.AddComponent<SphereCollider>();
-        box.isTrigger = true;
-        Engine.Wire(player, "hitBox", box);
-        Engine.Wire(player, "dashCharges", new[] { Child(hero, "Dash"), Child(hero, "Dash") }.Select(d => d.AddComponent<MoreMountains.Feedbacks.MMFeedbacks>()).ToArray());
-        SphereCollider shield = Child(hero, "Shield").AddComponent<SphereCollider>();
-        Engine.Wire(player, "deflectShield", shield);
-        (shield.isTrigger, shield.radius, shield.center, shield.gameObject.layer) = (true, 1.5f, new Vector3(0f, 1f, 1.5f), LayerMask.NameToLayer("Deflectors"));
-        shield.gameObject.SetActive(false);
-        GameObject boomerang = DS(typeof(BoomerangBehaviour), Source.Player);
-        Engine.Wire(player, "boomerangDS", Engine.Wire(boomerang.GetComponent<BoomerangBehaviour>(), "triggerH", boomerang.GetComponent<Collider>()).gameObject);
-        Fill(player);
-        Fill(hero.GetComponent<PlayerVisualEffects>());
-        Fill(hero.GetComponent<AudioEntity>());
-        return hero;
-    }
     #endregion
 
     #region Driving

@@ -49,7 +49,7 @@ public class RunTests
         Click(nodes[3]);
         Assert.Empty(selected);
         Point(nodes[1]);
-        Assert.Equal("reward_" + nodes[1].GetRewardType(), Named<LocalizeTM>("rewardTitle").localizationKey);
+        Assert.Equal("DNA", Named<LocalizeTM>("rewardTitle").GetText());
         Click(nodes[1]);
         Engine.Run(2f);
 
@@ -141,7 +141,7 @@ public class RunTests
         Assert.Equal("<color=#ff0d57>70</color>/100", Named<UnityEngine.UI.Text>("healthText").text);
         Assert.Equal(0.7f, Named<MoreMountains.Tools.MMProgressBar>("healthBar").BarProgress, 3);
         Assert.Equal("25", Named<UnityEngine.UI.Text>("cellsText").text);
-        Assert.Equal("item_egg_name", Named<LocalizeTM>("itemPopUpKey").localizationKey);
+        Assert.Equal("Egg", Named<LocalizeTM>("itemPopUpKey").GetText());
         Vector3 time = RunManager.Instance.GetRunTimer();
         Assert.Equal("<color=#3F455C>00</color> : <color=#3F455C>00</color> : 0" + (int)time.z, RunManager.Instance.GetUIManager().GetHudUI().GetTimerText());
         MoreMountains.Tools.MMProgressBar poison = Named<MoreMountains.Tools.MMProgressBar>("poisonBar");
@@ -286,7 +286,6 @@ public class RunTests
         AppController app = Boot.Build();
         if (tutorialDone) app.GetProgressionManager().CompleteTutorial();
         listen?.Invoke(app.GetEventManager());
-        app.GetCharacterData(CharacterType.Eradicator).characterSkins[0] = Hero();
         Engine.RegisterScene((int)Scene.Run, RunScene);
         Engine.RegisterScene((int)Scene.World1, () => WorldScene(true));
         Engine.RegisterScene((int)Scene.Tutorial, () => WorldScene(false));
@@ -308,7 +307,7 @@ public class RunTests
         Fill(pet.AddComponent<AudioEntity>());
         pet.SetActive(false);
         Engine.Wire(run, "pet", pet);
-        Engine.Wire(run, "rewardsLib", Rewards());
+        Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
 
         LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
         Fill(Engine.Wire(level, "cam", MainCamera(level.gameObject, true)));
@@ -395,24 +394,8 @@ public class RunTests
         return Fill(node);
     }
 
-    private static RewardsLibrary Rewards()
-    {
-        RewardsLibrary lib = ScriptableObject.CreateInstance<RewardsLibrary>();
-        lib.rewards = new List<RewardData>();
-        foreach (RewardItemType type in Enum.GetValues<RewardItemType>())
-        {
-            GameObject orb = Engine.Prefab(type + "Orb", typeof(SphereCollider), typeof(AudioEntity), typeof(RewardOrb));
-            Engine.Wire(orb.GetComponent<RewardOrb>(), "orbType", type);
-            orb.GetComponent<SphereCollider>().isTrigger = true;
-            orb.GetComponent<SphereCollider>().radius = 1.5f;
-            Fill(orb.GetComponent<AudioEntity>());
-            lib.rewards.Add(new RewardData { rewardType = type, rewardPrefab = orb, nameKey = "reward_" + type });
-        }
-        return lib;
-    }
-
     /// <summary>World 1: the WorldManager with its wave manager, roots and room prefabs.</summary>
-    private static void WorldScene(bool rooms)
+    internal static void WorldScene(bool rooms)
     {
         GameObject go = new GameObject("WorldManager");
         go.SetActive(false);
@@ -472,22 +455,6 @@ public class RunTests
         return enemy;
     }
 
-    /// <summary>The hero prefab: a PlayerBehaviour with the parts it reaches for.</summary>
-    private static GameObject Hero()
-    {
-        GameObject hero = Engine.Prefab("Hero", typeof(Rigidbody), typeof(CapsuleCollider), typeof(AudioEntity), typeof(AutoAim), typeof(PlayerVisualEffects), typeof(PlayerAlteredStates), typeof(PlayerBehaviour));
-        PlayerBehaviour player = hero.GetComponent<PlayerBehaviour>();
-        Child(hero, "mesh").AddComponent<Animator>();
-        Engine.Wire(player, "mesh", hero.transform.Find("mesh").gameObject);
-        hero.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY;
-        Engine.Wire(player, "hitBox", hero.GetComponent<CapsuleCollider>());
-        Engine.Wire(player, "dashCharges", new MoreMountains.Feedbacks.MMFeedbacks[0]);
-        Engine.Wire(player, "deflectShield", Child(hero, "Shield").AddComponent<SphereCollider>());
-        Fill(player);
-        Fill(hero.GetComponent<PlayerVisualEffects>());
-        Fill(hero.GetComponent<AudioEntity>());
-        return hero;
-    }
     #endregion
 
     #region Placeholders
