@@ -286,13 +286,6 @@ public class EffectsTests
         AppController app = Boot.Build();
         Engine.Wire(app, "releaseBuild", release);
         app.GetProgressionManager().CompleteTutorial();
-        GameObject hero = Engine.Prefab("Hero");
-        PlayerBehaviour player = hero.AddComponent<PlayerBehaviour>();
-        Engine.Wire(player, "mesh", Child(hero, "Mesh"));
-        Engine.Wire(player, "dashFeedbackRoot", Child(hero, "DashFeedback"));
-        CharacterData data = ScriptableObject.CreateInstance<CharacterData>();
-        data.characterSkins = new List<GameObject> { hero };
-        Engine.Wire(app, "eradicatorData", data);
 
         GameObject root = new GameObject("Run");
         root.SetActive(false);
@@ -311,7 +304,7 @@ public class EffectsTests
         GameObject hud = Child(root, "Hud");
         hud.SetActive(false);
         Engine.Wire(ui, "hudCanvasGroup", hud.AddComponent<CanvasGroup>());
-        Engine.Wire(hud.AddComponent<HudUIController>(), "cellsText", hud.AddComponent<UnityEngine.UI.Text>());
+        Engine.Wire(Engine.Wire(hud.AddComponent<HudUIController>(), "cellsText", hud.AddComponent<UnityEngine.UI.Text>()), "poisonBar", Child(hud, "PoisonBar").AddComponent<MMProgressBar>());
 
         Child(root, "Pool").AddComponent<PoolManager>();
         Child(root, "Analytics").AddComponent<GameAnalytics>();
