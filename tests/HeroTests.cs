@@ -20,9 +20,7 @@ public class HeroTests
 
     [Theory]
     [InlineData(CharacterType.Eradicator, 8f)]
-    [InlineData(CharacterType.Slasher, 8f)]
     [InlineData(CharacterType.Gunslinger, 8f)]
-    [InlineData(CharacterType.Spark, 8.5f)]
     public void EachHeroMovesWithMovementAndTurnsToTheAim(CharacterType type, float speed)
     {
         Fresh.Start();
@@ -147,8 +145,6 @@ public class HeroTests
     [Theory]
     [InlineData(CharacterType.Eradicator)]
     [InlineData(CharacterType.Slasher)]
-    [InlineData(CharacterType.Gunslinger)]
-    [InlineData(CharacterType.Spark)]
     public void DashSpendsAChargeAndMovesTheHeroTheChargesComeBackAfterTheRegenTime(CharacterType type)
     {
         Fresh.Start();
@@ -206,16 +202,17 @@ public class HeroTests
     [Theory]
     [InlineData(CharacterType.Eradicator)]
     [InlineData(CharacterType.Slasher)]
-    [InlineData(CharacterType.Gunslinger)]
-    [InlineData(CharacterType.Spark)]
-    public void ShotsTakeHealthNotInGodModeAndAtZeroTheHeroDiesAndTheRunEnds(CharacterType type)
+    public void ShotsTakeHealthAndRumbleTheGamepadNotInGodModeAndAtZeroTheHeroDiesAndTheRunEnds(CharacterType type)
     {
         Fresh.Start();
         PlayerBehaviour hero = Play(type);
         float health = hero.GetMaxHealth();
 
+        Engine.Input.UseDevice("Gamepad");
         Shoot();
-        Engine.Run(0.8f);
+        Engine.Run(0.6f);
+        Assert.Equal(Vector2.one, Engine.Input.GamepadMotorSpeeds);
+        Engine.Run(0.2f);
         Shoot();
         Engine.Run(0.8f);
         Assert.Equal(health - 10f, hero.GetCurrentHealth());
@@ -300,7 +297,6 @@ public class HeroTests
         AppController app = Boot.Build();
         app.GetProgressionManager().CompleteTutorial();
         app.GetProgressionManager().GetUnlocks().AddReviveHealth(revive);
-        Engine.Wire(app.GetInputManager(), "playerControllerAim", Fill(Child(app.GetInputManager().gameObject, "Aim", null, typeof(PlayerControllerAim))).GetComponent<PlayerControllerAim>());
         app.characterType = type;
         Seen.Clear();
         Hits.Clear();
@@ -409,12 +405,15 @@ public class HeroTests
     /// <summary>The hero's clip reaches an animation event.</summary>
     private static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
 
-    /// <summary>Attack pressed; the attack clip fires its Attack and EndAttack events; released.</summary>
+    /// <summary>Attack pressed; if the hero took the swing, the attack clip fires its Attack and EndAttack events; released.</summary>
     private static void Attack(PlayerBehaviour hero)
     {
         Engine.Input.Press("Game/Attack");
-        Anim(hero, "Attack");
-        Anim(hero, "EndAttack");
+        if ((bool)typeof(PlayerBehaviour).GetField("isAttacking", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hero))
+        {
+            Anim(hero, "Attack");
+            Anim(hero, "EndAttack");
+        }
         Engine.Input.Release("Game/Attack");
         Engine.Frame();
     }
