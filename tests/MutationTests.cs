@@ -124,8 +124,8 @@ public class MutationTests
     {
         Run();
         ProgressionManager progression = AppController.Instance.GetProgressionManager();
-        progression.GetUnlocks().AddShopDiscount(5);
-        progression.GetUnlocks().ReduceShopRefreshPrice(-100);
+        progression.GetUnlocks().AddUpgradeToUnlocked(29, true);
+        progression.GetUnlocks().AddUpgradeToUnlocked(37, true);
         List<Shop> shops = null;
         ShopRefresh refresh = null;
         ShopController shop = Room<ShopController>(room =>
@@ -225,8 +225,6 @@ public class MutationTests
 
     private static RunManager BuildRun()
     {
-        Engine.Wire(AppController.Instance.GetInputManager(), "playerControllerAim", Add<PlayerControllerAim>(null, "Aim"));
-        Engine.Wire(AppController.Instance.GetSoundtrackManager(), "audioMixer", new UnityEngine.Audio.AudioMixer());
 
 
         GameObject root = new GameObject("Run");

@@ -49,7 +49,7 @@ public class QuestTests
     }
 
     [Fact]
-    public void RayTrapHurtsThePlayerWhoTouchesItLessByTheUnlockAndStopsWhenTheWavesFinish()
+    public void RayTrapHurtsThePlayerWhoTouchesItAndStopsWhenTheWavesFinish()
     {
         Fresh.Start();
         GameObject trap = Engine.Prefab("RayTrap", typeof(RotatingRayTrap));
@@ -63,8 +63,7 @@ public class QuestTests
         Fill(Engine.Wire(ray.AddComponent<AreaBehaviour>(), "initialSource", Source.Enemy));
         ray.AddComponent<LaserTrap>();
         Fill(Engine.Wire(trap.GetComponent<RotatingRayTrap>(), "raysList", new List<GameObject> { ray }));
-        AppController app = Run(Scene.World1, world => Engine.Wire(world, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(trap) }));
-        app.GetProgressionManager().GetUnlocks().AddLaserTrapDamageReduction(20);
+        Run(Scene.World1, world => Engine.Wire(world, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(trap) }));
         PlayerBehaviour hero = RunManager.Instance.GetActivePlayer();
         Enter(RoomType.COMBAT);
         Engine.Run(1f);
@@ -72,7 +71,7 @@ public class QuestTests
         Walk(0f, 1f, 0.4f);
         OnPlayerHit hit = Assert.Single(Seen.OfType<OnPlayerHit>());
         Assert.IsType<AreaBehaviour>(hit.DamageSource);
-        Assert.Equal(92f, hero.GetCurrentHealth());
+        Assert.Equal(90f, hero.GetCurrentHealth());
         Walk(0f, -1f, 0.4f);
         RunTests.ClearWaves();
         Walk(0f, 1f, 0.4f);

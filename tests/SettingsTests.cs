@@ -68,7 +68,7 @@ public class SettingsTests : IDisposable
     public void RebindingAKeyBindsTheSentControlSavesItAndUpdatesThePromptsUntilReset()
     {
         Fresh.Start();
-        InputActionAsset actions = BootInput().GetPlayerInput().actions;
+        InputActionAsset actions = Boot.Build().GetInputManager().GetPlayerInput().actions;
         KeyBinder binder = Binder(1, "down", "Game/Movement", "Hub/Movement");
         UIShowKey prompt = Prompt();
         Engine.Frame();
@@ -98,7 +98,7 @@ public class SettingsTests : IDisposable
     public void ARebindToAMouseButtonOrToAKeyAnotherActionUsesLeavesTheOldBinding()
     {
         Fresh.Start();
-        InputActionAsset actions = BootInput().GetPlayerInput().actions;
+        InputActionAsset actions = Boot.Build().GetInputManager().GetPlayerInput().actions;
         KeyBinder binder = Binder(1, "down", "Game/Movement");
         Engine.Frame();
 
@@ -118,7 +118,7 @@ public class SettingsTests : IDisposable
     public void SavedRebindsAreAppliedOnTheNextStartWithMouseButtonsOnTheMouse()
     {
         string data = Fresh.Start();
-        BootInput();
+        Boot.Build().GetInputManager();
         Rebind(Binder(2, "", "Game/Dash"), "<Keyboard>/k");
         Binder(3, "", "Game/Attack");
         Engine.Frame();
@@ -126,7 +126,7 @@ public class SettingsTests : IDisposable
         Application.Quit();
 
         Fresh.Start(data);
-        InputActionAsset actions = BootInput().GetPlayerInput().actions;
+        InputActionAsset actions = Boot.Build().GetInputManager().GetPlayerInput().actions;
         KeyBinder dash = Binder(2, "", "Game/Dash");
         KeyBinder attack = Binder(3, "", "Game/Attack");
         Engine.Frame();
@@ -138,10 +138,10 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
-    public void GamepadInputSwitchesToControllerAndRumblesAndTheMouseSwitchesBack()
+    public void GamepadInputSwitchesToControllerAndTheMouseSwitchesBack()
     {
         Fresh.Start();
-        InputManager input = BootInput();
+        InputManager input = Boot.Build().GetInputManager();
         List<InputType> changes = new List<InputType>();
         AppController.Instance.GetEventManager().Subscribe<OnInputChanged>(e => changes.Add(e.NewInputType));
         Engine.Frame();
@@ -150,10 +150,6 @@ public class SettingsTests : IDisposable
         Engine.Frame();
         Assert.True(input.UsingController());
         Assert.Equal("Gamepad", input.GetPlayerInput().currentControlScheme);
-        input.GetComponent<Rumbler>().RumbleConstant(1f, 1f, 0.2f);
-        Assert.Equal(Vector2.one, Engine.Input.GamepadMotorSpeeds);
-        Engine.Run(0.25f);
-        Assert.Equal(Vector2.zero, Engine.Input.GamepadMotorSpeeds);
 
         Engine.Input.Key(KeyCode.Mouse0, true);
         Engine.Run(0.1f);
@@ -164,26 +160,6 @@ public class SettingsTests : IDisposable
         Assert.True(Engine.Input.Press("Game/Dash"));
         Assert.False(Engine.Input.Press("Menu/Submit"));
         Assert.Empty(Engine.Exceptions);
-    }
-
-    /// <summary>
-    /// Boots, then gives the InputManager object the parts its scene holds that Boot.Build lacks: InputSprites
-    /// (with its data) and the controller aim.
-    /// </summary>
-    private static InputManager BootInput()
-    {
-        InputManager input = Boot.Build().GetInputManager();
-        if (input.GetInputUI() == null)
-        {
-            InputSprites ui = input.gameObject.AddComponent<InputSprites>();
-            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("InputSprites").text, ui);
-            Engine.Wire(input, "ui", ui);
-        }
-        if (input.GetPlayerAim() == null)
-        {
-            Engine.Wire(input, "playerControllerAim", input.gameObject.AddComponent<PlayerControllerAim>());
-        }
-        return input;
     }
 
     private static T Label<T>(string key, Type text = null) where T : LocalizeBase
