@@ -7,6 +7,7 @@ using Localization;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using Xunit;
+using static Scenes;
 using Object = UnityEngine.Object;
 
 public class QuestTests
@@ -128,7 +129,7 @@ public class QuestTests
             Engine.Wire(Interactive<CharacterUnlock>(world, new Vector3(-10f, 0f, 0f), Interactive<InteractiveObject>(world, Vector3.zero)), "character", CharacterType.Gunslinger);
             insight = Child(world, "Quest4").AddComponent<InsightItem>();
             Engine.Wire(insight, "questId", 4);
-            Engine.Wire(insight, "insights", Enumerable.Range(0, 2).Select(i => Placeholder(typeof(LocalizeTM), Child(world, "Insight" + i), "Text", 1)).Cast<LocalizeTM>().ToList());
+            Engine.Wire(insight, "insights", Enumerable.Range(0, 2).Select(i => Child(Child(world, "Insight" + i), "Text", typeof(TMPro.TextMeshProUGUI), typeof(LocalizeTM)).GetComponent<LocalizeTM>()).ToList());
             Fill(insight);
         });
         ProgressionManager progression = app.GetProgressionManager();
@@ -293,7 +294,7 @@ public class QuestTests
         bus.Subscribe<OnInsightAcquired>(Seen.Add);
         bus.Subscribe<OnRunCompleted>(Seen.Add);
         bus.Subscribe<OnPlayerHit>(Seen.Add);
-        Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn));
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn, map => Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(0f, 0f, 10f)))));
         Engine.RegisterScene((int)spawn, () =>
         {
             GameObject go = new GameObject("WorldManager");
@@ -305,7 +306,7 @@ public class QuestTests
             Engine.Wire(manager, "waveManager", waves);
             EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
             enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
-            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(RunTests.Enemy(id));
+            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
             Engine.Wire(waves, "enemiesLibrary", enemies);
             Engine.Wire(manager, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(Engine.Prefab("Trap")) });
             Engine.Wire(manager, "questRoomPrefabs", new List<GameObject> { Room<RoomController>() });
@@ -322,95 +323,6 @@ public class QuestTests
         return app;
     }
 
-    /// <summary>The Run scene: the RunManager object with its managers, UI (HUD, pause with two inventory slots, pop-ups, dialog) and camera.</summary>
-    private static void RunScene(Scene spawn)
-    {
-        GameObject root = new GameObject("RunManager");
-        root.SetActive(false);
-        RunManager run = root.AddComponent<RunManager>();
-        run.spawnWorld = spawn;
-        Engine.Wire(run, "playerRoot", Child(root, "PlayerRoot").transform);
-        GameObject pet = Child(root, "Pet");
-        pet.AddComponent<Animator>();
-        Fill(pet.AddComponent<AudioEntity>());
-        pet.SetActive(false);
-        Engine.Wire(run, "pet", pet);
-        Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
-        LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
-        Camera cam = Child(level.gameObject, "Camera").AddComponent<Camera>();
-        cam.gameObject.tag = "MainCamera";
-        Fill(Engine.Wire(level, "cam", cam));
-        level.transform.SetPositionAndRotation(new Vector3(0f, 20f, 0f), Quaternion.Euler(90f, 0f, 0f));
-        Engine.Wire(run, "levelCamera", level);
-        TreeCamera tree = Child(root, "TreeCamera").AddComponent<TreeCamera>();
-        Engine.Wire(tree, "cam", Child(tree.gameObject, "Camera").AddComponent<Camera>()).enabled = false;
-        Engine.Wire(run, "treeCamera", tree);
-        TreeMap(root, tree);
-
-        GameObject ui = Child(root, "UI");
-        ui.AddComponent<RectTransform>();
-        UIManager manager = ui.AddComponent<UIManager>();
-        foreach ((string field, Type controller) in new[] { ("hudCanvasGroup", typeof(HudUIController)), ("pauseCanvasGroup", typeof(PauseUIController)),
-            ("treeMapCanvasGroup", typeof(TreeMapUIController)), ("deathCanvasGroup", typeof(DeathUIController)),
-            ("popUpsCanvasGroup", typeof(PopUpsUIController)), ("dialogCanvasGroup", typeof(DialogController)) })
-        {
-            GameObject canvas = Child(ui, field);
-            Engine.Wire(manager, field, canvas.AddComponent<CanvasGroup>());
-            Component c = canvas.AddComponent(controller);
-            if (c is HudUIController) Engine.Wire(c, "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
-            if (c is PauseUIController) Engine.Wire(c, "inventorySlots", Enumerable.Range(0, 2).Select(i => Fill(Child(canvas, "Slot").AddComponent<InventorySlot>())).ToList());
-            if (c is DialogController) Engine.Wire(c, "messageDuration", 0.3f);
-            if (c is DialogController) Engine.Wire(c, "buttons", Enumerable.Range(0, 2).Select(i => Answer((DialogController)c, i)).ToList());
-            Fill(c);
-        }
-        Fill(manager);
-        ParticleManager particles = Child(root, "ParticleManager").AddComponent<ParticleManager>();
-        foreach (string ps in new[] { "enemyDeathBloodPS", "enemyDeathPoisonPS", "enemyDeathLaserPS", "dnaSamplesPS", "bulletDestroyPS", "stoneDestroyPS" })
-            Engine.Wire(particles, ps, Engine.Prefab(ps, typeof(ParticleSystem), typeof(ParticlesDNA)));
-        Engine.Wire(particles, "activeSkillParticles", Enum.GetValues<CharacterType>().Select(c => Child(particles.gameObject, "Active" + c).AddComponent<ParticleSystem>()).ToList());
-        Fill(particles);
-        Child(root, "PoolManager").AddComponent<PoolManager>();
-        EffectManager effects = Child(root, "EffectManager").AddComponent<EffectManager>();
-        ForwardRendererData renderer = ScriptableObject.CreateInstance<ForwardRendererData>();
-        for (int i = 0; i < 13; i++) renderer.rendererFeatures.Add(ScriptableObject.CreateInstance<ScriptableRendererFeature>());
-        Engine.Wire(effects, "rendererData", renderer);
-        Engine.Wire(effects, "feedbacksList", new List<FeedbackObject>());
-        Fill(effects);
-        Child(root, "DnaManager").AddComponent<DnaManager>();
-        root.SetActive(true);
-        foreach (InventorySlot slot in Object.FindObjectsOfType<InventorySlot>()) slot.GetCanvasGroup().alpha = 0f;
-    }
-
-    /// <summary>The world's tree: the start and the boss.</summary>
-    private static void TreeMap(GameObject root, TreeCamera treeCamera)
-    {
-        TreeMapManager manager = Child(root, "TreeMapManager").AddComponent<TreeMapManager>();
-        GameObject map = Child(manager.gameObject, "Tree");
-        map.SetActive(false);
-        Type treeType = typeof(TreeMapManager).GetNestedType("WorldTree", BindingFlags.NonPublic);
-        object tree = Activator.CreateInstance(treeType);
-        treeType.GetField("worldTree").SetValue(tree, map);
-        treeType.GetField("firstNode").SetValue(tree, Node(map, 0, Node(map, 1)));
-        treeType.GetField("nodeShops").SetValue(tree, Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(TreeMapManager).GetNestedType("ShopNodeGroup", BindingFlags.NonPublic))));
-        System.Collections.IList worlds = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(treeType));
-        worlds.Add(tree);
-        Engine.Wire(manager, "worlds", worlds);
-        Engine.Wire(manager, "treeCamera", treeCamera);
-        Engine.Wire(treeCamera, "playerCursor", Engine.Wire(manager, "playerCursor", Child(manager.gameObject, "Cursor")).transform);
-        Fill(manager);
-    }
-
-    private static TreeMapNode Node(GameObject map, int id, params TreeMapNode[] next)
-    {
-        TreeMapNode node = Child(map, "Node" + id).AddComponent<TreeMapNode>();
-        node.transform.position = new Vector3(0f, 0f, 10f * id);
-        node.nodeId = id;
-        Engine.Wire(node, "connectedNodes", new List<TreeMapNode>(next));
-        Engine.Wire(node, "connectionLines", Array.ConvertAll(next, n => Child(node.gameObject, "Line").AddComponent<LineRenderer>()).ToList());
-        Engine.Wire(node, "content", Fill(Child(node.gameObject, "Content").AddComponent<TreeMapNodeContent>()));
-        return Fill(node);
-    }
-
     private static T Interactive<T>(GameObject parent, Vector3 at, InteractiveObject oogles = null) where T : InteractiveObject
     {
         GameObject go = Child(parent, typeof(T).Name);
@@ -421,14 +333,6 @@ public class QuestTests
         T obj = Engine.Wire(go.AddComponent<T>(), "trigger", trigger);
         if (oogles != null) Engine.Wire(obj, "oogles", oogles);
         return Fill(obj);
-    }
-
-    private static DialogButton Answer(DialogController dialog, int i)
-    {
-        GameObject go = new GameObject("Answer" + i, typeof(RectTransform), typeof(UnityEngine.UI.LayoutElement), typeof(CanvasGroup), typeof(UnityEngine.UI.Button));
-        go.transform.SetParent(dialog.transform);
-        Child(go, "Text").AddComponent<TMPro.TextMeshProUGUI>().gameObject.AddComponent<LocalizeTM>();
-        return Engine.Wire(go.AddComponent<DialogButton>(), "dialogController", dialog);
     }
 
     /// <summary>A room prefab: its base (with the exit pet) and one layout of three enemy spawns and the given traps.</summary>
@@ -587,47 +491,5 @@ public class QuestTests
     private static bool Playing(string name) => Object.FindObjectsOfType<ParticleSystem>().Any(p => p.name.StartsWith(name) && p.isPlaying);
 
     private static IEnumerable<AreaBehaviour> Spikes() => Object.FindObjectsOfType<AreaBehaviour>().Where(a => a.gameObject.activeInHierarchy && a.name.StartsWith("AreaBehaviour"));
-    #endregion
-
-    #region Placeholders
-    /// <summary>The scene's art and widgets: every unset serialized reference of c gets a blank placeholder child.</summary>
-    private static T Fill<T>(T c, int depth = 2) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                object value = f.GetValue(c);
-                if (value == null || (value is Object o && !o)) f.SetValue(c, Placeholder(f.FieldType, c.gameObject, f.Name, depth) ?? value);
-                else if (value.GetType().GetCustomAttribute<SerializableAttribute>() != null && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is string) && !(value is System.Collections.IList))
-                    foreach (FieldInfo g in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-                        if (g.GetValue(value) == null && Placeholder(g.FieldType, c.gameObject, g.Name, depth) is object v) g.SetValue(value, v);
-            }
-        return c;
-    }
-
-    private static object Placeholder(Type type, GameObject parent, string name, int depth)
-    {
-        if (type == typeof(GameObject)) return Child(parent, name);
-        if (type == typeof(Transform)) return Child(parent, name).transform;
-        if (type == typeof(RectTransform)) return Child(parent, name).AddComponent<RectTransform>();
-        if (type == typeof(Material)) return new Material();
-        if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return ScriptableObject.CreateInstance(type);
-        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Collider).IsAssignableFrom(type)) return null;
-        GameObject go = Child(parent, name);
-        if (type == typeof(LocalizeTM)) go.AddComponent<TMPro.TextMeshProUGUI>();
-        if (type == typeof(UnityEngine.UI.Button)) go.AddComponent<UnityEngine.UI.Image>();
-        if (type == typeof(DnaUIController) || type == typeof(SettingsMenu)) go.AddComponent<CanvasGroup>();
-        Component c = go.AddComponent(type);
-        if (depth > 1 && c is MonoBehaviour) Fill(c, depth - 1);
-        return c;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go;
-    }
     #endregion
 }

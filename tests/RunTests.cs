@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using Xunit;
+using static Scenes;
 using Object = UnityEngine.Object;
 
 public class RunTests
@@ -286,231 +287,17 @@ public class RunTests
         AppController app = Boot.Build();
         if (tutorialDone) app.GetProgressionManager().CompleteTutorial();
         listen?.Invoke(app.GetEventManager());
-        Engine.RegisterScene((int)Scene.Run, RunScene);
+        // The world's tree: start, two rooms side by side, then the boss.
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(Scene.World1, map =>
+        {
+            TreeMapNode boss = Node(map, 3, new Vector3(0f, 0f, 20f));
+            return Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(-5f, 0f, 10f), boss), Node(map, 2, new Vector3(5f, 0f, 10f), boss));
+        }));
         Engine.RegisterScene((int)Scene.World1, () => WorldScene(true));
         Engine.RegisterScene((int)Scene.Tutorial, () => WorldScene(false));
         app.Load(Scene.Run);
         Engine.Run(5f);
         return app;
-    }
-
-    /// <summary>The Run scene: the RunManager object with its managers, UI, cameras, tree map and pet.</summary>
-    private static void RunScene()
-    {
-        GameObject root = new GameObject("RunManager");
-        root.SetActive(false);
-        RunManager run = root.AddComponent<RunManager>();
-        run.spawnWorld = Scene.World1;
-        Engine.Wire(run, "playerRoot", Child(root, "PlayerRoot").transform);
-        GameObject pet = Child(root, "Pet");
-        pet.AddComponent<Animator>();
-        Fill(pet.AddComponent<AudioEntity>());
-        pet.SetActive(false);
-        Engine.Wire(run, "pet", pet);
-        Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
-
-        LevelCamera level = Child(root, "LevelCamera").AddComponent<LevelCamera>();
-        Fill(Engine.Wire(level, "cam", MainCamera(level.gameObject, true)));
-        level.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-        Engine.Wire(run, "levelCamera", level);
-        TreeCamera treeCamera = Child(root, "TreeCamera").AddComponent<TreeCamera>();
-        Engine.Wire(treeCamera, "cam", MainCamera(treeCamera.gameObject, false));
-        treeCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-        Engine.Wire(treeCamera, "offset", new Vector3(0f, 10f, 0f));
-        Engine.Wire(run, "treeCamera", treeCamera);
-
-        UI(root);
-        TreeMap(root, treeCamera);
-        GameObject particles = Child(root, "ParticleManager");
-        ParticleManager pm = particles.AddComponent<ParticleManager>();
-        foreach (string ps in new[] { "enemyDeathBloodPS", "enemyDeathPoisonPS", "enemyDeathLaserPS", "dnaSamplesPS", "bulletDestroyPS", "stoneDestroyPS" })
-            Engine.Wire(pm, ps, Engine.Prefab(ps, typeof(ParticleSystem), typeof(ParticlesDNA)));
-        Fill(pm);
-        Child(root, "PoolManager").AddComponent<PoolManager>();
-        EffectManager effects = Child(root, "EffectManager").AddComponent<EffectManager>();
-        ForwardRendererData renderer = ScriptableObject.CreateInstance<ForwardRendererData>();
-        for (int i = 0; i < 13; i++) renderer.rendererFeatures.Add(ScriptableObject.CreateInstance<ScriptableRendererFeature>());
-        Engine.Wire(effects, "rendererData", renderer);
-        Engine.Wire(effects, "feedbacksList", new List<FeedbackObject>());
-        Fill(effects);
-        Child(root, "DnaManager").AddComponent<DnaManager>();
-        root.SetActive(true);
-        foreach (InventorySlot slot in Object.FindObjectsOfType<InventorySlot>()) slot.GetCanvasGroup().alpha = 0f;
-    }
-
-    private static void UI(GameObject root)
-    {
-        GameObject ui = Child(root, "UI");
-        ui.AddComponent<RectTransform>();
-        UIManager manager = ui.AddComponent<UIManager>();
-        foreach ((string field, Type controller) in new[] { ("hudCanvasGroup", typeof(HudUIController)), ("pauseCanvasGroup", typeof(PauseUIController)),
-            ("treeMapCanvasGroup", typeof(TreeMapUIController)), ("deathCanvasGroup", typeof(DeathUIController)),
-            ("popUpsCanvasGroup", typeof(PopUpsUIController)), ("dialogCanvasGroup", typeof(DialogController)) })
-        {
-            GameObject canvas = Child(ui, field);
-            Engine.Wire(manager, field, canvas.AddComponent<CanvasGroup>());
-            Component c = canvas.AddComponent(controller);
-            if (c is HudUIController) Engine.Wire(c, "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
-            if (c is PauseUIController) Engine.Wire(c, "inventorySlots", Enumerable.Range(0, 2).Select(i => Fill(Child(canvas, "Slot").AddComponent<InventorySlot>())).ToList());
-            if (c is DeathUIController) foreach (string row in new[] { "genericDNA", "virusSamples" }) Engine.Wire(c, row, Child(Child(canvas, row + "Row"), row).AddComponent<TextMeshProUGUI>());
-            Fill(c);
-        }
-        Fill(manager);
-    }
-
-    /// <summary>The world's tree: start, two rooms side by side, then the boss.</summary>
-    private static void TreeMap(GameObject root, TreeCamera treeCamera)
-    {
-        GameObject go = Child(root, "TreeMapManager");
-        TreeMapManager manager = go.AddComponent<TreeMapManager>();
-        GameObject map = Child(go, "BloodTree");
-        map.SetActive(false);
-        TreeMapNode boss = Node(map, 3, new Vector3(0f, 0f, 20f));
-        TreeMapNode start = Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(-5f, 0f, 10f), boss), Node(map, 2, new Vector3(5f, 0f, 10f), boss));
-        Type treeType = typeof(TreeMapManager).GetNestedType("WorldTree", BindingFlags.NonPublic);
-        object tree = Activator.CreateInstance(treeType);
-        treeType.GetField("worldTree").SetValue(tree, map);
-        treeType.GetField("firstNode").SetValue(tree, start);
-        treeType.GetField("nodeShops").SetValue(tree, Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(TreeMapManager).GetNestedType("ShopNodeGroup", BindingFlags.NonPublic))));
-        System.Collections.IList worlds = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(treeType));
-        worlds.Add(tree);
-        Engine.Wire(manager, "worlds", worlds);
-        Engine.Wire(manager, "treeCamera", treeCamera);
-        Engine.Wire(treeCamera, "playerCursor", Engine.Wire(manager, "playerCursor", Child(go, "Cursor")).transform);
-        Fill(manager);
-    }
-
-    private static TreeMapNode Node(GameObject map, int id, Vector3 position, params TreeMapNode[] next)
-    {
-        GameObject go = Child(map, "Node" + id);
-        go.transform.position = position;
-        go.layer = LayerMask.NameToLayer("Menu Mouse Raycast");
-        go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
-        TreeMapNode node = go.AddComponent<TreeMapNode>();
-        node.nodeId = id;
-        Engine.Wire(node, "connectedNodes", new List<TreeMapNode>(next));
-        Engine.Wire(node, "connectionLines", Array.ConvertAll(next, n => Child(go, "Line").AddComponent<LineRenderer>()).ToList());
-        Engine.Wire(node, "content", Fill(Child(go, "Content").AddComponent<TreeMapNodeContent>()));
-        return Fill(node);
-    }
-
-    /// <summary>World 1: the WorldManager with its wave manager, roots and room prefabs.</summary>
-    internal static void WorldScene(bool rooms)
-    {
-        GameObject go = new GameObject("WorldManager");
-        go.SetActive(false);
-        WorldManager world = go.AddComponent<WorldManager>();
-        Engine.Wire(world, "worldRoot", Child(go, "WorldRoot").transform);
-        Engine.Wire(world, "enemyRoot", Child(go, "EnemyRoot").transform);
-        WaveManager waves = Child(go, "WaveManager").AddComponent<WaveManager>();
-        Engine.Wire(world, "waveManager", waves);
-        EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
-        enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
-        foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
-        Engine.Wire(waves, "enemiesLibrary", enemies);
-        Engine.Wire(world, "combatRoomPrefabs", rooms ? new List<GameObject> { Room<CombatRoomController>(true) } : new List<GameObject>());
-        Engine.Wire(world, "questRoomPrefabs", rooms ? new List<GameObject> { Room<RoomController>(false) } : new List<GameObject>());
-        Engine.Wire(world, "bossRoomPrefabs", rooms ? new List<GameObject> { Room<BossRoomController>(false) } : new List<GameObject>());
-        foreach (string list in new[] { "challengeRoomPrefabs", "shopRoomPrefabs" }) Engine.Wire(world, list, new List<GameObject>());
-        Engine.Wire(world, "handicapPrefabs", new List<RoomHandicap>());
-        go.SetActive(true);
-    }
-
-    /// <summary>A room prefab: its base with the exit pet (or a layout of enemy spawns and a trap, for combat).</summary>
-    private static GameObject Room<T>(bool combat) where T : RoomController
-    {
-        GameObject room = Engine.Prefab(typeof(T).Name, typeof(T));
-        T controller = room.GetComponent<T>();
-        GameObject baseRoom = Child(room, "Base");
-        Engine.Wire(controller, "baseRoom", baseRoom);
-        Engine.Wire(controller, "playerSpawningPoint", Child(room, "Spawn").transform);
-        InstantiableAssets layout = new InstantiableAssets { assets = Engine.Prefab("Layout"), traps = new[] { Engine.Prefab("Trap") } };
-        for (int i = 0; i < 3; i++) Child(layout.assets, "EnemySpawn").AddComponent<EnemySpawn>().transform.position = new Vector3(i * 4f, 0f, 8f);
-        Engine.Wire(controller, "instantiableAssets", combat ? new List<InstantiableAssets> { layout } : new List<InstantiableAssets>());
-        if (!combat)
-        {
-            GameObject exit = Child(baseRoom, "Pet");
-            exit.transform.position = new Vector3(0f, 0f, 6f);
-            SphereCollider trigger = exit.AddComponent<SphereCollider>();
-            trigger.isTrigger = true;
-            trigger.radius = 2f;
-            Pet pet = exit.AddComponent<Pet>();
-            Engine.Wire(pet, "trigger", trigger);
-            Child(exit, "Mesh").AddComponent<Animator>();
-            Engine.Wire(pet, "mesh", exit.transform.Find("Mesh").gameObject);
-        }
-        return room;
-    }
-
-    /// <summary>An enemy prefab of the given id, with the parts the base enemy reaches for.</summary>
-    internal static EnemyBehaviour Enemy(int id)
-    {
-        GameObject go = Engine.Prefab("Enemy" + id, typeof(UnityEngine.AI.NavMeshAgent), typeof(CapsuleCollider), typeof(EnemyAlteredStates), typeof(EnemyBehaviour));
-        EnemyBehaviour enemy = go.GetComponent<EnemyBehaviour>();
-        Engine.Wire(enemy, "enemyType", (EnemyType)id);
-        Child(go, "Mesh").AddComponent<Animator>();
-        Engine.Wire(enemy, "mesh", go.transform.Find("Mesh").gameObject);
-        Engine.Wire(enemy, "rotationRoot", Child(go, "Rotation").transform);
-        Engine.Wire(enemy, "particlesRoot", go.transform);
-        return enemy;
-    }
-
-    #endregion
-
-    #region Placeholders
-    /// <summary>The scene's art and widgets: every unset serialized reference of c gets a blank placeholder child.</summary>
-    private static T Fill<T>(T c, int depth = 2) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                object value = f.GetValue(c);
-                if (value == null || (value is Object o && !o)) f.SetValue(c, Placeholder(f.FieldType, c.gameObject, f.Name, depth) ?? value);
-                else if (value.GetType().GetCustomAttribute<SerializableAttribute>() != null && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is string) && !(value is System.Collections.IList))
-                    FillPlain(value, c.gameObject, depth);
-            }
-        return c;
-    }
-
-    private static void FillPlain(object value, GameObject owner, int depth)
-    {
-        foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            if (f.GetValue(value) == null && Placeholder(f.FieldType, owner, f.Name, depth) is object v) f.SetValue(value, v);
-    }
-
-    private static object Placeholder(Type type, GameObject parent, string name, int depth)
-    {
-        if (type == typeof(GameObject)) return Child(parent, name);
-        if (type == typeof(Transform)) return Child(parent, name).transform;
-        if (type == typeof(RectTransform)) return Child(parent, name).AddComponent<RectTransform>();
-        if (type == typeof(Material)) return new Material();
-        if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return ScriptableObject.CreateInstance(type);
-        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
-        GameObject go = Child(parent, name);
-        if (type == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
-        if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) go.AddComponent<UnityEngine.UI.Image>();
-        if (go.transform is RectTransform && typeof(MonoBehaviour).IsAssignableFrom(type)) go.AddComponent<CanvasGroup>();
-        Component c = go.AddComponent(type);
-        if (depth > 1 && c is MonoBehaviour) Fill(c, depth - 1);
-        return c;
-    }
-
-    private static Camera MainCamera(GameObject parent, bool enabled)
-    {
-        Camera cam = Child(parent, "Camera").AddComponent<Camera>();
-        cam.gameObject.tag = "MainCamera";
-        cam.enabled = enabled;
-        return cam;
-    }
-
-    private static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go;
     }
     #endregion
 }
