@@ -10,6 +10,7 @@ using UnityEngine.AI;
 using UnityEngine.Rendering.Universal;
 using Xunit;
 using Event = Dorradex.Managers.Event;
+using static Scenes;
 using Object = UnityEngine.Object;
 
 public class HeroTests
@@ -309,7 +310,7 @@ public class HeroTests
         bus.Subscribe<OnPlayerDash>(Seen.Add);
         bus.Subscribe<OnRunCompleted>(Seen.Add);
         bus.Subscribe<OnPlayerHeal>(Seen.Add);
-        Engine.RegisterScene((int)Scene.Run, RunScene);
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(Scene.Arena, map => Node(map, 0, Vector3.zero)));
         Engine.RegisterScene((int)Scene.Arena, () => ArenaScene(enemyZ, bulletEffect));
         app.Load(Scene.Run);
         Engine.Run(2.5f);
@@ -321,37 +322,6 @@ public class HeroTests
         return hero;
     }
 
-    /// <summary>The Run scene: the RunManager with the managers, HUD and pop-ups a fight reaches, and the camera.</summary>
-    private static void RunScene()
-    {
-        GameObject root = new GameObject("RunManager");
-        root.SetActive(false);
-        RunManager run = root.AddComponent<RunManager>();
-        Engine.Wire(run, "spawnWorld", Scene.Arena);
-        Engine.Wire(run, "playerRoot", Child(root, "PlayerRoot").transform);
-        Engine.Wire(run, "pet", Child(root, "Pet", null, typeof(Animator)));
-        Child(root, "PoolManager", null, typeof(PoolManager));
-        EffectManager effects = Child(root, "EffectManager", null, typeof(EffectManager)).GetComponent<EffectManager>();
-        Fill(effects.gameObject);
-        ForwardRendererData renderer = ScriptableObject.CreateInstance<ForwardRendererData>();
-        renderer.rendererFeatures.AddRange(Enumerable.Range(0, 13).Select(_ => ScriptableObject.CreateInstance<ScriptableRendererFeature>()));
-        Engine.Wire(effects, "rendererData", renderer);
-
-        UIManager ui = Child(root, "UI", null, typeof(UIManager)).GetComponent<UIManager>();
-        foreach (string group in new[] { "hudCanvasGroup", "pauseCanvasGroup", "treeMapCanvasGroup", "deathCanvasGroup", "popUpsCanvasGroup", "dialogCanvasGroup" })
-            Engine.Wire(ui, group, Child(ui.gameObject, group, null, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
-        HudUIController hud = ui.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>();
-        Engine.Wire(hud, "characterDataList", Enum.GetValues<CharacterType>().Select(AppController.Instance.GetCharacterData).ToList());
-        PopUpsUIController popUps = ui.transform.Find("popUpsCanvasGroup").gameObject.AddComponent<PopUpsUIController>();
-        Engine.Wire(popUps, "worldEnterText", Child(popUps.gameObject, "WorldEnterText", null, typeof(LocalizeTM)).GetComponent<LocalizeTM>());
-        Fill(ui.gameObject);
-
-        GameObject camera = Child(root, "Camera", null, typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.transform.SetPositionAndRotation(new Vector3(0f, 20f, 0f), Quaternion.Euler(90f, 0f, 0f));
-        root.SetActive(true);
-    }
-
     /// <summary>The arena: the WorldManager with its wave manager and roots, the floor, and a dummy bot at its spawn point.</summary>
     private static void ArenaScene(float enemyZ, Effect bulletEffect)
     {
@@ -360,16 +330,17 @@ public class HeroTests
         WorldManager worldManager = world.AddComponent<WorldManager>();
         Engine.Wire(worldManager, "worldRoot", Child(world, "World").transform);
         Engine.Wire(worldManager, "enemyRoot", Child(world, "Enemies").transform);
-        Engine.Wire(worldManager, "waveManager", Child(world, "Waves", null, typeof(WaveManager)).GetComponent<WaveManager>());
+        Engine.Wire(worldManager, "waveManager", Child(world, "Waves", typeof(WaveManager)).GetComponent<WaveManager>());
         world.SetActive(true);
-        BoxCollider floor = Child(world, "Floor", "Mouse Raycast", typeof(BoxCollider)).GetComponent<BoxCollider>();
+        BoxCollider floor = Child(world, "Floor", typeof(BoxCollider)).GetComponent<BoxCollider>();
+        floor.gameObject.layer = LayerMask.NameToLayer("Mouse Raycast");
         floor.center = new Vector3(0f, -0.5f, 0f);
         floor.size = new Vector3(100f, 1f, 100f);
 
         GameObject bot = Engine.Prefab("DummyBot", typeof(Rigidbody), typeof(NavMeshAgent), typeof(AudioEntity), typeof(EnemyAlteredStates), typeof(DummyBot));
         DummyBot d = bot.GetComponent<DummyBot>();
         Engine.Wire(d, "enemyType", (EnemyType)40);
-        GameObject mesh = Child(bot, "Mesh", null, typeof(Animator), typeof(DummyBotAnimationEvents));
+        GameObject mesh = Child(bot, "Mesh", typeof(Animator), typeof(DummyBotAnimationEvents));
         Engine.Wire(mesh.GetComponent<DummyBotAnimationEvents>(), "owner", d);
         Engine.Wire(d, "mesh", mesh);
         Engine.Wire(d, "hitBox", Trigger(bot, "HitBox", "Enemy Combat", new Vector3(0f, 0.5f, 0f), 1f));
@@ -378,9 +349,9 @@ public class HeroTests
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialEffect", bulletEffect);
         Engine.Wire(d, "damageSource", bullet);
         Engine.Wire(d, "numInstances", 3);
-        Fill(bot);
+        Fill(bot, 0);
 
-        EnemySpawn spawn = Child(world, "Spawn", null, typeof(EnemySpawn)).GetComponent<EnemySpawn>();
+        EnemySpawn spawn = Child(world, "Spawn", typeof(EnemySpawn)).GetComponent<EnemySpawn>();
         Engine.Wire(spawn, "radius", 0f);
         spawn.transform.position = new Vector3(0f, 0f, enemyZ);
         dummy = Object.Instantiate(bot, worldManager.GetEnemyRoot()).GetComponent<DummyBot>();
@@ -459,53 +430,14 @@ public class HeroTests
     #endregion
 
     #region Placeholders
-    private static GameObject Child(GameObject parent, string name, string layer = null, params Type[] types)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
-        foreach (Type t in types) go.AddComponent(t);
-        return go;
-    }
-
     private static Collider Trigger(GameObject parent, string name, string layer, Vector3 center, float radius)
     {
-        SphereCollider c = Child(parent, name, layer, typeof(SphereCollider)).GetComponent<SphereCollider>();
+        SphereCollider c = Child(parent, name, typeof(SphereCollider)).GetComponent<SphereCollider>();
+        c.gameObject.layer = LayerMask.NameToLayer(layer);
         c.isTrigger = true;
         c.center = center;
         c.radius = radius;
         return c;
-    }
-
-    /// <summary>
-    /// Blank art for the serialized references still empty under go: objects, transforms, the engine's components
-    /// (particles, renderers, feedbacks...), assets; colliders and the game's own components stay as wired.
-    /// </summary>
-    private static GameObject Fill(GameObject go)
-    {
-        foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true))
-            for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    object value = f.GetValue(c);
-                    if (value != null && f.FieldType.GetCustomAttribute<SerializableAttribute>() != null && f.FieldType.IsClass && !(value is System.Collections.IEnumerable))
-                        foreach (FieldInfo g in f.FieldType.GetFields())
-                            g.SetValue(value, g.GetValue(value) ?? Placeholder(g.FieldType, c.gameObject, g.Name));
-                    else if (value == null || value is Object o && !o)
-                        f.SetValue(c, Placeholder(f.FieldType, c.gameObject, f.Name) ?? value);
-                }
-        return go;
-    }
-
-    private static object Placeholder(Type type, GameObject parent, string name)
-    {
-        if (type == typeof(GameObject)) return Child(parent, name);
-        if (type == typeof(Transform)) return Child(parent, name).transform;
-        if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
-        if (typeof(Component).IsAssignableFrom(type))
-            return type.IsAbstract || typeof(Collider).IsAssignableFrom(type) || type.Assembly != typeof(GameObject).Assembly ? null : Child(parent, name, null, type).GetComponent(type);
-        return typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
     }
     #endregion
 }

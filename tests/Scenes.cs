@@ -57,7 +57,7 @@ public static class Scenes
             GameObject canvas = Child(ui, field);
             Engine.Wire(manager, field, canvas.AddComponent<CanvasGroup>());
             Component c = canvas.AddComponent(controller);
-            if (c is HudUIController) Engine.Wire(c, "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
+            if (c is HudUIController) Engine.Wire(c, "characterDataList", Enum.GetValues<CharacterType>().Select(AppController.Instance.GetCharacterData).ToList());
             if (c is PauseUIController) Engine.Wire(c, "inventorySlots", Enumerable.Range(0, 2).Select(i => Fill(Child(canvas, "Slot").AddComponent<InventorySlot>())).ToList());
             if (c is DeathUIController) foreach (string row in new[] { "genericDNA", "virusSamples" }) Engine.Wire(c, row, Child(Child(canvas, row + "Row"), row).AddComponent<TextMeshProUGUI>());
             if (c is DialogController dialog)
@@ -85,7 +85,7 @@ public static class Scenes
         foreach (InventorySlot slot in Object.FindObjectsOfType<InventorySlot>()) slot.GetCanvasGroup().alpha = 0f;
     }
 
-    /// <summary>The tree map manager with the world's tree (inactive until the map opens), its cursor and camera.</summary>
+    /// <summary>The tree map manager with the world's tree and the map's root (both inactive until the map opens), its cursor and camera.</summary>
     private static void TreeMap(GameObject root, TreeCamera treeCamera, Func<GameObject, TreeMapNode> firstNode)
     {
         TreeMapManager manager = Child(root, "TreeMapManager").AddComponent<TreeMapManager>();
@@ -101,6 +101,9 @@ public static class Scenes
         Engine.Wire(manager, "worlds", worlds);
         Engine.Wire(manager, "treeCamera", treeCamera);
         Engine.Wire(treeCamera, "playerCursor", Engine.Wire(manager, "playerCursor", Child(manager.gameObject, "Cursor")).transform);
+        GameObject shown = Child(manager.gameObject, "TreeMapRoot");
+        shown.SetActive(false);
+        Engine.Wire(manager, "treeMapRoot", shown);
         Fill(manager);
     }
 
@@ -203,8 +206,8 @@ public static class Scenes
 
     /// <summary>
     /// The scene's art and widgets: every unset serialized reference of c (and of its plain serializable fields) gets a
-    /// blank placeholder (objects, transforms, components, labels, assets), filled in turn while depth is above 1;
-    /// colliders stay as wired.
+    /// blank placeholder (objects, transforms, the engine's components, labels, assets; the game's own components
+    /// while depth is 1 or more, filled in turn while it is above 1); colliders stay as wired.
     /// </summary>
     public static T Fill<T>(T c, int depth = 2) where T : Component
     {
@@ -222,7 +225,7 @@ public static class Scenes
     }
 
     /// <summary>Fill for each of the game's components on go and its children.</summary>
-    public static GameObject Fill(GameObject go, int depth = 1)
+    public static GameObject Fill(GameObject go, int depth = 2)
     {
         foreach (MonoBehaviour c in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(c, depth);
         return go;
@@ -235,7 +238,7 @@ public static class Scenes
         if (type == typeof(RectTransform)) return Child(parent, name, typeof(RectTransform)).transform;
         if (typeof(ScriptableObject).IsAssignableFrom(type)) return type.IsAbstract ? null : ScriptableObject.CreateInstance(type);
         if (!typeof(Component).IsAssignableFrom(type)) return typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
-        if (type.IsAbstract || typeof(Collider).IsAssignableFrom(type)) return null;
+        if (type.IsAbstract || typeof(Collider).IsAssignableFrom(type) || depth < 1 && type.Assembly != typeof(GameObject).Assembly && type != typeof(LocalizeTM)) return null;
         GameObject go = Child(parent, name);
         if (type == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
         if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type)) go.AddComponent<UnityEngine.UI.Image>();
