@@ -310,7 +310,7 @@ public class HeroTests
         bus.Subscribe<OnPlayerDash>(Seen.Add);
         bus.Subscribe<OnRunCompleted>(Seen.Add);
         bus.Subscribe<OnPlayerHeal>(Seen.Add);
-        Engine.RegisterScene((int)Scene.Run, () => RunScene(Scene.Arena, map => Node(map, 0, Vector3.zero)));
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(Scene.Arena));
         Engine.RegisterScene((int)Scene.Arena, () => ArenaScene(enemyZ, bulletEffect));
         app.Load(Scene.Run);
         Engine.Run(2.5f);

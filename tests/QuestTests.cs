@@ -294,7 +294,7 @@ public class QuestTests
         bus.Subscribe<OnInsightAcquired>(Seen.Add);
         bus.Subscribe<OnRunCompleted>(Seen.Add);
         bus.Subscribe<OnPlayerHit>(Seen.Add);
-        Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn, map => Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(0f, 0f, 10f)))));
+        Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn));
         Engine.RegisterScene((int)spawn, () =>
         {
             GameObject go = new GameObject("WorldManager");

@@ -18,9 +18,9 @@ public static class Scenes
     /// <summary>
     /// The Run scene: the RunManager object with its managers, UI (HUD, pause with two inventory slots, tree map,
     /// run end, pop-ups, the dialog box with two answers), level and tree cameras, the world's tree map (its first
-    /// node from firstNode) and the pet.
+    /// node from firstNode, else the start and the boss) and the pet.
     /// </summary>
-    public static void RunScene(Scene spawn, Func<GameObject, TreeMapNode> firstNode)
+    public static void RunScene(Scene spawn, Func<GameObject, TreeMapNode> firstNode = null)
     {
         GameObject root = new GameObject("RunManager");
         root.SetActive(false);
@@ -94,7 +94,7 @@ public static class Scenes
         Type treeType = typeof(TreeMapManager).GetNestedType("WorldTree", BindingFlags.NonPublic);
         object tree = Activator.CreateInstance(treeType);
         treeType.GetField("worldTree").SetValue(tree, map);
-        treeType.GetField("firstNode").SetValue(tree, firstNode(map));
+        treeType.GetField("firstNode").SetValue(tree, firstNode?.Invoke(map) ?? Node(map, 0, Vector3.zero, Node(map, 1, new Vector3(0f, 0f, 10f))));
         treeType.GetField("nodeShops").SetValue(tree, Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(TreeMapManager).GetNestedType("ShopNodeGroup", BindingFlags.NonPublic))));
         System.Collections.IList worlds = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(treeType));
         worlds.Add(tree);
