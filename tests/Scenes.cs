@@ -204,6 +204,14 @@ public static class Scenes
         return go;
     }
 
+    /// <summary>A child holding the component (after the given ones), its art and widgets filled with blank placeholders.</summary>
+    public static T Add<T>(GameObject parent, string name, params Type[] with) where T : Component
+    {
+        GameObject go = Child(parent, name, with);
+        if (typeof(T) == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
+        return Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), 0);
+    }
+
     /// <summary>
     /// The scene's art and widgets: every unset serialized reference of c (and of its plain serializable fields) gets a
     /// blank placeholder (objects, transforms, the engine's components, labels, assets; the game's own components
@@ -211,7 +219,7 @@ public static class Scenes
     /// </summary>
     public static T Fill<T>(T c, int depth = 2) where T : Component
     {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+        for (Type t = c.GetType(); t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
