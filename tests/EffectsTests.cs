@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Rendering.Universal;
 using Xunit;
+using static Scenes;
 
 public class EffectsTests
 {
@@ -315,13 +316,6 @@ public class EffectsTests
         root.SetActive(true);
         Engine.Frame();
         return run;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go;
     }
 
     /// <summary>A placed DNA piece of a skill, as the DNA table would publish it.</summary>
