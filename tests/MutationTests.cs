@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scenes;
 
 public class MutationTests
 {
@@ -130,7 +131,7 @@ public class MutationTests
         ShopRefresh refresh = null;
         ShopController shop = Room<ShopController>(room =>
         {
-            GameObject stands = Child(room.transform, "Stands");
+            GameObject stands = Child(room.gameObject, "Stands");
             shops = Enumerable.Range(0, 3).Select(i => Stand<Shop>(stands.transform, i)).ToList();
             Engine.Wire(room, "shopRoot", stands);
             refresh = Stand<ShopRefresh>(room.transform, 3);
@@ -177,7 +178,7 @@ public class MutationTests
         bullet.layer = LayerMask.NameToLayer("Damage Source");
         bullet.GetComponent<Collider>().isTrigger = true;
         Engine.Wire(Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialSource", Source.Enemy), "initialDeflectable", true);
-        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "meshRoot", Child(bullet.transform, "Mesh"));
+        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "meshRoot", Child(bullet, "Mesh"));
         ProjectileBehaviour shot = UnityEngine.Object.Instantiate(bullet).GetComponent<ProjectileBehaviour>();
         shot.Shoot(run.GetActivePlayer().GetPosition() + new Vector3(5, 0, 0), Vector3.left, 20, 10);
         Engine.Run(0.3f);
@@ -225,57 +226,58 @@ public class MutationTests
 
     private static RunManager BuildRun()
     {
-
-
         GameObject root = new GameObject("Run");
         root.SetActive(false);
-        RunManager run = Fill(root.AddComponent<RunManager>());
-        Transform ui = Child(root.transform, "UI").transform;
-        UIManager uiManager = Fill(Add<UIManager>(ui, "UIManager"));
+        RunManager run = Fill(root.AddComponent<RunManager>(), 0);
+        GameObject ui = Child(root, "UI", typeof(RectTransform));
+        UIManager uiManager = Add<UIManager>(ui, "UIManager");
         PopUpsUIController popUps = uiManager.transform.Find("popUpsCanvasGroup").gameObject.AddComponent<PopUpsUIController>();
-        Fill(Engine.Wire(popUps, "interactionMessage", Fill(Engine.Wire(Add<InteractionMessage>(ui, "InteractionMessage"), "billboard", Add<Billboard>(ui, "Billboard")))));
-        Fill(Engine.Wire(uiManager.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>(), "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) }));
-        PauseUIController pause = Fill(uiManager.GetPauseCanvasGroup().gameObject.AddComponent<PauseUIController>());
-        DnaUIController dnaUI = Fill(Add<DnaUIController>(ui, "DnaUI", typeof(CanvasGroup)));
+        Fill(Engine.Wire(popUps, "interactionMessage", Fill(Engine.Wire(Add<InteractionMessage>(ui, "InteractionMessage"), "billboard", Add<Billboard>(ui, "Billboard")), 0)), 0);
+        Fill(Engine.Wire(uiManager.transform.Find("hudCanvasGroup").gameObject.AddComponent<HudUIController>(), "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) }), 0);
+        PauseUIController pause = Fill(uiManager.GetPauseCanvasGroup().gameObject.AddComponent<PauseUIController>(), 0);
+        DnaUIController dnaUI = Add<DnaUIController>(ui, "DnaUI", typeof(CanvasGroup));
         Engine.Wire(dnaUI, "familyColors", new List<Color> { Color.white, Color.red, Color.green, Color.white, Color.red });
         Engine.Wire(dnaUI, "alterationTypesIcon", new List<Sprite> { null });
         Engine.Wire(pause, "dnaUI", dnaUI);
-        Engine.Wire(pause, "characterDataUI", Fill(Add<CharacterDataUI>(ui, "CharacterDataUI")));
+        Engine.Wire(pause, "characterDataUI", Add<CharacterDataUI>(ui, "CharacterDataUI"));
 
-        DnaManager dna = Fill(Add<DnaManager>(ui, "Dna"));
+        DnaManager dna = Add<DnaManager>(ui, "Dna");
         DnaTable table = Add<DnaTable>(ui, "Table");
         Engine.Wire(table, "width", 9);
         Engine.Wire(table, "height", 9);
         Engine.Wire(table, "cellSize", new Vector2(100, 60));
         Engine.Wire(dna, "table", table);
         MutationSelectUIController selection = Add<MutationSelectUIController>(ui, "Choices", typeof(CanvasGroup));
-        Engine.Wire(selection, "mutationChoices", Enumerable.Range(0, 2).Select(i => Fill(Add<MutationChoice>(selection.transform, "Choice" + i, typeof(Animator)))).ToList());
+        Engine.Wire(selection, "mutationChoices", Enumerable.Range(0, 2).Select(i => Add<MutationChoice>(selection.gameObject, "Choice" + i, typeof(Animator))).ToList());
         Engine.Wire(dna, "pieceSelection", selection);
-        GameObject piece = Engine.Prefab("Piece", typeof(RectTransform));
-        Fill(piece.AddComponent<DnaPiece>());
-        Engine.Wire(dna, "piecePrefab", piece);
-        GameObject slot = Engine.Prefab("Slot", typeof(RectTransform));
-        Fill(slot.AddComponent<DnaSlot>());
-        Engine.Wire(dna, "slotPrefab", slot);
+        DnaPiece piece = Engine.Prefab("Piece", typeof(RectTransform)).AddComponent<DnaPiece>();
+        Engine.Wire(piece, "provSlots", Blanks(piece.gameObject, "Slot"));
+        Engine.Wire(dna, "piecePrefab", Fill(Engine.Wire(piece, "connections", Blanks(piece.gameObject, "Connection")), 0).gameObject);
+        DnaSlot slot = Engine.Prefab("Slot", typeof(RectTransform)).AddComponent<DnaSlot>();
+        Engine.Wire(dna, "slotPrefab", Fill(Engine.Wire(slot, "connections", Blanks(slot.gameObject, "Connection")), 0).gameObject);
 
-        Child(root.transform, "Pool").AddComponent<PoolManager>();
+        Child(root, "Pool", typeof(PoolManager));
         UnityEngine.Rendering.Universal.ForwardRendererData renderer = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ForwardRendererData>();
         renderer.rendererFeatures.AddRange(Enumerable.Range(0, 13).Select(_ => ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ScriptableRendererFeature>()));
-        Engine.Wire(Engine.Wire(Add<EffectManager>(root.transform, "Effects"), "rendererData", renderer), "customPostProcessing", new Material());
-        Fill(Prefabs(Engine.Wire(Add<ParticleManager>(root.transform, "Particles"), "comboText", Engine.Prefab("Combo", typeof(DamageNumber)).GetComponent<DamageNumber>()), typeof(ParticleSystem)));
-        GameObject camera = Child(root.transform, "Camera");
+        Engine.Wire(Engine.Wire(Add<EffectManager>(root, "Effects"), "rendererData", renderer), "customPostProcessing", new Material());
+        ParticleManager particles = Engine.Wire(Child(root, "Particles").AddComponent<ParticleManager>(), "comboText", Engine.Prefab("Combo", typeof(DamageNumber)).GetComponent<DamageNumber>());
+        Engine.Wire(particles, "activeSkillParticles", Enum.GetValues<CharacterType>().Select(c => Child(particles.gameObject, "Active" + c).AddComponent<ParticleSystem>()).ToList());
+        Fill(Prefabs(particles, typeof(ParticleSystem)), 0);
+        GameObject camera = Child(root, "Camera", typeof(Camera));
         camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
         Engine.Wire(run, "levelCamera", camera.AddComponent<LevelCamera>());
         Engine.Wire(run, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
         root.SetActive(true);
 
         GameObject world = new GameObject("World");
         world.SetActive(false);
-        Fill(world.AddComponent<WorldManager>());
+        Fill(world.AddComponent<WorldManager>(), 0);
         world.SetActive(true);
         return run;
     }
+
+    /// <summary>Four blank objects under parent, as a piece's slot and connection lists hold them.</summary>
+    private static List<GameObject> Blanks(GameObject parent, string name) => Enumerable.Range(0, 4).Select(i => Child(parent, name + i)).ToList();
 
     /// <summary>A room of the world scene, entered as the run's first room.</summary>
     private static T Room<T>(Action<T> setup) where T : RoomController
@@ -284,7 +286,7 @@ public class MutationTests
         go.SetActive(false);
         T room = go.AddComponent<T>();
         setup?.Invoke(room);
-        Fill(room);
+        Fill(room, 0);
         go.SetActive(true);
         Engine.Frame();
         WorldManager.Instance.TeleportToRoom(room, RewardItemType.NoItem, true);
@@ -295,7 +297,7 @@ public class MutationTests
     /// <summary>An interactive stand with its trigger, 10 units from the next.</summary>
     private static T Stand<T>(Transform parent, int i) where T : InteractiveObject
     {
-        T stand = Fill(Add<T>(parent, typeof(T).Name + i, typeof(SphereCollider)));
+        T stand = Add<T>(parent.gameObject, typeof(T).Name + i, typeof(SphereCollider));
         stand.transform.position = new Vector3(10 * i, 0, 0);
         SphereCollider trigger = stand.GetComponent<SphereCollider>();
         trigger.isTrigger = true;
@@ -344,51 +346,6 @@ public class MutationTests
 
     private static PointerEventData Pointer(Vector2 delta) => new PointerEventData(EventSystem.current) { delta = delta };
 
-    private static GameObject Child(Transform parent, string name)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static T Add<T>(Transform parent, string name, params Type[] with) where T : Component
-    {
-        GameObject go = Child(parent, name);
-        go.SetActive(false);
-        foreach (Type t in with) go.AddComponent(t);
-        T c = go.AddComponent<T>();
-        go.SetActive(true);
-        return c;
-    }
-
-    /// <summary>
-    /// Stands for the scene's art: each unset serialized field holding an engine object (or a localized label) gets a
-    /// blank child; lists of them get four; GameObjects start inactive.
-    /// </summary>
-    private static T Fill<T>(T c) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                Type ft = f.FieldType;
-                Type item = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-                if (item != null && Art(item) && ((f.GetValue(c) as IList)?.Count ?? 0) == 0)
-                {
-                    Array a = Array.CreateInstance(item, 4);
-                    for (int i = 0; i < 4; i++) a.SetValue(Blank(item, c.transform, f.Name + i), i);
-                    f.SetValue(c, ft.IsArray ? a : Activator.CreateInstance(ft, a));
-                }
-                else if (Art(ft) && !(f.GetValue(c) as UnityEngine.Object))
-                {
-                    f.SetValue(c, Blank(ft, c.transform, f.Name));
-                }
-            }
-        }
-        return c;
-    }
-
     /// <summary>Unset prefab fields (GameObject) of the component get placeholder prefabs with the given components.</summary>
     private static T Prefabs<T>(T c, params Type[] with) where T : Component
     {
@@ -397,20 +354,5 @@ public class MutationTests
             f.SetValue(c, Engine.Prefab(f.Name, with));
         }
         return c;
-    }
-
-    private static bool Art(Type t) => t == typeof(LocalizeTM) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(GameObject).Assembly || t == typeof(GameObject);
-
-    private static object Blank(Type t, Transform parent, string name)
-    {
-        GameObject go = Child(parent, name);
-        if (t == typeof(GameObject))
-        {
-            go.SetActive(false);
-            return go;
-        }
-        if (t == typeof(LocalizeTM)) go.AddComponent<TextMeshProUGUI>();
-        if (typeof(Selectable).IsAssignableFrom(t)) go.AddComponent<Image>();
-        return go.GetComponent(t) ?? go.AddComponent(t);
     }
 }
