@@ -278,8 +278,8 @@ public class QuestTests
     private static readonly List<Dorradex.Managers.Event> Seen = new List<Dorradex.Managers.Event>();
 
     /// <summary>
-    /// Boots and starts a run in the given world scene (its manager set up by world: the first, quest, room is a plain
-    /// room with the pet, the combat room has three enemy spawns and a blank trap); the hero ends its spawn.
+    /// Boots and starts a run in the given world scene (the first world's, its manager set up by world, then scene);
+    /// the hero ends its spawn.
     /// </summary>
     private static AppController Run(Scene spawn, Action<WorldManager> world = null, bool tutorialDone = true, Action<GameObject> scene = null)
     {
@@ -297,23 +297,7 @@ public class QuestTests
         Engine.RegisterScene((int)Scene.Run, () => RunScene(spawn));
         Engine.RegisterScene((int)spawn, () =>
         {
-            GameObject go = new GameObject("WorldManager");
-            go.SetActive(false);
-            WorldManager manager = go.AddComponent<WorldManager>();
-            Engine.Wire(manager, "worldRoot", Child(go, "WorldRoot").transform);
-            Engine.Wire(manager, "enemyRoot", Child(go, "EnemyRoot").transform);
-            WaveManager waves = Child(go, "WaveManager").AddComponent<WaveManager>();
-            Engine.Wire(manager, "waveManager", waves);
-            EnemiesLibrary enemies = ScriptableObject.CreateInstance<EnemiesLibrary>();
-            enemies.bloodWorldEnemies = new WorldEnemyGroup { baseEnemies = new EnemyGroup(), genericEnemies = new EnemyGroup() };
-            foreach (int id in new[] { 10, 11, 12, 13, 14, 15, 0, 1 }) enemies.bloodWorldEnemies.baseEnemies.easy.Add(Enemy(id));
-            Engine.Wire(waves, "enemiesLibrary", enemies);
-            Engine.Wire(manager, "combatRoomPrefabs", new List<GameObject> { Room<CombatRoomController>(Engine.Prefab("Trap")) });
-            Engine.Wire(manager, "questRoomPrefabs", new List<GameObject> { Room<RoomController>() });
-            foreach (string list in new[] { "challengeRoomPrefabs", "shopRoomPrefabs", "bossRoomPrefabs" }) Engine.Wire(manager, list, new List<GameObject>());
-            Engine.Wire(manager, "handicapPrefabs", new List<RoomHandicap>());
-            world?.Invoke(manager);
-            go.SetActive(true);
+            GameObject go = WorldScene(true, world);
             scene?.Invoke(go);
         });
         app.Load(Scene.Run);
@@ -333,28 +317,6 @@ public class QuestTests
         T obj = Engine.Wire(go.AddComponent<T>(), "trigger", trigger);
         if (oogles != null) Engine.Wire(obj, "oogles", oogles);
         return Fill(obj);
-    }
-
-    /// <summary>A room prefab: its base (with the exit pet) and one layout of three enemy spawns and the given traps.</summary>
-    private static GameObject Room<T>(params GameObject[] traps) where T : RoomController
-    {
-        GameObject room = Engine.Prefab(typeof(T).Name, typeof(T));
-        T controller = room.GetComponent<T>();
-        GameObject baseRoom = Child(room, "Base");
-        Engine.Wire(controller, "baseRoom", baseRoom);
-        Engine.Wire(controller, "playerSpawningPoint", Child(room, "Spawn").transform);
-        InstantiableAssets layout = new InstantiableAssets { assets = Engine.Prefab("Layout"), traps = traps };
-        for (int i = 0; i < 3; i++) Child(layout.assets, "EnemySpawn").AddComponent<EnemySpawn>().transform.position = new Vector3(i * 4f - 4f, 0f, 8f);
-        Engine.Wire(controller, "instantiableAssets", new List<InstantiableAssets> { layout });
-        GameObject exit = Child(baseRoom, "Pet");
-        exit.transform.position = new Vector3(0f, 0f, -6f);
-        SphereCollider trigger = exit.AddComponent<SphereCollider>();
-        trigger.isTrigger = true;
-        Pet pet = exit.AddComponent<Pet>();
-        Engine.Wire(pet, "trigger", trigger);
-        Engine.Wire(pet, "mesh", Child(exit, "Mesh"));
-        pet.transform.Find("Mesh").gameObject.AddComponent<Animator>();
-        return room;
     }
 
     private static RoomHandicap Handicap(Type kind, int id)
@@ -432,14 +394,17 @@ public class QuestTests
 
     private static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
 
-    /// <summary>The hero aims ahead, presses Attack and its clip throws.</summary>
+    /// <summary>The hero aims ahead, presses Attack and, if it took the swing, its clip throws.</summary>
     private static void Attack(PlayerBehaviour hero)
     {
         Engine.Input.MousePosition(Camera.main.WorldToScreenPoint(hero.GetPosition() + new Vector3(0f, 0f, 8f)));
         Engine.Frame();
         Press("Game/Attack");
-        Anim(hero, "Attack");
-        Anim(hero, "EndAttack");
+        if ((bool)typeof(PlayerBehaviour).GetField("isAttacking", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hero))
+        {
+            Anim(hero, "Attack");
+            Anim(hero, "EndAttack");
+        }
     }
 
     /// <summary>The hero aims ahead, presses Deflect and its clip opens the shield, then closes it.</summary>

@@ -130,8 +130,11 @@ public static class Scenes
         return Engine.Wire(go.AddComponent<DialogButton>(), "dialogController", dialog);
     }
 
-    /// <summary>The first world: the WorldManager with its wave manager, roots and room prefabs (none for the tutorial).</summary>
-    public static void WorldScene(bool rooms)
+    /// <summary>
+    /// The first world: the WorldManager with its wave manager, roots and room prefabs (none for the tutorial), set up
+    /// further by setup before it wakes; gives the manager's object.
+    /// </summary>
+    public static GameObject WorldScene(bool rooms, Action<WorldManager> setup = null)
     {
         GameObject go = new GameObject("WorldManager");
         go.SetActive(false);
@@ -149,12 +152,14 @@ public static class Scenes
         Engine.Wire(world, "bossRoomPrefabs", rooms ? new List<GameObject> { Room<BossRoomController>() } : new List<GameObject>());
         foreach (string list in new[] { "challengeRoomPrefabs", "shopRoomPrefabs" }) Engine.Wire(world, list, new List<GameObject>());
         Engine.Wire(world, "handicapPrefabs", new List<RoomHandicap>());
+        setup?.Invoke(world);
         go.SetActive(true);
+        return go;
     }
 
     /// <summary>
-    /// A room prefab: its base and the player's spawn point; a combat room has one layout of three enemy spawns and the
-    /// given traps, any other room the exit pet 6 ahead.
+    /// A room prefab: its base, the player's spawn point and one layout of three enemy spawns and the given traps; a room
+    /// other than a combat room has the exit pet 6 ahead.
     /// </summary>
     public static GameObject Room<T>(params GameObject[] traps) where T : RoomController
     {
@@ -165,7 +170,7 @@ public static class Scenes
         Engine.Wire(controller, "playerSpawningPoint", Child(room, "Spawn").transform);
         InstantiableAssets layout = new InstantiableAssets { assets = Engine.Prefab("Layout"), traps = traps };
         for (int i = 0; i < 3; i++) Child(layout.assets, "EnemySpawn").AddComponent<EnemySpawn>().transform.position = new Vector3(i * 4f, 0f, 8f);
-        Engine.Wire(controller, "instantiableAssets", controller is CombatRoomController ? new List<InstantiableAssets> { layout } : new List<InstantiableAssets>());
+        Engine.Wire(controller, "instantiableAssets", new List<InstantiableAssets> { layout });
         if (!(controller is CombatRoomController))
         {
             GameObject exit = Child(baseRoom, "Pet", typeof(SphereCollider));
