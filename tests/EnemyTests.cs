@@ -6,6 +6,7 @@ using Dorradex.Managers;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
+using static Scenes;
 
 public class EnemyTests
 {
@@ -223,7 +224,7 @@ public class EnemyTests
         WorldManager world = RunScene();
         player.AddComponent<CapsuleCollider>();
         player.layer = LayerMask.NameToLayer("Player");
-        GameObject room = Engine.Prefab(roomType.Name, roomType);
+        GameObject room = Engine.Prefab(roomType.Name, typeof(RectTransform), roomType);
         RoomController controller = room.GetComponent<RoomController>();
         GameObject prefab = Prefab(kind, (int)Enum.Parse<EnemyType>(kind.Name), room);
         prefab.transform.position = new Vector3(0, 1, 10);
@@ -242,7 +243,7 @@ public class EnemyTests
         GameObject pod = Child(room, "ExitPod");
         pod.SetActive(false);
         Engine.Wire(controller, "exitPod", pod);
-        Fill(room);
+        Parts(room);
         controller = UnityEngine.Object.Instantiate(room).GetComponent<RoomController>();
         controller.Clear();
         world.TeleportToRoom(controller, RewardItemType.NoItem, true);
@@ -291,12 +292,12 @@ public class EnemyTests
         {
             Boot.BootObjects();
             new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
-            GameObject run = new GameObject("RunManager");
+            GameObject run = new GameObject("RunManager", typeof(RectTransform));
             run.SetActive(false);
             RunManager runManager = run.AddComponent<RunManager>();
             runManager.enabled = false;
             Engine.Wire(runManager, "pet", Child(run, "Pet", typeof(Animator)));
-            Engine.Wire(runManager, "levelCamera", Fill(Child(run, "LevelCamera", typeof(LevelCamera))).GetComponent<LevelCamera>());
+            Engine.Wire(runManager, "levelCamera", Parts(Child(run, "LevelCamera", typeof(LevelCamera))).GetComponent<LevelCamera>());
             Engine.Wire(runManager, "rewardsLib", Resources.Load<RewardsLibrary>("RewardsLibrary"));
             GameObject ui = Child(run, "UIManager", typeof(UIManager));
             foreach (Type t in new[] { typeof(HudUIController), typeof(DeathUIController), typeof(PopUpsUIController) })
@@ -304,16 +305,16 @@ public class EnemyTests
                 GameObject canvas = Child(ui, t.Name, typeof(CanvasGroup), t);
                 Engine.Wire(ui.GetComponent<UIManager>(), t == typeof(HudUIController) ? "hudCanvasGroup" : t == typeof(DeathUIController) ? "deathCanvasGroup" : "popUpsCanvasGroup", canvas.GetComponent<CanvasGroup>());
                 if (t == typeof(HudUIController)) Engine.Wire(canvas.GetComponent(t), "characterDataList", new List<CharacterData> { AppController.Instance.GetCharacterData(CharacterType.Eradicator) });
-                Fill(canvas);
+                Parts(canvas);
             }
-            Fill(ui);
+            Parts(ui);
             foreach (Type t in new[] { typeof(PoolManager), typeof(EffectManager), typeof(ParticleManager) })
-                Fill(Child(run, t.Name, t));
+                Parts(Child(run, t.Name, t));
             ((UnityEngine.Rendering.Universal.ForwardRendererData)Field(run.GetComponentInChildren<EffectManager>(true), "rendererData")).rendererFeatures
                 .AddRange(Enumerable.Range(0, 13).Select(_ => ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ScriptableRendererFeature>()));
             run.SetActive(true);
 
-            player = new GameObject("Player", typeof(Rigidbody));
+            player = new GameObject("Player", typeof(RectTransform), typeof(Rigidbody));
             player.SetActive(false);
             PlayerBehaviour hero = player.AddComponent<PlayerBehaviour>();
             hero.enabled = false;
@@ -328,12 +329,12 @@ public class EnemyTests
             runManager.SetEnemyTarget(player);
             Engine.Wire(runManager, "activePlayer", hero);
 
-            GameObject world = new GameObject("WorldManager");
+            GameObject world = new GameObject("WorldManager", typeof(RectTransform));
             world.SetActive(false);
             WorldManager worldManager = world.AddComponent<WorldManager>();
             Engine.Wire(worldManager, "worldRoot", Child(world, "World").transform);
             Engine.Wire(worldManager, "enemyRoot", Child(world, "Enemies").transform);
-            Engine.Wire(worldManager, "activeRoom", Fill(Child(world, "Room", typeof(CombatRoomController))).GetComponent<RoomController>());
+            Engine.Wire(worldManager, "activeRoom", Parts(Child(world, "Room", typeof(CombatRoomController))).GetComponent<RoomController>());
             Engine.Wire(worldManager, "waveManager", Child(world, "WaveManager", typeof(WaveManager)).GetComponent<WaveManager>());
             world.SetActive(true);
         });
@@ -351,7 +352,7 @@ public class EnemyTests
     /// <summary>An enemy prefab: its body, animated mesh with its animation events, hitbox, hud and pooled bullet.</summary>
     private static GameObject Prefab(Type kind, int id, GameObject parent = null)
     {
-        GameObject prefab = Engine.Prefab(kind.Name, typeof(Rigidbody), typeof(NavMeshAgent), kind, typeof(EnemyAlteredStates), typeof(EnemyVisualEffects), typeof(AudioEntity));
+        GameObject prefab = Engine.Prefab(kind.Name, typeof(RectTransform), typeof(Rigidbody), typeof(NavMeshAgent), kind, typeof(EnemyAlteredStates), typeof(EnemyVisualEffects), typeof(AudioEntity));
         if (parent != null) prefab.transform.SetParent(parent.transform);
         EnemyBehaviour enemy = (EnemyBehaviour)prefab.GetComponent(kind);
         Engine.Wire(enemy, "id", id);
@@ -367,9 +368,9 @@ public class EnemyTests
         GameObject hud = Child(prefab, "Hud", typeof(EnemyHud), typeof(Billboard));
         Engine.Wire(hud.GetComponent<EnemyHud>(), "billboard", hud.GetComponent<Billboard>());
         Engine.Wire(hud.GetComponent<EnemyHud>(), "numberDamageNums", 3);
-        Engine.Wire(hud.GetComponent<EnemyHud>(), "damageNumPrefab", Fill(Engine.Prefab("DamageNumber", typeof(Rigidbody), typeof(Animator), typeof(DamageNumber))));
-        Engine.Wire(enemy, "enemyHud", Fill(hud).GetComponent<EnemyHud>());
-        Fill(prefab);
+        Engine.Wire(hud.GetComponent<EnemyHud>(), "damageNumPrefab", Parts(Engine.Prefab("DamageNumber", typeof(RectTransform), typeof(Rigidbody), typeof(Animator), typeof(DamageNumber))));
+        Engine.Wire(enemy, "enemyHud", Parts(hud).GetComponent<EnemyHud>());
+        Parts(prefab);
         // The Wraith shoots without a speed of its own: its spike and bullets travel by their additional movement.
         if (kind == typeof(Wraith))
             foreach (string ds in new[] { "damageSource", "spikeBigDS" })
@@ -388,29 +389,21 @@ public class EnemyTests
     /// <summary>An enemy's or the player's projectile, as the prefabs hold them.</summary>
     private static GameObject Bullet(Source source)
     {
-        GameObject bullet = Engine.Prefab("Bullet", typeof(SphereCollider), typeof(Rigidbody), typeof(ProjectileBehaviour));
+        GameObject bullet = Engine.Prefab("Bullet", typeof(RectTransform), typeof(SphereCollider), typeof(Rigidbody), typeof(ProjectileBehaviour));
         bullet.layer = LayerMask.NameToLayer("Damage Source");
         bullet.GetComponent<Collider>().isTrigger = true;
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialSource", source);
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialDeflectable", true);
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "lifeTime", 3f);
-        return Fill(bullet);
-    }
-
-    private static GameObject Child(GameObject parent, string name, params Type[] types)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform);
-        foreach (Type t in types) go.AddComponent(t);
-        return go;
+        return Parts(bullet);
     }
 
     private const BindingFlags All = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
     private static object Field(object target, string name) => target.GetType().GetField(name, All).GetValue(target);
 
-    /// <summary>Blank placeholders (art, particles, colliders, assets) for the serialized fields still empty.</summary>
-    private static GameObject Fill(GameObject go, int depth = 2)
+    /// <summary>An enemy scene's parts for the serialized fields still empty: its bullets, lasers, spawned enemies, particles, transforms, art and assets.</summary>
+    private static GameObject Parts(GameObject go, int depth = 2)
     {
         foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
             for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
@@ -424,17 +417,17 @@ public class EnemyTests
                             "cellPrefab" => Prefab(typeof(Cell), 0),
                             "shootingWallPrefab" => Prefab(typeof(ShootingWall), 41),
                             "shootTentaclePrefab" => Prefab(typeof(ShootingTentacle), 102),
-                            _ when c is EnemyBehaviour && (n.Contains("aser") || n.StartsWith("suck")) => Fill(Engine.Prefab(n, typeof(LineRenderer), typeof(LaserBehaviour))),
+                            _ when c is EnemyBehaviour && (n.Contains("aser") || n.StartsWith("suck")) => Parts(Engine.Prefab(n, typeof(RectTransform), typeof(LineRenderer), typeof(LaserBehaviour))),
                             _ when n.Contains("PS") || n.Contains("Ps") || n.Contains("FX") || n.StartsWith("moleSpawn") || c is LaserBehaviour
-                                => Fill(Child(go, n, n == "dnaSamplesPS" ? new[] { typeof(ParticleSystem), typeof(ParticlesDNA) } : new[] { typeof(ParticleSystem) }), 1),
+                                => Parts(Child(go, n, n == "dnaSamplesPS" ? new[] { typeof(ParticleSystem), typeof(ParticlesDNA) } : new[] { typeof(ParticleSystem) }), 1),
                             _ => n.Contains("DS") || n.Contains("Prefab") ? Bullet(Source.Enemy) : Child(go, n)
                         }
                         : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
                         : ft == typeof(List<Transform>) ? Enumerable.Range(0, 4).Select(i => Child(go, n + i).transform).ToList()
                         : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(ft)
-                        : typeof(Transform).IsAssignableFrom(ft) ? Fill(Child(go, n, (c is Grage || c is ToxicTentacles) && n.Contains("irePoint") ? new[] { typeof(CurveRotation) } : Type.EmptyTypes), 1).transform
+                        : typeof(Transform).IsAssignableFrom(ft) ? Parts(Child(go, n, (c is Grage || c is ToxicTentacles) && n.Contains("irePoint") ? new[] { typeof(CurveRotation) } : Type.EmptyTypes), 1).transform
                         : ft == typeof(AnimationCurve) ? new AnimationCurve()
-                        : typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract ? (depth > 1 || ft == typeof(AudioEntity) ? Fill(Child(go, n, ft), depth - 1) : Child(go, n, ft)).GetComponent(ft)
+                        : typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract ? (depth > 1 || ft == typeof(AudioEntity) ? Parts(Child(go, n, ft), depth - 1) : Child(go, n, ft)).GetComponent(ft)
                         : typeof(ScriptableObject).IsAssignableFrom(ft) ? ScriptableObject.CreateInstance(ft)
                         : typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ft) : null;
                     if (value != null) f.SetValue(c, value);
