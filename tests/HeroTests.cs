@@ -250,7 +250,7 @@ public class HeroTests
         Engine.Run(2f);
         Assert.Equal(8f, hero.GetCurrentSpeed());
 
-        GameObject puddle = DS("Poison", typeof(AreaBehaviour), Source.Enemy);
+        GameObject puddle = DS(typeof(AreaBehaviour), Source.Enemy);
         Engine.Wire(puddle.GetComponent<AreaBehaviour>(), "effectType", EffectType.OnStay);
         Engine.Wire(puddle.GetComponent<AreaBehaviour>(), "initialEffect", Effect.Poison);
         puddle.GetComponent<SphereCollider>().radius = 2f;
@@ -344,7 +344,7 @@ public class HeroTests
         Engine.Wire(mesh.GetComponent<DummyBotAnimationEvents>(), "owner", d);
         Engine.Wire(d, "mesh", mesh);
         Engine.Wire(d, "hitBox", Trigger(bot, "HitBox", "Enemy Combat", new Vector3(0f, 0.5f, 0f), 1f));
-        GameObject bullet = DS("EnemyBullet", typeof(ProjectileBehaviour), Source.Enemy, 3f);
+        GameObject bullet = DS(typeof(ProjectileBehaviour), Source.Enemy, 3f);
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialDeflectable", true);
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialEffect", bulletEffect);
         Engine.Wire(d, "damageSource", bullet);
@@ -356,19 +356,6 @@ public class HeroTests
         spawn.transform.position = new Vector3(0f, 0f, enemyZ);
         dummy = Object.Instantiate(bot, worldManager.GetEnemyRoot()).GetComponent<DummyBot>();
         spawn.CreateEnemy(dummy);
-    }
-
-    /// <summary>A damage source prefab: a trigger sphere with a kinematic body on the Damage Source layer.</summary>
-    private static GameObject DS(string name, Type kind, Source source = Source.Player, float lifeTime = 0f, Vector3 center = default)
-    {
-        GameObject ds = Engine.Prefab(name, typeof(SphereCollider), typeof(Rigidbody), typeof(AudioEntity), kind);
-        ds.layer = LayerMask.NameToLayer("Damage Source");
-        ds.GetComponent<SphereCollider>().isTrigger = true;
-        ds.GetComponent<SphereCollider>().center = center;
-        ds.GetComponent<Rigidbody>().isKinematic = true;
-        Engine.Wire(ds.GetComponent(kind), "initialSource", source);
-        Engine.Wire(ds.GetComponent(kind), "lifeTime", lifeTime);
-        return Fill(ds);
     }
     #endregion
 

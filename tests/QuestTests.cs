@@ -334,19 +334,6 @@ public class QuestTests
         return handicap;
     }
 
-    /// <summary>A damage source prefab: a trigger sphere on the Damage Source layer.</summary>
-    private static GameObject DS(Type kind, Source source)
-    {
-        GameObject ds = Engine.Prefab(kind.Name, typeof(SphereCollider), typeof(Rigidbody), typeof(AudioEntity), kind);
-        ds.layer = LayerMask.NameToLayer("Damage Source");
-        ds.GetComponent<SphereCollider>().isTrigger = true;
-        ds.GetComponent<Rigidbody>().isKinematic = true;
-        Engine.Wire(ds.GetComponent(kind), "initialSource", source);
-        Fill(ds.GetComponent<AudioEntity>());
-        Fill((MonoBehaviour)ds.GetComponent(kind));
-        return ds;
-    }
-
     /// <summary>A tutorial movement point: a trigger, hidden until its turn.</summary>
     private static Collider Point(GameObject tutorial, Vector3 at)
     {
@@ -369,9 +356,8 @@ public class QuestTests
         mesh.AddComponent<Animator>();
         Engine.Wire(mesh.AddComponent<DummyBotAnimationEvents>(), "owner", bot);
         Engine.Wire(bot, "mesh", mesh);
-        GameObject bullet = DS(typeof(ProjectileBehaviour), Source.Enemy);
+        GameObject bullet = DS(typeof(ProjectileBehaviour), Source.Enemy, 3f);
         Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "initialDeflectable", true);
-        Engine.Wire(bullet.GetComponent<ProjectileBehaviour>(), "lifeTime", 3f);
         Engine.Wire(bot, "damageSource", bullet);
         Engine.Wire(bot, "numInstances", 3);
         EnemyHud hud = Child(go, "Hud").AddComponent<EnemyHud>();

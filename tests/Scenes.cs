@@ -197,6 +197,18 @@ public static class Scenes
         return enemy;
     }
 
+    /// <summary>A damage source prefab: a trigger sphere with a kinematic body on the Damage Source layer.</summary>
+    public static GameObject DS(Type kind, Source source, float lifeTime = 0f)
+    {
+        GameObject ds = Engine.Prefab(kind.Name, typeof(SphereCollider), typeof(Rigidbody), typeof(AudioEntity), kind);
+        ds.layer = LayerMask.NameToLayer("Damage Source");
+        ds.GetComponent<SphereCollider>().isTrigger = true;
+        ds.GetComponent<Rigidbody>().isKinematic = true;
+        Engine.Wire(ds.GetComponent(kind), "initialSource", source);
+        Engine.Wire(ds.GetComponent(kind), "lifeTime", lifeTime);
+        return Fill(ds);
+    }
+
     /// <summary>The one object of the scene holding a T of that name.</summary>
     public static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
 
