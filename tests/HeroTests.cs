@@ -360,9 +360,6 @@ public class HeroTests
     #endregion
 
     #region Driving
-    /// <summary>The hero's clip reaches an animation event.</summary>
-    private static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
-
     /// <summary>Attack pressed; if the hero took the swing, the attack clip fires its Attack and EndAttack events; released.</summary>
     private static void Attack(PlayerBehaviour hero)
     {
@@ -395,13 +392,6 @@ public class HeroTests
         Engine.Run(0.15f);
         Deflect(hero);
         Engine.Run(0.6f);
-    }
-
-    private static void Press(string action)
-    {
-        Engine.Input.Press(action);
-        Engine.Input.Release(action);
-        Engine.Frame();
     }
 
     private static void Key(KeyCode key)

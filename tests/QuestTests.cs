@@ -379,8 +379,6 @@ public class QuestTests
         Engine.Run(0.5f);
     }
 
-    private static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
-
     /// <summary>The hero aims ahead, presses Attack and, if it took the swing, its clip throws.</summary>
     private static void Attack(PlayerBehaviour hero)
     {
@@ -412,13 +410,6 @@ public class QuestTests
         Engine.Run(0.1f);
         Deflect(hero);
         Engine.Run(0.6f);
-    }
-
-    private static void Press(string action)
-    {
-        Engine.Input.Press(action);
-        Engine.Input.Release(action);
-        Engine.Frame();
     }
 
     /// <summary>The hero stands by an interactive object and presses Interact.</summary>

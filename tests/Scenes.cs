@@ -209,6 +209,17 @@ public static class Scenes
         return Fill(ds);
     }
 
+    /// <summary>An action pressed and released within one frame.</summary>
+    public static void Press(string action)
+    {
+        Engine.Input.Press(action);
+        Engine.Input.Release(action);
+        Engine.Frame();
+    }
+
+    /// <summary>The hero's clip reaches an animation event.</summary>
+    public static void Anim(PlayerBehaviour hero, string animationEvent) => hero.GetMesh().SendMessage(animationEvent);
+
     /// <summary>The one object of the scene holding a T of that name.</summary>
     public static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
 
