@@ -19,6 +19,11 @@ public class AdditionalEnemyHitbox : MonoBehaviour
         hitBox = GetComponent<Collider>();
     }
 
+    void OnDestroy()
+    {
+        eventBus.Unsubscribe<OnDamageSourceEnemyCollide>(OnDamageSourceEnemyCollide);
+    }
+
     protected virtual void OnDamageSourceEnemyCollide(OnDamageSourceEnemyCollide eventData)
     {
         DamageSource dS = eventData.DamageSource;
