@@ -51,13 +51,16 @@ public class AlterationSkill02 : Skill
             // Every destroyed bomb from the pool explodes, whatever the chance roll; the chance
             // applies only when the bomb is spawned.
             AreaBehaviour explosion = (AreaBehaviour)poolManager.GetDamageSource(explosionId);
-            explosion.gameObject.SetActive(true);
-            explosion.SetSize(range);
-            explosion.SetDamage(player.GetCurrentDeflectDamage());
-            Vector3 pos = eventData.Projectile.GetPosition();
-            // The explosion is placed at ground height.
-            pos.y = 0;
-            explosion.SetPosition(pos);
+            if (explosion != null)
+            {
+                explosion.gameObject.SetActive(true);
+                explosion.SetSize(range);
+                explosion.SetDamage(player.GetCurrentDeflectDamage());
+                Vector3 pos = eventData.Projectile.GetPosition();
+                // The explosion is placed at ground height.
+                pos.y = 0;
+                explosion.SetPosition(pos);
+            }
 
             eventData.Projectile.Disable();
         }
