@@ -24,11 +24,13 @@ public class ChallengeRoomController : RoomController {
         if (difficulty < 2) {
             var trap2Instance = Instantiate(instantiableAssets[randomVar].traps[1], WorldManager.Instance.GetWorldRoot());
             trap2Instance.transform.SetPositionAndRotation(transform.position, instantiableAssets[randomVar].assets.transform.rotation);
+            trap2Instance.SetActive(true);
         }
 
         if (difficulty < 3) {
             var trap3Instance = Instantiate(instantiableAssets[randomVar].traps[2], WorldManager.Instance.GetWorldRoot());
             trap3Instance.transform.SetPositionAndRotation(transform.position, instantiableAssets[randomVar].assets.transform.rotation);
+            trap3Instance.SetActive(true);
         }
 
         trap1Instance.SetActive(true);
