@@ -95,6 +95,7 @@ public class DialogController : MonoBehaviour
                 // Input is ignored until messageDuration passes, so a held key cannot skip the
                 // line before it shows.
                 yield return new WaitForSeconds(messageDuration);
+                keyPressed = false;
 
                 if (newElements[i].decisions.Count > 0)
                 {
