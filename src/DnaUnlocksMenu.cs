@@ -223,6 +223,9 @@ public class DnaUnlocksMenu : UIScreen
 
         enabledMenu = false;
 
+        AppController.Instance.GetInputManager().GetInputMap("Menu").FindAction("Submit").started -= StartBuyingController;
+        AppController.Instance.GetInputManager().GetInputMap("Menu").FindAction("Submit").canceled -= StopBuyingController;
+
         AppController.Instance.FadeScreen(currentTree.canvasGroup, 0, 0, 0, true);
     }
 
@@ -325,12 +328,12 @@ public class DnaUnlocksMenu : UIScreen
     }
 
     /// <summary>
-    /// Requires a selected node; the DNA check here does not test availability, which BuyUpgrade on
-    /// the node checks.
+    /// Does nothing without a selected node; the DNA check here does not test availability, which
+    /// BuyUpgrade on the node checks.
     /// </summary>
     public void StartBuying()
     {
-        if (selectedNode.CanBeBought() && !selectedNode.IsUnlocked())
+        if (selectedNode && selectedNode.CanBeBought() && !selectedNode.IsUnlocked())
         {
             buying = true;
         }
