@@ -82,6 +82,9 @@ namespace Dorradex.Managers
     private void OnDestroy()
     {
       this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
+      this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= new System.Action<InputAction.CallbackContext>(this.InteractButton);
+      this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToLeft);
+      this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToRight);
       this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
       this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= new System.Action<InputAction.CallbackContext>(this.CloseButton);
       this.eventBus.Unsubscribe<OnInputMapSwitched>(new EventHandler<OnInputMapSwitched>(this.OnInputMapSwitched));
