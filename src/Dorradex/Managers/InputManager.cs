@@ -91,11 +91,6 @@ namespace Dorradex.Managers
 
             UpdateInputChecker();
 
-            if (UsingController())
-            {
-                UpdateVirtualMousePosition();
-            }
-
             UpdateCursorPosition();
         }
 
@@ -295,8 +290,8 @@ namespace Dorradex.Managers
             // "VirtualMouse" device is ever made by this class.
             InputState.Change(virtualMouse.position, new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
 
-            // Once enabled, the stick-driven position is also written after every input system
-            // update. This is in addition to the call from Update while a controller is in use.
+            // Once enabled, the stick-driven position is written after every input system update.
+            InputSystem.onAfterUpdate -= UpdateVirtualMousePosition;
             InputSystem.onAfterUpdate += UpdateVirtualMousePosition;
         }
 
@@ -580,7 +575,10 @@ namespace Dorradex.Managers
             }
 
             // Just in case the game is unpaused but there was a dialog UI on screen
-            SwitchInputMap(previousMapToPause.name);
+            if (previousMapToPause != null)
+            {
+                SwitchInputMap(previousMapToPause.name);
+            }
         }
         /// <summary>
         /// Opens Treemap Input Map.
