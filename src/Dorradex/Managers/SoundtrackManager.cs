@@ -241,8 +241,8 @@ namespace Dorradex.Managers
                     PlaySong("Hub", 2, 1);
                     break;
                 case (Scene.Run):
-                    // Subscribes again here after OnRunCompleted dropped these handlers. If they
-                    // are still attached from Start, this adds a second copy of each.
+                    // Subscribes again here after OnRunCompleted dropped these handlers. The bus
+                    // stores each handler once, so those still attached from Start are not doubled.
                     eventBus.Subscribe<OnRunCompleted>(OnRunCompleted);
                     eventBus.Subscribe<OnWavesFinished>(OnWavesFinished);
                     eventBus.Subscribe<OnRoomStarted>(OnRoomStarted);
@@ -303,6 +303,8 @@ namespace Dorradex.Managers
         {
             // Entering a combat room brings in the combat track; OnWavesFinished switches back.
             // Both must fire as a pair to stay in step.
+            if (currentWorld == Scene.Tutorial) return;
+
             if (eventdata.RoomType == RoomType.NORMAL_COMBAT || eventdata.RoomType == RoomType.CHALLENGE || eventdata.RoomType == RoomType.ELITE_COMBAT)
             {
                 SwitchTracksVolumes(2f);
