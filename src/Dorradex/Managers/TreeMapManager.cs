@@ -123,6 +123,7 @@ namespace Dorradex.Managers
 
             eventBus.Unsubscribe<OnRoomFinished>(OnRoomFinished);
             eventBus.Unsubscribe<OnTreeMapNodeSelected>(OnTreeMapNodeSelected);
+            eventBus.Unsubscribe<OnTreeMapActivated>(OnTreeMapActivated);
             eventBus.Unsubscribe<OnInputChanged>(OnInputChanged);
             eventBus.Unsubscribe<OnInputMapSwitched>(OnInputMapSwitched);
             eventBus.Unsubscribe<OnRunCompleted>(OnRunCompleted);
@@ -138,6 +139,7 @@ namespace Dorradex.Managers
         /// </summary>
         private void InitializeTreeNodes()
         {
+            nodes.Clear();
             basicCombatPerc = AppController.Instance.GetProgressionManager().GetTreeMapProgressionOnCurrentWorld("basicCombatProb");
             eliteCombatPerc = AppController.Instance.GetProgressionManager().GetTreeMapProgressionOnCurrentWorld("eliteCombatProb");
 
