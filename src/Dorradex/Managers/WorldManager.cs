@@ -353,7 +353,7 @@ namespace Dorradex.Managers
         public bool IsPathViable(Vector3 origin, Vector3 destination)
         {
             NavMeshPath path = new NavMeshPath();
-            NavMesh.CalculatePath(origin, destination, NavMesh.GetAreaFromName("Floor"), path);
+            NavMesh.CalculatePath(origin, destination, 1 << NavMesh.GetAreaFromName("Floor"), path);
             if (path.status == NavMeshPathStatus.PathComplete)
             {
                 return true;
@@ -374,7 +374,7 @@ namespace Dorradex.Managers
             // The offset is scaled by radius, and with onlyPerimeter the normalized direction
             // places the sample on the circle's edge. A failed sample leaves the position at
             // infinity, which is turned into a zero vector.
-            NavMesh.SamplePosition(new Vector3(randomCircle.x, 0.5f, randomCircle.y) * radius + center, out hit, radius, NavMesh.GetAreaFromName("Floor"));
+            NavMesh.SamplePosition(new Vector3(randomCircle.x, 0.5f, randomCircle.y) * radius + center, out hit, radius, 1 << NavMesh.GetAreaFromName("Floor"));
             if (hit.position.x == Mathf.Infinity)
                 return Vector3.zero;
             return hit.position;
