@@ -311,7 +311,7 @@ public class EnemyBehaviour : Entity
             destination = new Vector3(rnd.x, 0, rnd.y) + wanderCenter;
         }
 
-        int areaMask = NavMesh.GetAreaFromName("Floor");
+        int areaMask = 1 << NavMesh.GetAreaFromName("Floor");
 
         // The point is snapped onto the Floor area of the navmesh. A destination is applied only
         // when a full path to it exists, so otherwise the agent keeps its old path.
