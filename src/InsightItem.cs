@@ -77,6 +77,7 @@ public class InsightItem : MonoBehaviour
         if (progressionManager.CheckQuestCompleted(questId))
         {
             SetCompleted();
+            SetInsightItem(true);
         }
     }
 
