@@ -119,7 +119,7 @@ public class NeutralSkill04 : Skill
 
     protected override void StopSkill()
     {
-        base.StartSkill();
+        base.StopSkill();
         currBullets = 0;
         ParticleSystem.MainModule mainPs = ps.main;
         mainPs.maxParticles = currBullets;
