@@ -123,6 +123,7 @@ public class NeutralSkill21 : Skill
         // Each disc keeps its local position when turned off, and kills turn the discs back on
         // later.
         poolManager.DisableDamageSource(areaId);
+        currDiscs = 0;
     }
 
     protected override void OnDestroy()
