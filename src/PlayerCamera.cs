@@ -53,6 +53,14 @@ public class PlayerCamera : MonoBehaviour
         Invoke("RestoreSmoothness", 2f);
     }
 
+    private void OnDestroy() {
+        eventBus.Unsubscribe<OnPlayerHit>(OnPlayerHit);
+        eventBus.Unsubscribe<OnPlayerParry>(OnPlayerParry);
+        eventBus.Unsubscribe<OnEnemyHit>(OnEnemyHit);
+        eventBus.Unsubscribe<OnEnemyDeath>(OnEnemyDeath);
+        eventBus.Unsubscribe<OnExplosionTriggered>(OnExplosionTriggered);
+    }
+
     private void FixedUpdate() {
         UpdateCameraPosition();
         CameraZoom();
