@@ -308,11 +308,11 @@ public class SettingsMenu : MonoBehaviour
     }
     void ChangeAntialiasing(int newState)
     {
-        // Index 0 and values of 4 or more are ignored. Index 0 therefore never turns anti-aliasing
-        // off, and the index is used directly as the sample count.
-        if(newState > 0 && newState < 4)
+        // Values of 4 or more are ignored. Index 0 turns anti-aliasing off, and indexes 1–3 map to
+        // 2, 4 and 8 samples.
+        if(newState >= 0 && newState < 4)
         {
-            QualitySettings.antiAliasing = newState;
+            QualitySettings.antiAliasing = newState == 0 ? 0 : 1 << newState;
         }
     }
     void ChangeVSync(int newState)
