@@ -52,9 +52,10 @@ public class SinkingIslands : MonoBehaviour
             targetPos = new Vector3(0, 0, 0);
             moving = true;
             yield return new WaitForSeconds(surfaceIdleTime);
+            yield return new WaitUntil(() => !moving || currentSinkingIslands.Count == 0);
 
             // Restarts the cycle from a new coroutine. A new set is chosen after surfaceIdleTime
-            // even if the previous set has not finished rising.
+            // once the previous set has finished rising.
             Sink();
         }
     }

@@ -1,4 +1,6 @@
 // Stand-in for Unity (UnityEngine): coroutine handles and yield instructions.
+using System;
+
 namespace UnityEngine
 {
     public class YieldInstruction { }
@@ -40,5 +42,13 @@ namespace UnityEngine
                 return Time.realtimeSinceStartup < until - 0.00001f;
             }
         }
+    }
+
+    /// <summary>Waits until the predicate is true.</summary>
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
     }
 }
