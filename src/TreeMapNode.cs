@@ -163,12 +163,15 @@ public class TreeMapNode : MonoBehaviour
                 }
                 else
                 {
+                    // When no roll can give one of the available rewards, the node gets none, as
+                    // with an empty list.
+                    if (!CanRollAny(availableRewards, tierProbabilities.health, tierProbabilities.cells, tierProbabilities.dna, tierProbabilities.statSkill)) return rewardType;
+
                     if (availableRewards.Count > 0)
                     {
                         // Keeps rolling until the result is one of the available rewards.
                         // rewardType starts as NoItem, so the loop only ends when NoItem is in the
-                        // list or a rolled type is. If no rollable type is available and NoItem is
-                        // absent, it never ends.
+                        // list or a rolled type is.
                         while (!availableRewards.Contains(rewardType))
                         {
                             rewardType = ChooseRandomReward(tierProbabilities.health, tierProbabilities.cells, tierProbabilities.dna, tierProbabilities.statSkill, tierProbabilities.virusSamples);
@@ -209,6 +212,21 @@ public class TreeMapNode : MonoBehaviour
             return RewardItemType.StatSkill;
         }
         return RewardItemType.Virus;
+    }
+
+    private bool CanRollAny(List<RewardItemType> rewards, int health, int cells, int dna, int stat)
+    {
+        // Mirrors the bands of ChooseRandomReward for every roll from 0 to 99.
+        for (int id = 0; id < 100; id++)
+        {
+            RewardItemType rolled = id < health ? RewardItemType.Health
+                : id < health + cells ? RewardItemType.Cells
+                : id < health + cells + dna ? RewardItemType.Dna
+                : id < health + cells + dna + stat ? RewardItemType.StatSkill
+                : RewardItemType.Virus;
+            if (rewards.Contains(rolled)) return true;
+        }
+        return false;
     }
 
     private RewardItemType ChooseRandomSkillReward(List<RewardItemType> availableSkills)

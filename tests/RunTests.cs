@@ -59,6 +59,11 @@ public class RunTests
         Assert.IsType<CombatRoomController>(room);
         Assert.Equal(nodes[1].GetRewardType(), room.GetReward());
         Assert.Equal(room.GetPlayerSpawningPoint().position.z, RunManager.Instance.GetActivePlayer().GetPosition().z);
+
+        // A combat node left only the virus sample, which combat weights never roll, gets no reward instead of rolling forever.
+        System.Threading.Tasks.Task<RewardItemType> roll = System.Threading.Tasks.Task.Run(() => nodes[2].SetNodeReward(new List<RewardItemType> { RewardItemType.Virus }));
+        Assert.True(roll.Wait(5000));
+        Assert.Equal(RewardItemType.NoItem, roll.Result);
         Assert.Empty(Engine.Exceptions);
     }
 
