@@ -137,7 +137,7 @@ public class Bastion : Boss
 
 	protected override void ApplyContactDamageToPlayer()
     {
-		if (isCharging)
+		if (hasCharged)
 		{
 			eventBus.Publish(new OnPlayerEnemyCollide(chargeDamage, false));
 		}

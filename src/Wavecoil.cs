@@ -231,9 +231,9 @@ public class Wavecoil : EnemyBehaviour
     protected override void ApplyContactDamageToPlayer()
     {
        
-        // Contact during wind-up deals chargeDamage, with the flag false; any other contact deals
+        // Contact during the dash deals chargeDamage, with the flag false; any other contact deals
         // contactDamage, with the flag true.
-        if (isCharging)
+        if (hasCharged)
         {
             eventBus.Publish(new OnPlayerEnemyCollide(chargeDamage, false));
         }
