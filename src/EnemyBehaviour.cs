@@ -307,7 +307,7 @@ public class EnemyBehaviour : Entity
         {
             // Wander points sit exactly dist away from wanderCenter, not from the current
             // position, so the enemy stays near where it last settled.
-            Vector2 rnd = (Vector2)Random.insideUnitCircle.normalized * dist;
+            Vector2 rnd = Random.insideUnitCircle.normalized * dist;
             destination = new Vector3(rnd.x, 0, rnd.y) + wanderCenter;
         }
 

@@ -169,7 +169,7 @@ public class KeyBinder : MonoBehaviour
             if(compositeBinding != "") {
                 // compositeIndex is used rather than bindingIndex, so the other actions must share
                 // the reference action's binding layout.
-                string path = actions[0].action.bindings[(int)compositeIndex].effectivePath;
+                string path = actions[0].action.bindings[compositeIndex].effectivePath;
 
                 for(int i = 1; i < actions.Count; i++) {
                     actions[i].action.ApplyBindingOverride(compositeIndex, path);

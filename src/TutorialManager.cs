@@ -655,7 +655,7 @@ public class TutorialManager : MonoBehaviour
 
     private void GoNextTutorial()
     {
-        ActivateTutorial((TutorialStage)(stage + 1));
+        ActivateTutorial(stage + 1);
     }
 
     /// <summary>

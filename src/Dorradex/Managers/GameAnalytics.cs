@@ -40,18 +40,18 @@ namespace Dorradex.Managers
       if (!this.enabled)
         return;
       this.eventBus = AppController.Instance.GetEventManager();
-      this.eventBus.Subscribe<OnDnaPiecePlaced>(new EventHandler<OnDnaPiecePlaced>(this.OnDnaPiecePlaced));
-      this.eventBus.Subscribe<OnPlayerSelected>(new EventHandler<OnPlayerSelected>(this.OnPlayerSelected));
-      this.eventBus.Subscribe<OnVirusUnlockPurchased>(new EventHandler<OnVirusUnlockPurchased>(this.OnVirusUnlockPurchased));
-      this.eventBus.Subscribe<OnRoomStarted>(new EventHandler<OnRoomStarted>(this.OnRoomStarted));
-      this.eventBus.Subscribe<OnRoomFinished>(new EventHandler<OnRoomFinished>(this.OnRoomFinished));
-      this.eventBus.Subscribe<OnWorldLoaded>(new EventHandler<OnWorldLoaded>(this.OnWorldLoaded));
-      this.eventBus.Subscribe<OnWorldFinished>(new EventHandler<OnWorldFinished>(this.OnWorldFinished));
-      this.eventBus.Subscribe<OnRunStarted>(new EventHandler<OnRunStarted>(this.OnRunStarted));
-      this.eventBus.Subscribe<OnRunCompleted>(new EventHandler<OnRunCompleted>(this.OnRunCompleted));
-      this.eventBus.Subscribe<OnQuestCompleted>(new EventHandler<OnQuestCompleted>(this.OnQuestCompleted));
-      this.eventBus.Subscribe<OnDnaUnlockPurchased>(new EventHandler<OnDnaUnlockPurchased>(this.OnDnaUnlockPurchased));
-      this.eventBus.Subscribe<OnChallengeCompleted>(new EventHandler<OnChallengeCompleted>(this.OnChallengeCompleted));
+      this.eventBus.Subscribe<OnDnaPiecePlaced>(this.OnDnaPiecePlaced);
+      this.eventBus.Subscribe<OnPlayerSelected>(this.OnPlayerSelected);
+      this.eventBus.Subscribe<OnVirusUnlockPurchased>(this.OnVirusUnlockPurchased);
+      this.eventBus.Subscribe<OnRoomStarted>(this.OnRoomStarted);
+      this.eventBus.Subscribe<OnRoomFinished>(this.OnRoomFinished);
+      this.eventBus.Subscribe<OnWorldLoaded>(this.OnWorldLoaded);
+      this.eventBus.Subscribe<OnWorldFinished>(this.OnWorldFinished);
+      this.eventBus.Subscribe<OnRunStarted>(this.OnRunStarted);
+      this.eventBus.Subscribe<OnRunCompleted>(this.OnRunCompleted);
+      this.eventBus.Subscribe<OnQuestCompleted>(this.OnQuestCompleted);
+      this.eventBus.Subscribe<OnDnaUnlockPurchased>(this.OnDnaUnlockPurchased);
+      this.eventBus.Subscribe<OnChallengeCompleted>(this.OnChallengeCompleted);
     }
 
     private void OnDestroy()
@@ -60,18 +60,18 @@ namespace Dorradex.Managers
       // unsubscribe.
       if (this.eventBus == null || !this.enabled)
         return;
-      this.eventBus.Unsubscribe<OnDnaPiecePlaced>(new EventHandler<OnDnaPiecePlaced>(this.OnDnaPiecePlaced));
-      this.eventBus.Unsubscribe<OnPlayerSelected>(new EventHandler<OnPlayerSelected>(this.OnPlayerSelected));
-      this.eventBus.Unsubscribe<OnVirusUnlockPurchased>(new EventHandler<OnVirusUnlockPurchased>(this.OnVirusUnlockPurchased));
-      this.eventBus.Unsubscribe<OnRoomStarted>(new EventHandler<OnRoomStarted>(this.OnRoomStarted));
-      this.eventBus.Unsubscribe<OnRoomFinished>(new EventHandler<OnRoomFinished>(this.OnRoomFinished));
-      this.eventBus.Unsubscribe<OnWorldLoaded>(new EventHandler<OnWorldLoaded>(this.OnWorldLoaded));
-      this.eventBus.Unsubscribe<OnWorldFinished>(new EventHandler<OnWorldFinished>(this.OnWorldFinished));
-      this.eventBus.Unsubscribe<OnRunStarted>(new EventHandler<OnRunStarted>(this.OnRunStarted));
-      this.eventBus.Unsubscribe<OnRunCompleted>(new EventHandler<OnRunCompleted>(this.OnRunCompleted));
-      this.eventBus.Unsubscribe<OnQuestCompleted>(new EventHandler<OnQuestCompleted>(this.OnQuestCompleted));
-      this.eventBus.Unsubscribe<OnDnaUnlockPurchased>(new EventHandler<OnDnaUnlockPurchased>(this.OnDnaUnlockPurchased));
-      this.eventBus.Unsubscribe<OnChallengeCompleted>(new EventHandler<OnChallengeCompleted>(this.OnChallengeCompleted));
+      this.eventBus.Unsubscribe<OnDnaPiecePlaced>(this.OnDnaPiecePlaced);
+      this.eventBus.Unsubscribe<OnPlayerSelected>(this.OnPlayerSelected);
+      this.eventBus.Unsubscribe<OnVirusUnlockPurchased>(this.OnVirusUnlockPurchased);
+      this.eventBus.Unsubscribe<OnRoomStarted>(this.OnRoomStarted);
+      this.eventBus.Unsubscribe<OnRoomFinished>(this.OnRoomFinished);
+      this.eventBus.Unsubscribe<OnWorldLoaded>(this.OnWorldLoaded);
+      this.eventBus.Unsubscribe<OnWorldFinished>(this.OnWorldFinished);
+      this.eventBus.Unsubscribe<OnRunStarted>(this.OnRunStarted);
+      this.eventBus.Unsubscribe<OnRunCompleted>(this.OnRunCompleted);
+      this.eventBus.Unsubscribe<OnQuestCompleted>(this.OnQuestCompleted);
+      this.eventBus.Unsubscribe<OnDnaUnlockPurchased>(this.OnDnaUnlockPurchased);
+      this.eventBus.Unsubscribe<OnChallengeCompleted>(this.OnChallengeCompleted);
     }
 
     private void OnDnaUnlockPurchased(OnDnaUnlockPurchased eventData)
@@ -82,10 +82,10 @@ namespace Dorradex.Managers
       {
         {
           "DnaUnlock",
-          (object) eventData.Id
+          eventData.Id
         }
       });
-      Debug.Log((object) ("OnDnaUnlockPurchased " + analyticsResult.ToString()));
+      Debug.Log("OnDnaUnlockPurchased " + analyticsResult.ToString());
     }
 
     private void OnChallengeCompleted(OnChallengeCompleted eventData)
@@ -96,10 +96,10 @@ namespace Dorradex.Managers
       {
         {
           "Challenge",
-          (object) eventData.Id
+          eventData.Id
         }
       });
-      Debug.Log((object) ("OnChallengeCompleted " + analyticsResult.ToString()));
+      Debug.Log("OnChallengeCompleted " + analyticsResult.ToString());
     }
 
     private void OnQuestCompleted(OnQuestCompleted eventData)
@@ -110,10 +110,10 @@ namespace Dorradex.Managers
       {
         {
           "Quest",
-          (object) eventData.QuestId
+          eventData.QuestId
         }
       });
-      Debug.Log((object) ("OnQuestCompleted " + analyticsResult.ToString()));
+      Debug.Log("OnQuestCompleted " + analyticsResult.ToString());
     }
 
     private void OnDnaPiecePlaced(OnDnaPiecePlaced eventData)
@@ -130,14 +130,14 @@ namespace Dorradex.Managers
           {
             {
               "ID",
-              (object) eventData.PlacedPiece.GetSkill().GetId()
+              eventData.PlacedPiece.GetSkill().GetId()
             },
             {
               "Family",
-              (object) eventData.PlacedPiece.GetMutationFamily()
+              eventData.PlacedPiece.GetMutationFamily()
             }
           });
-          Debug.Log((object) ("OnDnaPiecePlaced " + analyticsResult.ToString()));
+          Debug.Log("OnDnaPiecePlaced " + analyticsResult.ToString());
           ++this.runSkills.total;
           ++this.worldSkills.total;
           // Families map to colour counters: Deflect to blue, Support to red, Damage to green,
@@ -174,29 +174,29 @@ namespace Dorradex.Managers
       {
         {
           "Stage",
-          (object) this.app.GetProgressionManager().GetGameStage()
+          this.app.GetProgressionManager().GetGameStage()
         },
         {
           "Type",
-          (object) this.app.GetSceneCharacter()
+          this.app.GetSceneCharacter()
         },
         {
           "Variant",
-          (object) this.app.GetSceneCharacterVariant()
+          this.app.GetSceneCharacterVariant()
         },
         {
           "Characters Unlocked",
-          (object) this.app.GetProgressionManager().HowManyCharactersUnlocked()
+          this.app.GetProgressionManager().HowManyCharactersUnlocked()
         }
       });
-      Debug.Log((object) ("OnPlayerSelected " + analyticsResult.ToString()));
+      Debug.Log("OnPlayerSelected " + analyticsResult.ToString());
       // Event name is built from the character value's string form, e.g. a character printed as
       // "X" gives "OnXVarPick". Its result is not logged.
-      Analytics.CustomEvent("On" + (object) this.app.GetSceneCharacter() + "VarPick", new Dictionary<string, object>()
+      Analytics.CustomEvent("On" + this.app.GetSceneCharacter() + "VarPick", new Dictionary<string, object>()
       {
         {
           "Variant",
-          (object) this.app.GetSceneCharacterVariant()
+          this.app.GetSceneCharacterVariant()
         }
       });
     }
@@ -209,10 +209,10 @@ namespace Dorradex.Managers
       {
         {
           "Family",
-          (object) eventData.MutationFamily
+          eventData.MutationFamily
         }
       });
-      Debug.Log((object) ("OnVirusUnlockPurchased " + analyticsResult.ToString()));
+      Debug.Log("OnVirusUnlockPurchased " + analyticsResult.ToString());
     }
 
     private void OnRoomStarted(OnRoomStarted eventData)
@@ -232,26 +232,26 @@ namespace Dorradex.Managers
       {
         {
           "World",
-          (object) RunManager.Instance.GetCurrentWorld()
+          RunManager.Instance.GetCurrentWorld()
         },
         {
           "Room ID",
-          (object) eventData.Room.GetId()
+          eventData.Room.GetId()
         },
         {
           "Character",
-          (object) RunManager.Instance.GetActivePlayer().GetCharacterType()
+          RunManager.Instance.GetActivePlayer().GetCharacterType()
         },
         {
           "Skills",
-          (object) this.runSkills.total
+          this.runSkills.total
         },
         {
           "Time",
-          (object) (RunManager.Instance.GetRunTimerInSeconds() - this.timerOnRoomStart)
+          RunManager.Instance.GetRunTimerInSeconds() - this.timerOnRoomStart
         }
       });
-      Debug.Log((object) ("OnRoomFinished " + analyticsResult.ToString()));
+      Debug.Log("OnRoomFinished " + analyticsResult.ToString());
     }
 
     private void OnWorldLoaded(OnWorldLoaded eventData)
@@ -273,57 +273,57 @@ namespace Dorradex.Managers
       {
         {
           "World",
-          (object) eventData.WorldFinished
+          eventData.WorldFinished
         },
         {
           "Order",
-          (object) RunManager.Instance.GetWorldsCompleted()
+          RunManager.Instance.GetWorldsCompleted()
         },
         {
           "World Duration",
-          (object) (RunManager.Instance.GetRunTimerInSeconds() - this.timeUntilThen)
+          RunManager.Instance.GetRunTimerInSeconds() - this.timeUntilThen
         },
         {
           "Deflect Skills",
-          (object) this.worldSkills.blue
+          this.worldSkills.blue
         },
         {
           "Support Skills",
-          (object) this.worldSkills.red
+          this.worldSkills.red
         },
         {
           "Damage Skills",
-          (object) this.worldSkills.green
+          this.worldSkills.green
         },
         {
           "Special Skills",
-          (object) this.worldSkills.purple
+          this.worldSkills.purple
         },
         {
           "Cells Amount",
-          (object) (this.app.GetProgressionManager().GetCells() - (float) this.cellsUntilThen)
+          this.app.GetProgressionManager().GetCells() - (float) this.cellsUntilThen
         },
         {
           "Generic DNA",
-          (object) (this.app.GetProgressionManager().GetRunDNA() - this.dnaCurrencyUntilThen)
+          this.app.GetProgressionManager().GetRunDNA() - this.dnaCurrencyUntilThen
         }
       });
-      Debug.Log((object) ("OnWorldFinished " + analyticsResult.ToString()));
+      Debug.Log("OnWorldFinished " + analyticsResult.ToString());
       // Event name combines the world and its completion order, e.g. world value "W" finished as
       // the second world gives "OnWorldWEndOrder_Second_Time". Orders outside 1 to 6 give an empty
       // order segment.
-      Analytics.CustomEvent("OnWorld" + (object) eventData.WorldFinished + "EndOrder_" + this.ParseNumToOrder(RunManager.Instance.GetWorldsCompleted()) + "_Time", new Dictionary<string, object>()
+      Analytics.CustomEvent("OnWorld" + eventData.WorldFinished + "EndOrder_" + this.ParseNumToOrder(RunManager.Instance.GetWorldsCompleted()) + "_Time", new Dictionary<string, object>()
       {
         {
           "Time",
-          (object) (RunManager.Instance.GetRunTimerInSeconds() - this.timeUntilThen)
+          RunManager.Instance.GetRunTimerInSeconds() - this.timeUntilThen
         }
       });
       Analytics.CustomEvent("OnWorldEndOrder_" + this.ParseNumToOrder(RunManager.Instance.GetWorldsCompleted()) + "_Dna", new Dictionary<string, object>()
       {
         {
           "Dna",
-          (object) (this.app.GetProgressionManager().GetRunDNA() - this.dnaCurrencyUntilThen)
+          this.app.GetProgressionManager().GetRunDNA() - this.dnaCurrencyUntilThen
         }
       });
       // Baselines must be taken after all events above are sent; moving them earlier would make
@@ -357,38 +357,38 @@ namespace Dorradex.Managers
       {
         {
           "Character",
-          (object) eventData.Player.GetCharacterType()
+          eventData.Player.GetCharacterType()
         },
         {
           "Succesful Run",
-          (object) !eventData.PlayerIsDead
+          !eventData.PlayerIsDead
         },
         {
           "Worlds Completed",
-          (object) RunManager.Instance.GetWorldsCompleted()
+          RunManager.Instance.GetWorldsCompleted()
         },
         {
           "Run Time",
-          (object) eventData.GetTimeInSeconds()
+          eventData.GetTimeInSeconds()
         },
         {
           "Skills",
-          (object) this.runSkills.total
+          this.runSkills.total
         },
         {
           "Cells Amount",
-          (object) this.app.GetProgressionManager().GetCells()
+          this.app.GetProgressionManager().GetCells()
         },
         {
           "Generic DNA",
-          (object) this.app.GetProgressionManager().GetRunDNA()
+          this.app.GetProgressionManager().GetRunDNA()
         },
         {
           "Virus Samples",
-          (object) this.app.GetProgressionManager().GetVirusSamples()
+          this.app.GetProgressionManager().GetVirusSamples()
         }
       });
-      Debug.Log((object) ("OnRunCompleted " + analyticsResult.ToString()));
+      Debug.Log("OnRunCompleted " + analyticsResult.ToString());
       // The success-time event is sent only for runs where the player did not die.
       if (eventData.PlayerIsDead)
         return;
@@ -396,7 +396,7 @@ namespace Dorradex.Managers
       {
         {
           "Time",
-          (object) eventData.GetTimeInSeconds()
+          eventData.GetTimeInSeconds()
         }
       });
     }

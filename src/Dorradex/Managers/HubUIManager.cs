@@ -54,17 +54,17 @@ namespace Dorradex.Managers
     {
       // A second instance destroys its own GameObject. Because Awake returns without setting
       // inputManager or eventBus, that copy's OnDestroy would dereference null fields.
-      if ((Object) HubUIManager.Instance != (Object) null && (Object) HubUIManager.Instance != (Object) this)
+      if (HubUIManager.Instance != null && HubUIManager.Instance != this)
       {
-        Object.Destroy((Object) this.gameObject);
+        Object.Destroy(this.gameObject);
       }
       else
       {
         HubUIManager.Instance = this;
         this.inputManager = AppController.Instance.GetInputManager();
         this.eventBus = AppController.Instance.GetEventManager();
-        this.eventBus.Subscribe<OnInputMapSwitched>(new EventHandler<OnInputMapSwitched>(this.OnInputMapSwitched));
-        this.eventBus.Subscribe<OnInputChanged>(new EventHandler<OnInputChanged>(this.OnInputChanged));
+        this.eventBus.Subscribe<OnInputMapSwitched>(this.OnInputMapSwitched);
+        this.eventBus.Subscribe<OnInputChanged>(this.OnInputChanged);
       }
     }
 
@@ -81,14 +81,14 @@ namespace Dorradex.Managers
 
     private void OnDestroy()
     {
-      this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-      this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= new System.Action<InputAction.CallbackContext>(this.InteractButton);
-      this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToLeft);
-      this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToRight);
-      this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-      this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= new System.Action<InputAction.CallbackContext>(this.CloseButton);
-      this.eventBus.Unsubscribe<OnInputMapSwitched>(new EventHandler<OnInputMapSwitched>(this.OnInputMapSwitched));
-      this.eventBus.Unsubscribe<OnInputChanged>(new EventHandler<OnInputChanged>(this.OnInputChanged));
+      this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= this.PauseButton;
+      this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= this.InteractButton;
+      this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= this.GoToLeft;
+      this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= this.GoToRight;
+      this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= this.PauseButton;
+      this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= this.CloseButton;
+      this.eventBus.Unsubscribe<OnInputMapSwitched>(this.OnInputMapSwitched);
+      this.eventBus.Unsubscribe<OnInputChanged>(this.OnInputChanged);
     }
 
     public void OpenScreen()
@@ -184,7 +184,7 @@ namespace Dorradex.Managers
       AppController.Instance.FadeScreen(this.pauseCanvas, 0.0f, 0.2f);
       AppController.Instance.GetEventManager().Publish<OnGameUnpaused>(new OnGameUnpaused());
       // Clearing selection stops a controller from driving pause buttons after they fade out.
-      this.inputManager.GetEventSystem().SetSelectedGameObject((GameObject) null);
+      this.inputManager.GetEventSystem().SetSelectedGameObject(null);
     }
 
     public void OpenSettings()
@@ -219,33 +219,33 @@ namespace Dorradex.Managers
       {
         // Removing before adding keeps a repeated switch to the same map from binding PauseButton
         // or CloseButton twice on the Menu actions.
-        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= new System.Action<InputAction.CallbackContext>(this.CloseButton);
-        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed += new System.Action<InputAction.CallbackContext>(this.PauseButton);
+        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= this.PauseButton;
+        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= this.CloseButton;
+        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed += this.PauseButton;
         // Carousel moves use started, not performed, so they fire as soon as the button goes down.
-        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started += new System.Action<InputAction.CallbackContext>(this.GoToLeft);
-        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started += new System.Action<InputAction.CallbackContext>(this.GoToRight);
-        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed += new System.Action<InputAction.CallbackContext>(this.InteractButton);
+        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started += this.GoToLeft;
+        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started += this.GoToRight;
+        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed += this.InteractButton;
       }
       else if (eventData.NewInputMap == "Menu")
       {
-        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed += new System.Action<InputAction.CallbackContext>(this.PauseButton);
-        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed += new System.Action<InputAction.CallbackContext>(this.CloseButton);
-        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= new System.Action<InputAction.CallbackContext>(this.InteractButton);
-        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToLeft);
-        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToRight);
+        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed += this.PauseButton;
+        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed += this.CloseButton;
+        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= this.PauseButton;
+        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= this.InteractButton;
+        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= this.GoToLeft;
+        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= this.GoToRight;
       }
       else
       {
         // Any other map unbinds everything, leaving the hub deaf until "Hub" or "Menu" is selected
         // again.
-        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= new System.Action<InputAction.CallbackContext>(this.CloseButton);
-        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= new System.Action<InputAction.CallbackContext>(this.PauseButton);
-        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= new System.Action<InputAction.CallbackContext>(this.InteractButton);
-        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToLeft);
-        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= new System.Action<InputAction.CallbackContext>(this.GoToRight);
+        this.inputManager.GetInputMap("Menu").FindAction("Close", false).performed -= this.PauseButton;
+        this.inputManager.GetInputMap("Menu").FindAction("Cancel", false).performed -= this.CloseButton;
+        this.inputManager.GetInputMap("Hub").FindAction("Pause", false).performed -= this.PauseButton;
+        this.inputManager.GetInputMap("Hub").FindAction("Interact", false).performed -= this.InteractButton;
+        this.inputManager.GetInputMap("Hub").FindAction("GoToLeft", false).started -= this.GoToLeft;
+        this.inputManager.GetInputMap("Hub").FindAction("GoToRight", false).started -= this.GoToRight;
       }
     }
 
