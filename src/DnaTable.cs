@@ -120,8 +120,7 @@ public class DnaTable : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         {
             colCell = Mathf.FloorToInt((canvasPosition - tablePos - centerPosition + halfCell).x / cellSize.x);
         }
-        Vector2Int cellPos = new Vector2Int(colCell, rowCell);
-        return cellPos;
+        return new Vector2Int(colCell, rowCell);
     }
 
     public Vector2Int GetCellXY(DnaPiece piece)

@@ -529,8 +529,7 @@ namespace Dorradex.Managers
         public GameObject CreateReward(RewardItemType type, Vector3 position)
         {
             // rewardsLib must return an entry for every type passed in, or this throws.
-            var reward = Instantiate(rewardsLib.ReturnReward(type).rewardPrefab, position, Quaternion.identity);
-            return reward;
+            return Instantiate(rewardsLib.ReturnReward(type).rewardPrefab, position, Quaternion.identity);
         }
 
         /// <summary>
@@ -543,8 +542,7 @@ namespace Dorradex.Managers
         {
             // Spawned as a child of the given transform, so the reward moves with it and is
             // destroyed along with it.
-            var reward = Instantiate(rewardsLib.ReturnReward(type).rewardPrefab, transfrom);
-            return reward;
+            return Instantiate(rewardsLib.ReturnReward(type).rewardPrefab, transfrom);
         }
 
         #region EVENTS
