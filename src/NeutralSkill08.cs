@@ -47,7 +47,8 @@ public class NeutralSkill08 : Skill
             direction = (enemy.GetPosition() - playerPos).normalized;
             distance = Vector3.Distance(enemy.GetPosition(), playerPos);
             damageSource = poolManager.GetDamageSource(laserId);
-            // There is no null check here; if all five pooled lasers are busy this would throw.
+            // There is no null check here; the pool is expandable, so it grows when all five
+            // pooled lasers are busy.
             damageSource.gameObject.SetActive(true);
             laser = (LaserBehaviour)damageSource;
             // Lifted 1 unit so the beam leaves at body height and ends exactly at the enemy's
