@@ -142,14 +142,14 @@ public class DeathUIController : MonoBehaviour
         Vector3 time = RunManager.Instance.GetRunTimer();
 
         //Get strings
-        string newSeconds = time.x < 10 ? "0" + ((int)time.x).ToString() : ((int)time.x).ToString();
+        string newHours = time.x < 10 ? "0" + ((int)time.x).ToString() : ((int)time.x).ToString();
         string newMinutes = time.y < 10 ? "0" + ((int)time.y).ToString() : ((int)time.y).ToString();
-        string newHours = time.z < 10 ? "0" + ((int)time.z).ToString() : ((int)time.z).ToString();
+        string newSeconds = time.z < 10 ? "0" + ((int)time.z).ToString() : ((int)time.z).ToString();
 
         //Decorate with grey for empty values
         if (time.x == 0)
         {
-            newSeconds = "<color=#292B3C>" + newSeconds + "</color>";
+            newHours = "<color=#292B3C>" + newHours + "</color>";
         }
         if (time.y == 0)
         {
@@ -157,7 +157,7 @@ public class DeathUIController : MonoBehaviour
         }
 
         //Show new time
-        duration.text = newSeconds + " : " + newMinutes + " : " + newHours;
+        duration.text = newHours + " : " + newMinutes + " : " + newSeconds;
     }
 
     private void UpdateRewardsData()

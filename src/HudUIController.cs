@@ -56,15 +56,15 @@ public class HudUIController : MonoBehaviour
         Vector3 time = RunManager.Instance.GetRunTimer();
 
         // Values below 10 get a leading zero, so 5 seconds shows as "05".
-        string seconds = time.x < 10 ? "0" + ((int)time.x).ToString() : ((int)time.x).ToString();
+        string hours = time.x < 10 ? "0" + ((int)time.x).ToString() : ((int)time.x).ToString();
         string minut = time.y < 10 ? "0" + ((int)time.y).ToString() : ((int)time.y).ToString();
-        string hours = time.z < 10 ? "0" + ((int)time.z).ToString() : ((int)time.z).ToString();
+        string seconds = time.z < 10 ? "0" + ((int)time.z).ToString() : ((int)time.z).ToString();
 
-        // A zero seconds or minutes field is drawn in the dim colour so that non-zero values stand
+        // A zero hours or minutes field is drawn in the dim colour so that non-zero values stand
         // out.
         if (time.x == 0)
         {
-            seconds = "<color=#3F455C>" + seconds + "</color>";
+            hours = "<color=#3F455C>" + hours + "</color>";
         }
 
         if (time.y == 0)
@@ -72,7 +72,7 @@ public class HudUIController : MonoBehaviour
             minut = "<color=#3F455C>" + minut + "</color>";
         }
 
-        timerText.text = seconds + " : " + minut + " : " + hours;
+        timerText.text = hours + " : " + minut + " : " + seconds;
     }
 
     public string GetTimerText()
