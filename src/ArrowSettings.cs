@@ -85,7 +85,7 @@ public class ArrowSettings : MonoBehaviour
     /// Throws away an unapplied choice by reloading the last saved index, so the label matches what
     /// is actually in effect.
     /// </summary>
-    void OnVideoSettingsClosed(OnVideoSettingsClosed eventBus)
+    void OnVideoSettingsClosed(OnVideoSettingsClosed eventData)
     {
         if (!autoSave)
         {

@@ -28,7 +28,7 @@ public class Bastion : Boss
 
 	private float timeBtwBulletsCharge; 
 
-	private int numSkanesPerRing;
+	private int numSnakesPerRing;
 	private float timeBtwSnakes;
 	private int numRings;
 	private int deflectableSnakesPercent;
@@ -86,7 +86,7 @@ public class Bastion : Boss
 		timeBtwBulletsCharge = enemyData.variables[13];
 
 		numRings = (int)enemyData.variables[14];
-		numSkanesPerRing = (int)enemyData.variables[15];
+		numSnakesPerRing = (int)enemyData.variables[15];
 		timeBtwSnakes = enemyData.variables[16];
 		deflectableSnakesPercent = (int)enemyData.variables[17];
 	}
@@ -530,7 +530,7 @@ public class Bastion : Boss
 
 	public void ShootSnakes()
 	{
-		float increment = 360 / numSkanesPerRing;
+		float increment = 360 / numSnakesPerRing;
 
 		Vector3 dir = rotationRoot.forward;
 		dir.y = 0;
@@ -538,7 +538,7 @@ public class Bastion : Boss
 		// Even rings are offset by half a step so consecutive rings interleave.
 		if (currRing % 2 == 0) dir = Quaternion.AngleAxis(increment * 0.5f, Vector3.up) * dir;
 
-		for (int i = 0; i < numSkanesPerRing; i++)
+		for (int i = 0; i < numSnakesPerRing; i++)
 		{
 			Vector3 direction = Quaternion.AngleAxis(increment * i, Vector3.up) * dir;
 			StartCoroutine(ShootSnake(direction));

@@ -500,13 +500,13 @@ public class CrystalShell : Boss {
 
         // Move the center
         int counter = 0;
-        Vector3 target = center.transform.position;
+        Vector3 centerTarget = center.transform.position;
         while (counter < circleMaxMoves) {
-            Vector3 dir = target - center.transform.position;
+            Vector3 dir = centerTarget - center.transform.position;
             dir.y = 0;
             center.transform.position += circleSpeed * Time.deltaTime * dir.normalized;
 
-            // The first pass triggers at once because target starts equal to the center position;
+            // The first pass triggers at once because centerTarget starts equal to the center position;
             // afterwards the center glides to each new floor point.
             if (dir.magnitude < .2f) {
                 // Expand
@@ -525,7 +525,7 @@ public class CrystalShell : Boss {
                 StopCircle(center, circleBullets, false);
 
                 // Next point
-                target = WorldManager.Instance.GetFloorPoint(Vector3.zero, circleRadius, true); ;
+                centerTarget = WorldManager.Instance.GetFloorPoint(Vector3.zero, circleRadius, true); ;
                 counter++;
             }
 
@@ -621,10 +621,10 @@ public class CrystalShell : Boss {
         Vector3 direction = (target - origin).normalized;
 
         // Two to four bullets per line, since the upper bound of the integer Range is exclusive.
-        int random = UnityEngine.Random.Range(2, 5);
+        int numBullets = UnityEngine.Random.Range(2, 5);
         int deflectableRand = UnityEngine.Random.Range(0, 100);
 
-        for (int i = 0; i < random; i++) {
+        for (int i = 0; i < numBullets; i++) {
             DamageSource ds = poolManager.GetDamageSource(damageSourceId);
 
             if (ds != null) {
@@ -647,8 +647,8 @@ public class CrystalShell : Boss {
     }
 
     private Vector3 RandomPointOnCircleEdge(float radius) {
-        var vector2 = UnityEngine.Random.insideUnitCircle.normalized * radius;
-        return new Vector3(vector2.x, 0, vector2.y);
+        var point = UnityEngine.Random.insideUnitCircle.normalized * radius;
+        return new Vector3(point.x, 0, point.y);
     }
 
     private void OnDamageSourceDeflectorCollide(OnDamageSourceDeflectorCollide eventData) {
@@ -734,17 +734,17 @@ public class CrystalShell : Boss {
                     ds.SetActiveTime(bulletTime);
                     ds.gameObject.SetActive(true);
 
-                    Vector3 dir = Quaternion.AngleAxis(angle * j, Vector3.up) * firePoint.forward;
-                    // dir becomes a spawn position on a circle of 0.6 room diameter; its y is then
+                    Vector3 spawnPos = Quaternion.AngleAxis(angle * j, Vector3.up) * firePoint.forward;
+                    // spawnPos becomes a spawn position on a circle of 0.6 room diameter; its y is then
                     // replaced with the fire height.
-                    dir *= roomDiameter * .6f;
-                    dir.y = firePoint.position.y;
+                    spawnPos *= roomDiameter * .6f;
+                    spawnPos.y = firePoint.position.y;
 
-                    Vector3 dir2 = Vector3.zero - dir;
+                    Vector3 inwardDir = Vector3.zero - spawnPos;
                     // Aim each spiral bullet flat toward the arena origin.
-                    dir2.y = 0;
+                    inwardDir.y = 0;
                     ProjectileBehaviour proj = ds as ProjectileBehaviour;
-                    proj.Shoot(dir, dir2, spiralBulletSpeed, GetCurrentDamage(), true);
+                    proj.Shoot(spawnPos, inwardDir, spiralBulletSpeed, GetCurrentDamage(), true);
                     proj.ChangeDeflectable(false);
                     proj.ChangeObstacleCollision(false);
 
@@ -776,10 +776,10 @@ public class CrystalShell : Boss {
                     if (ds != null) {
                         ds.gameObject.SetActive(true);
 
-                        Vector3 dir = startPos + lineStart + bulletDist * k * verDir;
-                        dir.y = 1;
+                        Vector3 pos = startPos + lineStart + bulletDist * k * verDir;
+                        pos.y = 1;
                         ProjectileBehaviour proj = ds as ProjectileBehaviour;
-                        proj.Shoot(dir, Vector3.zero, 0, GetCurrentDamage(), false);
+                        proj.Shoot(pos, Vector3.zero, 0, GetCurrentDamage(), false);
                         proj.ChangeObstacleCollision(false);
                         proj.ChangeDeflectable(deflectable);
                         proj.SetLifeTime(0);

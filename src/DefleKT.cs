@@ -85,14 +85,14 @@ public class DefleKT : EnemyBehaviour
             if (isElite)
             {
                 nearEnemiesShieldPS.Play();
-                List<EnemyBehaviour> closePlanks = WorldManager.Instance.GetWaveManager().GetClosestEnemies(transform.position, shieldsDistance);
+                List<EnemyBehaviour> closeEnemies = WorldManager.Instance.GetWaveManager().GetClosestEnemies(transform.position, shieldsDistance);
                 // i walks the list and j counts shields given out. The enemy itself is skipped so
                 // that at most numShields allies are shielded.
-                for (int i = 0, j = 0; j < numShields && i < closePlanks.Count; i++)
+                for (int i = 0, j = 0; j < numShields && i < closeEnemies.Count; i++)
                 {
-                    if (closePlanks[i] != this)
+                    if (closeEnemies[i] != this)
                     {
-                        closePlanks[i].GetAlteredStates().ApplyShield(shieldDuration);
+                        closeEnemies[i].GetAlteredStates().ApplyShield(shieldDuration);
                         j++;
                     }
                 }

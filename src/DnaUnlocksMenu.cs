@@ -248,9 +248,9 @@ public class DnaUnlocksMenu : UIScreen
 
     public void UpdateCurrencies()
     {
-        int genericInt = AppController.Instance.GetProgressionManager().GetTotalDNA();
+        int totalDNA = AppController.Instance.GetProgressionManager().GetTotalDNA();
         // The count is merged into the "00000" pattern, so the label keeps a fixed width.
-        genericDNA.text = IStringExtension.MergeStrings("00000", genericInt.ToString(), "FFFFFF");
+        genericDNA.text = IStringExtension.MergeStrings("00000", totalDNA.ToString(), "FFFFFF");
     }
 
     #endregion

@@ -31,22 +31,22 @@ public class NeutralSkill14 : Skill
         deflectChance = skillData.variables[3];
         durationInc = skillData.variables[4];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(bBladeDS, playerRoot);
 
-        DamageSource projectile =
-            object_.GetComponent<DamageSource>();
-        projectile.SetInitialSkillId(id);
-        projectile.SetInitialSource(Source.Player);
-        projectile.SetDamage(damage);
-        projectile.SetSize(range);
-        poolManager.AddDamageSource(object_,
+        DamageSource blade =
+            ds.GetComponent<DamageSource>();
+        blade.SetInitialSkillId(id);
+        blade.SetInitialSource(Source.Player);
+        blade.SetDamage(damage);
+        blade.SetSize(range);
+        poolManager.AddDamageSource(ds,
                                     3,
                                     true);
 
         // The pool is keyed by this id, so later lookups for the blade go through it rather than
         // through the instantiated object.
-        bBladeId = projectile.GetId();
+        bBladeId = blade.GetId();
 
         eventManager.Subscribe<OnPlayerDash>(OnPlayerDash);
         eventManager.Subscribe<OnDamageSourceDeflectorCollide>(OnDamageSourceDeflectorCollide);
@@ -89,9 +89,9 @@ public class NeutralSkill14 : Skill
         {
             // Rebuilt on every collision so it covers every blade the pool holds for this id.
             List<Collider> deflectorTriggers = new();
-            foreach (var bullet in poolManager.GetAllDamageSources(bBladeId))
+            foreach (var blade in poolManager.GetAllDamageSources(bBladeId))
             {
-                deflectorTriggers.Add(bullet.GetDeflectorTrigger());
+                deflectorTriggers.Add(blade.GetDeflectorTrigger());
             }
 
             if (deflectorTriggers.Contains(eventData.DeflectorCollider) &&

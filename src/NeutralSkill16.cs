@@ -31,14 +31,14 @@ public class NeutralSkill16 : Skill
         initChance = (int)skillData.variables[3];
         chanceInc = (int)skillData.variables[4];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(explosionDS, playerRoot);
 
         DamageSource explosion =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         explosion.SetInitialSkillId(id);
         explosion.SetDamage(damage);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     5,
                                     true);
         areaId = explosion.GetId();

@@ -39,25 +39,25 @@ public class NeutralSkill17 : Skill
         maxBombs = (int)skillData.variables[5];
         explosionRangeInc = skillData.variables[6];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(bombDS, playerRoot);
 
         DamageSource bomb =
-           object_.GetComponent<DamageSource>();
+           ds.GetComponent<DamageSource>();
         bomb.SetInitialSkillId(id);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     maxBombs,
                                     false);
         projectileId = bomb.GetId();
 
-        object_ =
+        ds =
             Instantiate(explosionDS, playerRoot);
 
         DamageSource explosion =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         explosion.SetInitialSkillId(id);
         explosion.SetDamage(damage);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     maxBombs,
                                     false);
         areaId = explosion.GetId();
@@ -117,10 +117,10 @@ public class NeutralSkill17 : Skill
             area.gameObject.SetActive(true);
             area.SetSize(currExplosionRange);
 
-            var enemyPos = eventData.Projectile.GetPosition();
+            var bombPos = eventData.Projectile.GetPosition();
             // The explosion is placed on the ground under where the bomb was.
-            enemyPos.y = 0;
-            area.SetPosition(enemyPos);  // Y = 0
+            bombPos.y = 0;
+            area.SetPosition(bombPos);  // Y = 0
 
             currOrbs--;
         }

@@ -36,28 +36,28 @@ public class NeutralSkill19 : Skill
         secondsToExplode = skillData.variables[4];
         bombsInc = (int)skillData.variables[5];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(bombDS, playerRoot);
 
         DamageSource bomb =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         bomb.SetInitialSkillId(id);
         // Lifetime matches the explosion delay, so the bomb ends when Explode fires.
         bomb.SetLifeTime(secondsToExplode);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     initBombs,
                                     true);
 
         bombId = bomb.GetId();
 
-        object_ =
+        ds =
             Instantiate(explosionDS, playerRoot);
 
         DamageSource explosion =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         explosion.SetInitialSkillId(id);
         explosion.SetDamage(damage);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     initBombs,
                                     true);
         explosionId = explosion.GetId();

@@ -39,14 +39,14 @@ public class NeutralSkill21 : Skill
         spinningOrbs =
             Instantiate(autoRotationRoot, playerRoot).transform;
 
-        var object_ = 
+        var ds = 
             Instantiate(spinningDiscDS, spinningOrbs);
         DamageSource deflectDiscs =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         deflectDiscs.SetInitialSkillId(id);
         deflectDiscs.SetDamage(damage);
         deflectDiscs.SetSize(discSize);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     initCap,
                                     true);
         areaId = deflectDiscs.GetId();

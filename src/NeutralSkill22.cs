@@ -25,13 +25,13 @@ public class NeutralSkill22 : Skill
         initDuration = skillData.variables[0];
         durationInc = skillData.variables[1];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(bodyguardDS, playerRoot);
 
         DamageSource bodyguard =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         bodyguard.SetInitialSkillId(id);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     5,
                                     true);
         bodyguardId = bodyguard.GetId();
@@ -79,9 +79,9 @@ public class NeutralSkill22 : Skill
             List<Collider> deflectorTriggers = new();
             // Collects the deflector triggers of every pooled bodyguard, so any one of them can
             // deflect.
-            foreach (var bullet in poolManager.GetAllDamageSources(bodyguardId))
+            foreach (var bodyguard in poolManager.GetAllDamageSources(bodyguardId))
             {
-                deflectorTriggers.Add(bullet.GetDeflectorTrigger());
+                deflectorTriggers.Add(bodyguard.GetDeflectorTrigger());
             }
 
             if (deflectorTriggers.Contains(eventData.DeflectorCollider))

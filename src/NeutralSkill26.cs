@@ -29,14 +29,14 @@ public class NeutralSkill26 : Skill
         initChance = (int)skillData.variables[1];
         chanceInc = (int)skillData.variables[2];
 
-        GameObject object_ =
+        GameObject ds =
             Instantiate(lightningStrikeDS, playerRoot);
 
         DamageSource lightningStrike =
-            object_.GetComponent<DamageSource>();
+            ds.GetComponent<DamageSource>();
         lightningStrike.SetInitialSkillId(id);
         lightningStrike.SetDamage(damage);
-        poolManager.AddDamageSource(object_,
+        poolManager.AddDamageSource(ds,
                                     3,
                                     true);
         lightningStrikeId = lightningStrike.GetId();

@@ -161,9 +161,9 @@ public class ToxicTentacles : Boss
         if(!isAttacking)
         {
             // Health threshold for the second phase, e.g. maxHealth 1000 at 50 percent gives 500.
-            float maxHealth = basicStats.maxHealth * (secondPhasePercentage / 100f);
+            float secondPhaseHealth = basicStats.maxHealth * (secondPhasePercentage / 100f);
 
-            if(!secondPhase && basicStats.currentHealth <= maxHealth)
+            if(!secondPhase && basicStats.currentHealth <= secondPhaseHealth)
             {
                 StartSecondPhase();
             }

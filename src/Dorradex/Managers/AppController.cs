@@ -442,8 +442,8 @@ namespace Dorradex.Managers
 
             foreach(Transform t in shutters)
             {
-                var targetValue2 = t.eulerAngles + new Vector3(0f, 0f, (targetValue));
-                targetValues.Add(targetValue2);
+                var targetAngles = t.eulerAngles + new Vector3(0f, 0f, (targetValue));
+                targetValues.Add(targetAngles);
             }
 
             while(time < duration)

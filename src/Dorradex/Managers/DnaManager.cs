@@ -337,13 +337,13 @@ namespace Dorradex.Managers
                 {
                     int vertical = 0;
                     int horizontal = 0;
-                    bool isCell = (cellPos.y % 2 == 0);
+                    bool isEvenRow = (cellPos.y % 2 == 0);
 
                     if (i == 0 || i == 1) vertical = 1;
                     else if (i == 2 || i == 3) vertical = -1;
 
 
-                    if (!isCell)
+                    if (!isEvenRow)
                     {
                         if (i == 0 || i == 3) horizontal = -1;
                     }

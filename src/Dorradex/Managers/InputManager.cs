@@ -437,9 +437,9 @@ namespace Dorradex.Managers
 
             Vector2 normalizedPos = mouseToScreenPos - new Vector2(0.5f, 0.5f);
 
-            Vector2 cursorPosition = cursorCanvas.sizeDelta;
+            Vector2 canvasSize = cursorCanvas.sizeDelta;
 
-            return Vector3.Scale(normalizedPos, cursorPosition);
+            return Vector3.Scale(normalizedPos, canvasSize);
         }
         #endregion
 

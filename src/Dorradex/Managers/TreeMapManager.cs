@@ -154,22 +154,22 @@ namespace Dorradex.Managers
             }
 
 
-            List<TreeMapNode> rowAux = new List<TreeMapNode>();
+            List<TreeMapNode> currentRow = new List<TreeMapNode>();
             List<TreeMapNode> currentDepth = new List<TreeMapNode>();
             currentDepth = CopyTreeMapNodeList(currentNode.GetConnectedNodes());
 
-            // Walks the tree breadth-first, one depth at a time. rowAux is the row being typed,
+            // Walks the tree breadth-first, one depth at a time. currentRow is the row being typed,
             // and currentDepth collects its distinct children by nodeId. This row-by-row order is
             // what lets the same-type run checks compare nodes that sit side by side in a row.
             do
             {
-                rowAux = CopyTreeMapNodeList(currentDepth);
+                currentRow = CopyTreeMapNodeList(currentDepth);
 
                 currentDepth.Clear();
 
-                foreach (var currentNode in rowAux)
+                foreach (var rowNode in currentRow)
                 {
-                    foreach (var childNode in currentNode.GetConnectedNodes())
+                    foreach (var childNode in rowNode.GetConnectedNodes())
                     {
                         if (!CheckNodeExistInNodeList(childNode, currentDepth))
                         {
@@ -183,8 +183,8 @@ namespace Dorradex.Managers
                 // and generation stops there.
                 if (currentDepth.Count == 0)
                 {
-                    rowAux[0].SetNodeType(RoomType.BOSS);
-                    nodes.Add(rowAux[0]);
+                    currentRow[0].SetNodeType(RoomType.BOSS);
+                    nodes.Add(currentRow[0]);
                     break;
                 }
 
@@ -194,40 +194,40 @@ namespace Dorradex.Managers
 
                 // The first node of a row has no left neighbour. sameValue starts at 1 when this
                 // node is typed, so the loop below skips it.
-                if (rowAux[0].GetRoomType() == RoomType.NO_TYPE)
+                if (currentRow[0].GetRoomType() == RoomType.NO_TYPE)
                 {
-                    RoomType rowRoomType = IsFromFirstTwoSteps(rowAux[0])
+                    RoomType rowRoomType = IsFromFirstTwoSteps(currentRow[0])
                         ? RoomType.COMBAT
                         : ReturnRoomTypeBasedOnPerc();
 
 
-                    rowAux[0].SetNodeType(rowRoomType);
+                    currentRow[0].SetNodeType(rowRoomType);
                     sameValue++;
-                    nodes.Add(rowAux[0]);
+                    nodes.Add(currentRow[0]);
                 }
 
-                for (int i = sameValue; i < rowAux.Count; i++)
+                for (int i = sameValue; i < currentRow.Count; i++)
                 {
                     bool noLoop = false;
-                    RoomType roomTypeAux = RoomType.NO_TYPE;
+                    RoomType rolledRoomType = RoomType.NO_TYPE;
 
-                    if (rowAux[i].GetRoomType() == RoomType.NO_TYPE)
+                    if (currentRow[i].GetRoomType() == RoomType.NO_TYPE)
                     {
 
                         do
                         {
-                            roomTypeAux = ReturnRoomTypeBasedOnPerc();
+                            rolledRoomType = ReturnRoomTypeBasedOnPerc();
 
                             if (i != 0)
                             {
                                 // Compares each new type with the node to its left to limit runs
                                 // of the same type.
-                                sameValue = roomTypeAux == rowAux[i - 1].GetRoomType() ? sameValue + 1 : 0;
+                                sameValue = rolledRoomType == currentRow[i - 1].GetRoomType() ? sameValue + 1 : 0;
                             }
 
                             // A type is rerolled when three in a row match, or when a challenge
                             // would follow a match.
-                            if (sameValue >= 3 || (sameValue >= 1 && roomTypeAux == RoomType.CHALLENGE))
+                            if (sameValue >= 3 || (sameValue >= 1 && rolledRoomType == RoomType.CHALLENGE))
                             {
                                 noLoop = false;
                                 sameValue = (sameValue != 0) ? sameValue - 1 : 0;
@@ -240,22 +240,22 @@ namespace Dorradex.Managers
                             // Runs on every retry, so a node that is rerolled is added to nodes
                             // more than once. Loops over nodes, such as highlight removal,
                             // tolerate these duplicates.
-                            nodes.Add(rowAux[i]);
+                            nodes.Add(currentRow[i]);
 
                         } while (!noLoop);
 
                         // In the first world, the first two steps are forced to combat. The rolled
                         // type is still needed to update the run counter for the next sibling.
-                        RoomType newRoomType = IsFromFirstTwoSteps(rowAux[i])
+                        RoomType newRoomType = IsFromFirstTwoSteps(currentRow[i])
                             ? RoomType.COMBAT
-                            : roomTypeAux;
+                            : rolledRoomType;
 
-                        rowAux[i].SetNodeType(newRoomType);
+                        currentRow[i].SetNodeType(newRoomType);
 
                     }
                     else
                     {
-                        nodes.Add(rowAux[i]);
+                        nodes.Add(currentRow[i]);
                     }
                 }
 
@@ -575,14 +575,14 @@ namespace Dorradex.Managers
             if(RunManager.Instance.GetWorldsCompleted() == 0)
             {
                 List<TreeMapNode> firstNodes = new List<TreeMapNode>();
-                List<TreeMapNode> rowAux = currentWorld.firstNode.GetConnectedNodes();
+                List<TreeMapNode> firstRow = currentWorld.firstNode.GetConnectedNodes();
 
-                for (int i = 0; i < rowAux.Count; i++)
+                for (int i = 0; i < firstRow.Count; i++)
                 {
-                    firstNodes.Add(rowAux[i]);
-                    for (int j = 0; j < rowAux[i].GetConnectedNodes().Count; j++)
+                    firstNodes.Add(firstRow[i]);
+                    for (int j = 0; j < firstRow[i].GetConnectedNodes().Count; j++)
                     {
-                        firstNodes.Add(rowAux[i].GetConnectedNodes()[j]);
+                        firstNodes.Add(firstRow[i].GetConnectedNodes()[j]);
                     }
                 }
                 if (firstNodes.Contains(node))
@@ -913,12 +913,12 @@ namespace Dorradex.Managers
 
         private void OnTreeMapNodeSelected(OnTreeMapNodeSelected eventData)
         {
-            List<TreeMapNode> nodes = eventData.OldNode.GetConnectedNodes();
+            List<TreeMapNode> connectedNodes = eventData.OldNode.GetConnectedNodes();
 
-            for (int i = 0; i < nodes.Count; i++)
+            for (int i = 0; i < connectedNodes.Count; i++)
             {
-                nodes[i].GetAvailableFeedback().StopFeedbacks();
-                nodes[i].ShowReward(false);
+                connectedNodes[i].GetAvailableFeedback().StopFeedbacks();
+                connectedNodes[i].ShowReward(false);
             }
 
             if(eventData.OldNode.GetLines().Count > 0)
@@ -944,7 +944,7 @@ namespace Dorradex.Managers
             }
         }
 
-        private void OnTreeMapActivated(OnTreeMapActivated eventBus)
+        private void OnTreeMapActivated(OnTreeMapActivated eventData)
         {
             UpdateTreeMapUI();
         }

@@ -394,20 +394,20 @@ namespace Dorradex.Managers
         private void ChooseRandomHandicaps(int numOfHandicaps)
         {
             List<RoomHandicap> chosenHandicaps = new List<RoomHandicap>();
-            List<RoomHandicap> possibleHanidcaps = new List<RoomHandicap>();
+            List<RoomHandicap> possibleHandicaps = new List<RoomHandicap>();
             for (int i = 0; i < handicapPrefabs.Count; i++)
             {
                 RoomHandicap concreteHandicap = handicapPrefabs[i];
-                possibleHanidcaps.Add(concreteHandicap);
+                possibleHandicaps.Add(concreteHandicap);
             }
 
             for (int i = 0; i < numOfHandicaps; i++)
             {
-                if (possibleHanidcaps.Count <= 0)
+                if (possibleHandicaps.Count <= 0)
                     break;
-                int rand = Random.Range(0, possibleHanidcaps.Count);
-                chosenHandicaps.Add(possibleHanidcaps[rand]);
-                possibleHanidcaps.RemoveAt(rand);
+                int rand = Random.Range(0, possibleHandicaps.Count);
+                chosenHandicaps.Add(possibleHandicaps[rand]);
+                possibleHandicaps.RemoveAt(rand);
             }
 
             for (int i = 0; i < chosenHandicaps.Count; i++)
