@@ -31,8 +31,7 @@ public class NeutralSkill04 : Skill
         DamageSource damageSource = Instantiate(bulletDS, playerRoot).GetComponent<DamageSource>();
         damageSource.SetInitialSkillId(id);
         damageSource.SetInitialSource(Source.Player);
-        // Pools ten bullets, so a dash can launch at most ten, whatever the cap; if the pool runs
-        // dry, the remaining bullets are skipped.
+        // Pools ten bullets; the pool is expandable, so it grows when a dash launches more.
         poolManager.AddDamageSource(damageSource.gameObject, 10, true, -1);
         projectileId = damageSource.GetId();
         ps = Instantiate(bulletOrbitFX, player.gameObject.transform).GetComponent<ParticleSystem>();

@@ -32,8 +32,7 @@ public class NeutralSkill12 : Skill
         discsInc = (int)skillData.variables[5];
         DamageSource damageSource = Instantiate(spinningDiscProjDS, playerRoot).GetComponent<DamageSource>();
         damageSource.SetInitialSkillId(id);
-        // The pool holds only initDiscs; extra discs from stacking get null from the pool and are
-        // skipped.
+        // The pool starts with initDiscs and, being expandable, grows for extra discs from stacking.
         poolManager.AddDamageSource(damageSource.gameObject, initDiscs, true, -1);
         discId = damageSource.GetId();
         area = Instantiate(areaPS, playerRoot);

@@ -70,8 +70,8 @@ public class NeutralSkill27 : Skill
 
     private void SpawnLightning()
     {
-        // The pool holds three lightnings, so a null here means all are active; the spawn is
-        // skipped but the timer still restarts below.
+        // The pool holds three lightnings and, being expandable, grows when all are active; the
+        // timer restarts below.
         DamageSource lightning = poolManager.GetDamageSource(lightningId);
         if (lightning != null)
         {

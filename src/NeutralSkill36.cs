@@ -27,7 +27,7 @@ public class NeutralSkill36 : Skill
         DamageSource bone = Instantiate(boneClawDS, playerRoot).GetComponent<DamageSource>();
         bone.SetInitialSkillId(id);
         bone.SetDamage(damage);
-        // Ten pooled bones; a parry with none free simply fires fewer.
+        // Ten pooled bones; the pool is expandable, so it grows when none is free.
         poolManager.AddDamageSource(bone.gameObject, 10, true);
         boneId = bone.GetId();
 

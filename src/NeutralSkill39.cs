@@ -57,7 +57,7 @@ public class NeutralSkill39 : Skill
         if (Random.Range(0, 100) < currChance)
         {
             DamageSource fBones = poolManager.GetDamageSource(fallingBonesId);
-            // The pool holds three; deaths with none free drop nothing.
+            // The pool holds three and, being expandable, grows when none is free.
             if (fBones != null)
             {
                 // Positioned before activation so it does not appear at its previous spot.
