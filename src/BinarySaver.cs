@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
@@ -99,7 +100,8 @@ public class BinarySaver<T>  where T : new()
 
     private static T Load(string path)
     {
-        var binaryFormatter = new BinaryFormatter();
+        // Reads back only the game's own types and arrays of primitives, as a save holds.
+        var binaryFormatter = new BinaryFormatter { Binder = new SaveTypesBinder() };
 
         try
         {
@@ -115,6 +117,19 @@ public class BinarySaver<T>  where T : new()
             return new T();
         }
 
+    }
+
+    private sealed class SaveTypesBinder : SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            System.Type type = typeof(T).Assembly.GetType(typeName) ?? System.Type.GetType(typeName);
+            if (type == null || (type.Assembly != typeof(T).Assembly && !(type.IsArray ? type.GetElementType() : type).IsPrimitive))
+            {
+                throw new SerializationException("Not a save type: " + typeName);
+            }
+            return type;
+        }
     }
 
     private static string[] GetFilePaths()

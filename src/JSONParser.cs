@@ -146,6 +146,7 @@ public class AlteredStatesData
     public float pSlowDuration;
     public float pStunDuration;
 
+    public float pPoisonDuration;
     public float pPoisonBarInc;
     public float pPoisonBarDec;
     public float pPoisonResetDelay;

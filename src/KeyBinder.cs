@@ -73,7 +73,7 @@ public class KeyBinder : MonoBehaviour
             } else {
                 // Plain bindings store only the control name after the first '/', and LoadRebind
                 // rebuilds the device prefix from it. A path with no '/' would throw here.
-                SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/')[1]);
+                SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/', 2)[1]);
             }
         } else {      
             LoadRebind(rebinds);
@@ -179,7 +179,7 @@ public class KeyBinder : MonoBehaviour
                 // Splits e.g. "<Keyboard>/space" into "<Keyboard>" and "space"; the device part
                 // becomes the group for the copied override.
                 string device = actions[0].action.bindings[bindingIndex].effectivePath.Split('/')[0];
-                string binding = actions[0].action.bindings[bindingIndex].effectivePath.Split('/')[1];
+                string binding = actions[0].action.bindings[bindingIndex].effectivePath.Split('/', 2)[1];
 
                 for(int i = 1; i < actions.Count; i++) {
                     actions[i].action.ApplyBindingOverride(bindingIndex, new InputBinding {
@@ -210,7 +210,7 @@ public class KeyBinder : MonoBehaviour
             SaveRebind(actions[0].action.bindings[compositeIndex].effectivePath);
             return;
         } else {
-            SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/')[1]);
+            SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/', 2)[1]);
         }
     }
 
@@ -274,7 +274,7 @@ public class KeyBinder : MonoBehaviour
             if(compositeBinding != "") {
                 SaveRebind(actions[0].action.bindings[compositeIndex].effectivePath);
             } else {
-                SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/')[1]);
+                SaveRebind(actions[0].action.bindings[bindingIndex].effectivePath.Split('/', 2)[1]);
             }            
         } else {
             LoadRebind(rebinds);

@@ -193,11 +193,12 @@ public class Lamprea : EnemyBehaviour
 
             suckTimer += Time.deltaTime;
             // Draining past the maximum clamps the timer and the lamprea dies, exploding at full
-            // bullet count.
+            // bullet count; a dead lamprea's stats and HUD are left as they are.
             if(suckTimer > suckMaxTime)
             {
                 suckTimer = suckMaxTime;
                 KillEnemy(null);
+                return;
             }
             
             float percentage = suckTimer / suckMaxTime;

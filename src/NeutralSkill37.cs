@@ -84,8 +84,8 @@ public class NeutralSkill37 : Skill
             pos.y = 0.3f;
             spawnArea.SetPosition(pos);
             spawnArea.gameObject.SetActive(true);
-            // The next spawn is scheduled only when an area was available; with all three in use,
-            // spawning stops until StartSkill runs again.
+            // The area pool is expandable and grows when all three are in use, so the next spawn
+            // is always scheduled.
             StartSkill();
         }
     }

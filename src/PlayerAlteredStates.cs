@@ -239,6 +239,12 @@ public class PlayerAlteredStates : MonoBehaviour
     
     public int ApplyPoison(float duration)
     {
+        // -1 means use the default from the general data, as for slows.
+        if (duration == -1f)
+        {
+            duration = data.pPoisonDuration;
+        }
+
         CreateAlteredState(poisons, poisonId, 0, duration);
 
         return poisonId++;

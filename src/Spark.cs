@@ -211,12 +211,12 @@ public class Spark : PlayerBehaviour
     /// </summary>
     public void CatchMagic(MagicOrbBehaviour magicOrb)
     {
+        activeMagicOrbs.Remove(magicOrb);
         for (int i = 0; i < rotatingMagicOrbs.Count; i++)
         {
             if (!rotatingMagicOrbs[i].gameObject.activeInHierarchy)
             {
                 rotatingMagicOrbs[i].gameObject.SetActive(true);
-                activeMagicOrbs.Remove(magicOrb);
                 break;
             }
         }

@@ -110,6 +110,19 @@ public class EnemyTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    /// <summary>A lamprea that drains the player for its whole time bursts and dies, and grows no health after.</summary>
+    [Fact]
+    public void LampreaDrainingItsWholeTimeDiesAndStaysDead()
+    {
+        Fresh.Start();
+        EnemyBehaviour lamprea = Spawn(typeof(Lamprea), 15, new Vector3(0, 0, 4));
+        for (int i = 0; i < 600 && lamprea.gameObject.activeSelf; i++, Engine.Frame())
+            player.transform.position = lamprea.transform.position + (player.transform.position - lamprea.transform.position).normalized * 3f; // the player keeps in its reach
+        Assert.Contains(Seen, e => e is OnEnemyDeath d && d.Enemy == lamprea && d.DamageSource == null);
+        Assert.Equal(0f, lamprea.GetCurrentHealth());
+        Assert.Empty(Engine.Exceptions);
+    }
+
     /// <summary>An elite DefleKT shields a neighbour for its time; the shield sends a player's shot back.</summary>
     [Fact]
     public void EliteDefleKTShieldsANeighbourWhoseShieldReflectsShots()

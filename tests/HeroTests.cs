@@ -140,6 +140,18 @@ public class HeroTests
         Assert.Empty(hero.GetActiveMagicOrbs());
         Assert.Equal(2, hero.GetRotatingMagicOrbs().Count(o => o.gameObject.activeSelf));
         Assert.Equal(new[] { 9f, 9f }, Hits);
+
+        // Two orbs out at once: the first caught grows the ring with every orb shown, and the second still leaves the list.
+        dummy.Heal(50f);
+        Press("Game/Deflect");
+        Anim(hero, "Deflect");
+        Engine.Run(0.3f);
+        Anim(hero, "EndDeflect");
+        Engine.Run(0.5f);
+        Assert.Equal(2, hero.GetActiveMagicOrbs().Count);
+        Attack(hero);
+        Engine.Run(1f);
+        Assert.Empty(hero.GetActiveMagicOrbs());
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -266,6 +278,15 @@ public class HeroTests
         Assert.False(hero.GetAlteredStates().IsPoisoned);
         Engine.Run(5f);
         Assert.Equal(health - 5f, hero.GetCurrentHealth());
+
+        // A poison that hits once lasts the default time.
+        Engine.Input.Set("Game/Movement", 0f, 0f);
+        Engine.Wire(puddle.GetComponent<AreaBehaviour>(), "effectType", EffectType.OnTrigger);
+        Object.Instantiate(puddle, hero.GetPosition(), Quaternion.identity);
+        Engine.Run(1f);
+        Assert.True(hero.GetAlteredStates().IsPoisoned);
+        Engine.Run(1.5f);
+        Assert.False(hero.GetAlteredStates().IsPoisoned);
         Assert.Empty(Engine.Exceptions);
     }
 

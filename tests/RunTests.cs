@@ -123,6 +123,7 @@ public class RunTests
         LeaveByPet();
         Assert.Equal(World.BLOOD, events.OfType<OnWorldFinished>().Single().WorldFinished);
         Assert.Equal(1, RunManager.Instance.GetWorldsCompleted());
+        Assert.Equal(0, RunManager.Instance.GetNodesCompleted());
         Assert.Equal(new[] { Scene.World1, Scene.RunHub }, events.OfType<OnWorldLoaded>().Select(e => e.SceneLoaded));
         Assert.Empty(Engine.Exceptions);
     }

@@ -134,6 +134,13 @@ public class SettingsTests : IDisposable
         Assert.Equal("<Keyboard>/k", actions.FindAction("Game/Dash").bindings[0].effectivePath);
         Assert.Equal("<Mouse>/middleButton", actions.FindAction("Game/Attack").bindings[0].effectivePath);
         Assert.Equal(("K", "Middle click"), (Shown(dash), Shown(attack)));
+
+        // A gamepad control under another keeps its whole path, saved and in the synced action.
+        Engine.Input.UseDevice("Gamepad");
+        Engine.Frame();
+        Rebind(Binder(4, "", "Game/Interact", "Hub/Interact"), "<Gamepad>/dpad/up");
+        Assert.Equal("dpad/up", PlayerPrefs.GetString("rebind_Gamepad4"));
+        Assert.Equal("<Gamepad>/dpad/up", actions.FindAction("Hub/Interact").bindings[1].effectivePath);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -492,8 +492,8 @@ namespace Dorradex.Managers
                 EnableTreeCamera(true);
             }
             
-            // Published after the branch, so CompleteWorld has already reset nodesCompleted to 0,
-            // and this event's handler then raises it to 1.
+            // Published after the branch; its handler runs on a later frame and raises the -1 that
+            // CompleteWorld set to 0.
             AppController.Instance.GetEventManager().Publish(new OnRoomFinished(WorldManager.Instance.GetActiveRoom()));
         }
 
@@ -503,12 +503,13 @@ namespace Dorradex.Managers
 
         /// <summary>
         /// Resets the node count for the next world and records the world being left. currentWorld
-        /// is read before LoadWorld overwrites it.
+        /// is read before LoadWorld overwrites it. The count starts at -1 because the last room's
+        /// OnRoomFinished is handled after this and counts it.
         /// </summary>
         public void CompleteWorld()
         {
             worldsCompleted++;
-            nodesCompleted = 0;
+            nodesCompleted = -1;
 
             World completedWorld = currentWorld;
             worldsCompletedList.Add(completedWorld);
